@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace JalleNor.PixCraft.Items
+{
+	public class ItemController : MonoBehaviour 
+	{
+		public ItemTypes Type;
+	}
+}

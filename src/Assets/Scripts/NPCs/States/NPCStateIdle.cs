@@ -1,0 +1,19 @@
+namespace JalleNor.PixCraft.NPCs.States
+{
+    public class NPCStateIdle : INPCState
+    {
+        public bool IsComplete
+        {
+            get { return false; }
+        }
+
+        public void Initiate(NPC npc)
+        {
+        }
+
+        public INPCState Update(NPC npc)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using UnityEngine;
+
+namespace JalleNor.PixCraft.NPCs.States
+{
+    public class NPCStateTurnBackFromCamera : INPCState
+    {
+        private float TimeToTurn
+        {
+            get
+            {
+                return 0.5f;
+            }
+        }
+        private float _currentTurnTime = 0;
+
+        public float CurrentTurnTime
+        {
+            get { return _currentTurnTime; }
+            set { _currentTurnTime = value; }
+        }
+
+        private Quaternion _npcOriginalRotation = Quaternion.identity;
+
+        public Quaternion NPCOriginalRotation
+        {
+            get { return _npcOriginalRotation; }
+            set { _npcOriginalRotation = value; }
+        }
+
+        private bool _isComplete = false;
+
+        public bool IsComplete
+        {
+            get { return _isComplete; }
+            set { _isComplete = value; }
+        }
+
+        public void Initiate(NPC npc)
+        {
+            this.NPCOriginalRotation = npc.gameObject.transform.rotation;
+            CurrentTurnTime = 0;
+            IsComplete = false;
+        }
+
+        public INPCState Update(NPC npc)
+        {
+            CurrentTurnTime += Time.deltaTime;
+
+            Quaternion newRotation = Quaternion.Slerp(npc.gameObject.transform.rotation, NPCOriginalRotation, CurrentTurnTime / TimeToTurn);
+            if (npc.Avatar.LockRotationXAxis)
+            {
+                newRotation.eulerAngles = new Vector3(0, newRotation.eulerAngles.y, newRotation.eulerAngles.z);
+            }
+            if (npc.Avatar.LockRotationYAxis)
+            {
+                newRotation.eulerAngles = new Vector3(newRotation.eulerAngles.x, 0, newRotation.eulerAngles.z);
+            }
+            if (npc.Avatar.LockRotationZAxis)
+            {
+                newRotation.eulerAngles = new Vector3(newRotation.eulerAngles.x, newRotation.eulerAngles.y, 0);
+            }
+
+            npc.gameObject.transform.rotation = newRotation;
+
+            if (CurrentTurnTime >= TimeToTurn)
+            {
+                IsComplete = true;
+                npc.SetIsIdle(true);
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using JalleNor.PixCraft.Farming;
+using System;
+using System.IO;
+
+namespace JalleNor.PixCraft.World.TypesOfBlocks
+{
+    /// <summary>
+    /// Block type of a planted plant.
+    /// </summary>
+    public class BlockTypePlant : BlockTypeTerrainItem
+    {
+        // these variables are in addition to all the variables of BlockTypeTerrainItem 
+        private int _currentLevel;
+        private int _currentMoistureLevel;
+        private PlantTypes _plantType;
+
+        public override int DataLength
+        {
+            get
+            {
+                return 4;
+            }
+        }
+
+        public int CurrentLevel
+        {
+            get
+            {
+                return _currentLevel;
+            }
+            set
+            {
+                _currentLevel = value;
+            }
+        }
+
+        public int CurrentMoistureLevel
+        {
+            get
+            {
+                return _currentMoistureLevel;
+            }
+            set
+            {
+                _currentMoistureLevel = value;
+            }
+        }
+
+        public PlantTypes PlantType
+        {
+            get
+            {
+                return _plantType;
+            }
+            set
+            {
+                _plantType = value;
+            }
+        }
+
+        public override void WriteSaveData(int b, BinaryWriter writer)
+        {
+            if(b == 0)
+            {
+                base.WriteSaveData(b, writer);
+            }
+            else if(b == 1)
+            {
+                writer.Write(CurrentLevel);
+            }
+            else if(b == 2)
+            {
+                writer.Write(CurrentMoistureLevel);
+            }
+            else if(b == 3)
+            {
+                writer.Write((int)PlantType);
+            }
+        }
+
+        public override void SetSaveData(string data)
+        {
+            // format is "data;current_level;current_moisture_level;PlantTypes"
+            string[] temp = data.Split(new char[] { ';' });
+
+            base.SetSaveData(temp[0]);
+
+            int.TryParse(temp[1], out _currentLevel);
+            int.TryParse(temp[2], out _currentMoistureLevel);
+            int plantType = 0;
+            int.TryParse(temp[3], out plantType);
+            PlantType = (PlantTypes)plantType;
+        }
+    }
+}

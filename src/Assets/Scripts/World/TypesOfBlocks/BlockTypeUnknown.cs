@@ -1,0 +1,25 @@
+namespace JalleNor.PixCraft.World.TypesOfBlocks
+{
+    public class BlockTypeUnknown : IBlockType
+    {
+        public int DataLength
+        {
+            get
+            {
+                return 0;
+            }
+        }
+
+        public void Setup()
+        {
+        }
+
+        public void WriteSaveData(int b, System.IO.BinaryWriter writer)
+        {
+        }
+
+        public void SetSaveData(string data)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.IO;
+namespace JalleNor.PixCraft.World
+{
+    /// <summary>
+    /// Describes a block type
+    /// </summary>
+    public interface IBlockType
+    {
+        int DataLength { get; }
+
+        void Setup();
+        void WriteSaveData(int b, BinaryWriter writer);
+        void SetSaveData(string data);
+    }
+}

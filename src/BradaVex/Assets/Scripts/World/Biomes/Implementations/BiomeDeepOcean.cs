@@ -1,0 +1,125 @@
+using JalleNor.PixCraft.World.Generation;
+
+namespace JalleNor.PixCraft.World.Biomes.Implementations
+{
+	public class BiomeDeepOcean : IBiome
+	{
+		private PerlinNoiseFBM _grassDistributionFBM;
+
+		private System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor> _weatherPatterns;
+
+		private int Sand1;
+
+		public JalleNor.PixCraft.World.Biomes.BiomeTypes Type
+		{
+			get
+			{
+				return JalleNor.PixCraft.World.Biomes.BiomeTypes.DeepOcean;
+			}
+		}
+
+		public string WaterMeshObjectPoolName
+		{
+			get
+			{
+				return "chunkdeepwater";
+			}
+		}
+
+		public bool ShouldBuildBlocksOnWaterLine
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public int WaterLineBlockKey
+		{
+			get
+			{
+				return -1;
+			}
+		}
+
+		private PerlinNoiseFBM GrassDistributionFBM
+		{
+			get
+			{
+				return this._grassDistributionFBM;
+			}
+			set
+			{
+				this._grassDistributionFBM = value;
+			}
+		}
+
+		public System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor> WeatherPatterns
+		{
+			get
+			{
+				return this._weatherPatterns;
+			}
+			set
+			{
+				this._weatherPatterns = value;
+			}
+		}
+
+		public BiomeDeepOcean()
+		{
+			System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor> list = new System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor>();
+			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 0, 12, 0.9f));
+			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 0, 12, 0.1f));
+			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 12, 0, 0.9f));
+			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 12, 0, 0.1f));
+			this._weatherPatterns = list;
+			this.Sand1 = -1;
+		}
+
+		public void Init()
+		{
+			this.GrassDistributionFBM = new PerlinNoiseFBM();
+			this.GrassDistributionFBM.Init();
+			this.GetBlockKeys();
+		}
+
+		public void GenerateMap(float[][] map, int width, int height, int chunkX, int chunkZ)
+		{
+			for (int i = 0; i < width; i++)
+			{
+				for (int j = 0; j < height; j++)
+				{
+					int num = JalleNor.PixCraft.World.WorldController.RandomNext(90, 100);
+					map[i][j] = -1f + 1f / (float)num;
+				}
+			}
+		}
+
+		public int GetBlockKey(int x, int y, int z, int surfaceYPos, int chunkX, int chunkZ)
+		{
+			return this.Sand1;
+		}
+
+		public bool GetTerrainType(int x, int y, int z, int chunkX, int chunkZ, ref JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes type)
+		{
+			int num = JalleNor.PixCraft.World.WorldController.RandomNext(1000);
+			if (num <= 200)
+			{
+				int num2 = JalleNor.PixCraft.World.WorldController.RandomNext(10);
+				type = ((num2 <= 5) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass1 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass4);
+				return true;
+			}
+			return false;
+		}
+
+		private void GetBlockKeys()
+		{
+			this.Sand1 = JalleNor.PixCraft.BlockPack.BlockPackController.Current.GetBlockKeyByName("Sand 1");
+			if (this.Sand1 == -1)
+			{
+				UnityEngine.Debug.LogError("Failed to find block 'Sand 1'");
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace JalleNor.PixCraft.Items
+{
+    /// <summary>
+    /// Describes the rarity of an item. For example, that which is found within a treasure chest
+    /// </summary>
+    public enum ItemRarityTypes
+    {
+        Common,
+        Uncommon,
+        Rare,
+        Legendary,
+        System
+    }
+}

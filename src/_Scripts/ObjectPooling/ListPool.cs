@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace JalleNor.PixCraft.ObjectPooling
+{
+    public class ListPool<T> : Pool<ReusableList<T>>
+    {
+        public ListPool(int poolSize = -1) : base(200)
+        { }
+
+        protected override void OnGetObject(ReusableList<T> o)
+        {
+            o.Clear();
+        }
+    }
+}
