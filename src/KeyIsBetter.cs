@@ -6,7 +6,6 @@ using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.Items;
 using JalleNor.PixCraft.World;
 using JalleNor.PixCraft.World.Biomes;
-using JalleNor.PixCraft.World.Crops;
 using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.World.TypesOfBlocks;
 using JalleNor.PixCraft.World.Villages;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.World;
-using JalleNor.PixCraft.World.Serialization;
 using System;
 
 namespace JalleNor.PixCraft.UI

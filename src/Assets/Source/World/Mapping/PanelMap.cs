@@ -9,7 +9,6 @@ using JalleNor.PixCraft.World.Villages;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
 using JalleNor.PixCraft.Items.Mapping;
-using JalleNor.PixCraft.Geometry;
 
 namespace JalleNor.PixCraft.Mapping
 {

@@ -1,4 +1,3 @@
-using JalleNor.PixCraft.Blocks;
 using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.World;
 

@@ -1,4 +1,3 @@
-using JalleNor.PixCraft.Core.Extensions;
 using UnityEngine;
 
 namespace JalleNor.PixCraft.Items.Mapping

@@ -1,8 +1,5 @@
 using JalleNor.PixCraft.BlockPack;
-using JalleNor.PixCraft.World.BlockParticle;
 using JalleNor.PixCraft.World.Generation;
-using JalleNor.PixCraft.World.Liquid;
-using JalleNor.PixCraft.World.Sound;
 using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.World.Weather;
 using System.Collections.Generic;
