@@ -133,10 +133,21 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Its mesh is made its own (a copy of the shared one, or new) on first use, as each renderer draws its own.</summary>
     public class MeshFilter : Component
     {
-        public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get => mesh; set => mesh = value; }
+        Mesh _mesh;
+        [NonSerialized] bool _ownsMesh;
+        public Mesh mesh
+        {
+            get
+            {
+                if (!_ownsMesh) { _mesh = _mesh == null ? new Mesh() : (Mesh)_mesh.CloneAsset(); _ownsMesh = true; }
+                return _mesh;
+            }
+            set { _mesh = value; _ownsMesh = true; }
+        }
+        public Mesh sharedMesh { get => _mesh; set { _mesh = value; _ownsMesh = false; } }
     }
 
     public class Renderer : Component

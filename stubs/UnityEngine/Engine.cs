@@ -267,7 +267,7 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField)) || !(from is Object);
+                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField)) || !(from is Object) || t.Assembly == typeof(Engine).Assembly) && !f.IsNotSerialized;
                     if (serialized && !f.IsInitOnly) f.SetValue(to, CopyValue(f.GetValue(from), map, 0));
                 }
         }
