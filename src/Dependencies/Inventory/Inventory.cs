@@ -49,7 +49,7 @@ namespace JalleNor.PixCraft.Inventory
                 return false;
             }
 
-            return item.UsagePolicy == InventoryItemUsagePolicies.Infinite ||
+            return item.UsagePolicy == InventoryItemUsagePolicies.Unlimited ||
                 item.UsagePolicy == InventoryItemUsagePolicies.Limited && item.Amount >= minimumAmount;
         }
 

@@ -30,7 +30,7 @@ namespace JalleNor.PixCraft.Player
 
         public GraphicsLevels GraphicsLevel
         {
-            get { return (GraphicsLevels)PlayerPrefs.GetInt("GraphicsLevel", (int)GraphicsLevels.Regular); }
+            get { return (GraphicsLevels)PlayerPrefs.GetInt("GraphicsLevel", (int)GraphicsLevels.Medium); }
             set { PlayerPrefs.SetInt("GraphicsLevel", (int)value); }
         }
 

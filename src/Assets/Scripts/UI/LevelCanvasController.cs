@@ -158,7 +158,7 @@ namespace JalleNor.PixCraft.UI
 
         public void SetShowMap(bool show)
         {
-            GameController.Current.GameMode = show ? GameController.GameModes.MapOpen : GameController.GameModes.InGame;
+            GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
             panelMap.gameObject.SetActive(show);
             MobileSingleStickControl.gameObject.SetActive(!show);
 
@@ -185,7 +185,7 @@ namespace JalleNor.PixCraft.UI
 
         public void SetShowColorPicker(bool show)
         {
-            GameController.Current.GameMode = show ? GameController.GameModes.MapOpen : GameController.GameModes.InGame;
+            GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
             panelColorPicker.gameObject.SetActive(show);
             MobileSingleStickControl.gameObject.SetActive(!show);
 
@@ -216,10 +216,10 @@ namespace JalleNor.PixCraft.UI
             imageCurrentRotation.sprite = BlockRotationStateImages[index];
         }
 
-        public void SetBlockShape(TypesOfBlocks.BlockShapes shape)
+        public void SetBlockShape(World.TypesOfBlocks.BlockShapes shape)
         {
             int index = (int)shape;
-            if (!System.Enum.IsDefined(typeof(TypesOfBlocks.BlockShapes), shape))
+            if (!System.Enum.IsDefined(typeof(World.TypesOfBlocks.BlockShapes), shape))
             {
                 Debug.LogErrorFormat("'{0}' is an invalid BlockShapes value.", shape);
                 return;

@@ -181,6 +181,18 @@ namespace JalleNor.PixCraft.World
         #region BlockDescriptors
 
         /// <summary>
+        /// Solid, empty and transparent flags for each block type
+        /// </summary>
+        private static readonly bool[][] BooleanData =
+        {
+            new bool[] { false, true, true },
+            new bool[] { false, true, true },
+            new bool[] { true, false, false},
+            new bool[] { false, false, true},
+            new bool[] { true, false, false},
+        };
+
+        /// <summary>
         /// Empty block singleton
         /// </summary>
         public static readonly Block Empty = CreateEmpty();
@@ -194,18 +206,6 @@ namespace JalleNor.PixCraft.World
         /// Ground block singleton
         /// </summary>
         public static readonly Block Ground = CreateGround();
-
-        /// <summary>
-        /// Solid, empty and transparent flags for each block type
-        /// </summary>
-        private static readonly bool[][] BooleanData =
-        {
-            new bool[] { false, true, true },
-            new bool[] { false, true, true },
-            new bool[] { true, false, false},
-            new bool[] { false, false, true},
-            new bool[] { true, false, false},
-        };
 
         /// <summary>
         /// Generates all block keys

@@ -9,6 +9,7 @@ namespace JalleNor.PixCraft.Items
         Uncommon,
         Rare,
         Legendary,
-        System
+        System,
+        Epic // after System so the saved numbers keep their meaning
     }
 }

@@ -375,7 +375,7 @@ namespace JalleNor.PixCraft.World
 
                     GenerateChunkMesh(cx, cy, cz, ChunkMeshs[key], "chunk");
 
-                    var mat = GameController.Current.GraphicsLevel == GameController.EmGraphicsLevel.Medium ? 
+                    var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ? 
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 
@@ -392,7 +392,7 @@ namespace JalleNor.PixCraft.World
         {
             foreach (var key in ChunkMeshs.Keys)
             {
-                var mat = GameController.Current.GraphicsLevel == GameController.EmGraphicsLevel.Medium ?
+                var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ?
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 

@@ -133,7 +133,7 @@ namespace JalleNor.PixCraft.Farming
                 // Go through each plant location in the chunk and process the growth of it.
                 foreach (var plantLocation in chunk.PlantLocations)
                 {
-                    var plantBlockData = chunk.GetBlockData(plantLocation) as TypesOfBlocks.BlockTypePlant;
+                    var plantBlockData = chunk.GetBlockData(plantLocation) as World.TypesOfBlocks.BlockTypePlant;
                     if (plantBlockData == null)
                     {
                         Debug.LogErrorFormat("Failed to get 'BlockTypePlant' data from block: '{0}'", plantLocation);

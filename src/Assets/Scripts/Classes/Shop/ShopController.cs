@@ -51,7 +51,7 @@ namespace JalleNor.PixCraft.Shop
 
 		public void Show(bool show)
 		{
-			GameController.Current.GameMode = show ? GameController.GameModes.Paused : GameController.GameModes.Play;
+			GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
 
 			if (show)
 			{

@@ -151,7 +151,7 @@ namespace JalleNor.PixCraft.World.Villages
                         }
                         else
                         {
-                            chunk.RemoveNewBlockAtQuick(x, chunkRow, z, compressData: true);
+                            chunk.RemoveNewBlockAtQuick(x, chunkRow, z, removePlantOrSeed: true);
                         }
 
                         chunk.SetLowestPos(x, chunkRow, z);
@@ -240,11 +240,11 @@ namespace JalleNor.PixCraft.World.Villages
                     (int)actualFixedPosition.z,
                     patternBlock.BlockKey,
                     patternBlock.BlockShape,
-                    patternBlock.Rotation);
+                    patternBlock.Rotation, null, null, null, null, null, null, null, null);
             }
             else
             {
-                chunk.RemoveNewBlockAt((int)actualFixedPosition.x, (int)actualFixedPosition.y, (int)actualFixedPosition.z);
+                chunk.RemoveNewBlockAt((int)actualFixedPosition.x, (int)actualFixedPosition.y, (int)actualFixedPosition.z, null, null, null, null, null, null, null, null);
             }
 
             if (updateChunk)
@@ -260,7 +260,7 @@ namespace JalleNor.PixCraft.World.Villages
             if (!BlockData.ContainsKey(dataKey) || BlockData[dataKey] == null)
             {
                 var pattern = Pattern[x][y][z];
-                BlockData.Add(dataKey, BlockTypeFactory.CreateBlockType(pattern.BlockType));
+                BlockData.Add(dataKey, BlockTypeFactory.CreateBlockType(pattern.BlockType, pattern.TerrainItemType));
             }
             return BlockData[dataKey];
         }

@@ -45,7 +45,7 @@ namespace JalleNor.PixCraft.Inventory
 
         public void SetPage(InventoryItemTypes currentPage)
         {
-            if(currentPage == InventoryItemTypes.Undefined)
+            if(currentPage == InventoryItemTypes.Any)
             {
                 return;
             }

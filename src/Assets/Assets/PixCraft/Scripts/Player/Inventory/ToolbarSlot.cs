@@ -13,7 +13,7 @@ namespace JalleNor.PixCraft.Inventory
         /// <summary>
         /// Acepted item types for this slot.
         /// </summary>
-        public InventoryItemTypes AcceptedItemTypes = InventoryItemTypes.Undefined;
+        public InventoryItemTypes AcceptedItemTypes = InventoryItemTypes.Any;
         public Text textName;
         public Image imageThumbnail;
         public Image imageThumbnailDraggable;
@@ -37,7 +37,7 @@ namespace JalleNor.PixCraft.Inventory
 
             if (item != null)
             {
-                if (this.AcceptedItemTypes == InventoryItemTypes.Undefined ||
+                if (this.AcceptedItemTypes == InventoryItemTypes.Any ||
                     this.AcceptedItemTypes == CurrentItem.InventoryItemType)
                 {
                     this.textName.text = CurrentItem.Name;

@@ -173,6 +173,18 @@ namespace JalleNor.PixCraft.World.TerrainItems
         SmallLightPurple, // Item 
         SmallLightOrange, // Item 
         SmallLightYellow, // Item 
+        TallStoneTower = 172,
+        TorchOnGround,
+        TorchOnGroundFlipped,
+        BenchStoneTwoSided,
+        CornerRoundUp,
+        WineCupSmall,
+        StatueTorchHoldingSmallOnePieceRight,
+        MetalBottleTwoPiece,
+        BottleWhole,
+        DarkWineBottleWhole,
+        StoolCushioned,
+        Stool,
         
         None = 255 // Grow from the right, so don't change other values
     }

@@ -86,7 +86,7 @@ namespace JalleNor.PixCraft.World
         public int CurrentBlockToBuildWithKey;
         public BlockDescriptor BlockDescriptor;
         public TerrainItemTypes CurrentTerrainItemToBuildWith = TerrainItemTypes.None;
-        public BlockShapes CurrentBlockShapeToBuildWith = BlockShapes.Cube;
+        public BlockShapes CurrentBlockShapeToBuildWith = BlockShapes.Block;
         public RotatedCubeFaceSelector CurrentBlockRotation = RotatedCubeFaceSelector.Default;
         public int CurrentItemToBuildWithIndex = -1;
 
@@ -380,8 +380,8 @@ namespace JalleNor.PixCraft.World
             }
             else
             {
-                this.SetCurrentBlockShapeToBuildWith(BlockShapes.Cube);
-                this.SetCurrentBlockRotation(BlockRotationStates.Normal);
+                this.SetCurrentBlockShapeToBuildWith(BlockShapes.Block);
+                this.SetCurrentBlockRotation(BlockRotationStates.UpUp);
                 this.SetDefaultBlockToUse();
             }
         }
@@ -398,7 +398,7 @@ namespace JalleNor.PixCraft.World
 
         private void Update()
         {
-            if (GameController.Current.ParticipationMode == GameController.ParticipationModes.Player)
+            if (GameController.Current.ParticipationMode == GameController.ParticipationModes.Build)
             {
                 if (!UpdateTargetNonBlock())
                 {
@@ -997,7 +997,7 @@ namespace JalleNor.PixCraft.World
 
         public void ShowGameMenu(bool show, bool inGame)
         {
-            GameController.Current.GameMode = show ? GameController.GameModes.Paused : GameController.GameModes.InGame;
+            GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
             LevelCanvasController.Current.SetShowMenu(show, inGame);
         }
 
@@ -1395,7 +1395,7 @@ namespace JalleNor.PixCraft.World
 
         public void SetShowToolBag(bool show)
         {
-            GameController.Current.GameMode = show ? GameController.GameModes.Paused : GameController.GameModes.InGame;
+            GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
             LevelCanvasController.Current.SetShowToolBag(show);
         }
 
@@ -1411,7 +1411,7 @@ namespace JalleNor.PixCraft.World
 
         public void SetShowBlockRotation(bool show)
         {
-            GameController.Current.GameMode = show ? GameController.GameModes.Paused : GameController.GameModes.InGame;
+            GameController.Current.GameMode = show ? GameController.GameModes.MenuOpen : GameController.GameModes.InGame;
             LevelCanvasController.Current.SetShowBlockRotation(show);
         }
 

@@ -210,49 +210,49 @@ namespace JalleNor.PixCraft.Items.Destruction
             if (currentChunk.IsDirty)
             {
                 currentChunk.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, currentChunk.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, currentChunk.Key, -1, -1, -1, false);
             }
 
             if (left.IsDirty)
             {
                 left.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, left.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, left.Key, -1, -1, -1, false);
             }            
             if (right.IsDirty)
             {
                 right.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, right.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, right.Key, -1, -1, -1, false);
             }            
             if (near.IsDirty)
             {
                 near.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, near.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, near.Key, -1, -1, -1, false);
             }            
             if (far.IsDirty)
             {
                 far.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, far.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, far.Key, -1, -1, -1, false);
             }            
             if (farLeft.IsDirty)
             {
                 farLeft.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, farLeft.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, farLeft.Key, -1, -1, -1, false);
             }            
             if (farRight.IsDirty)
             {
                 farRight.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, farRight.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, farRight.Key, -1, -1, -1, false);
             }            
             if (nearLeft.IsDirty)
             {
                 nearLeft.CleanupMeshData();
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, nearLeft.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, nearLeft.Key, -1, -1, -1, false);
             }
             if (nearRight.IsDirty)
             {
                 nearRight.CleanupMeshData();
 
-                WorldController.Current.UpdateChunk(ChunkKey.Empty, nearRight.Key);
+                WorldController.Current.UpdateChunk(ChunkKey.Empty, nearRight.Key, -1, -1, -1, false);
             }
 
             // Everything has been removed, dirty updated, now play our effect.
