@@ -49,7 +49,7 @@ namespace JalleNor.PixCraft.Player
         public SystemLanguage Language
         {
             get { return (SystemLanguage)PlayerPrefs.GetInt("Language", (int)SystemLanguage.Unknown); }
-            set { PlayerPrefs.SetInt("Language", (int)value); }
+            set { PlayerPrefs.SetInt("Language", (int)value); Localization.LocalizedUIComponent.RefreshAllLanguage(); }
         }
 
         public DateTime CurrentGameTime
