@@ -119,7 +119,7 @@ namespace JalleNor.PixCraft.Mapping
             {
                 return Color.gray;
             }
-            return texture.GetPixelBilinear((uv.TopLeft.x + uv.BottomRight.x) / 2f, (uv.TopLeft.y + uv.BottomRight.y) / 2f);
+            return texture.GetPixel((int)((uv.TopLeft.x + uv.BottomRight.x) / 2f * texture.width), (int)((uv.TopLeft.y + uv.BottomRight.y) / 2f * texture.height));
         }
 
         private Texture2D CreateTexture(byte[] colors)
