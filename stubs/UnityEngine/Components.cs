@@ -154,7 +154,8 @@ namespace UnityEngine
     {
         Material[] _materials = new Material[0];
         public bool enabled { get; set; } = true;
-        public Material material { get => _materials.FirstOrDefault(); set => _materials = new[] { value }; }
+        /// <summary>The renderer's material; a default one when none was set.</summary>
+        public Material material { get => _materials.FirstOrDefault() ?? (material = new Material()); set => _materials = new[] { value }; }
         public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => _materials; set => _materials = value ?? new Material[0]; }
         public Material[] sharedMaterials { get => materials; set => materials = value; }

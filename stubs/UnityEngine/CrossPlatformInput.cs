@@ -15,7 +15,6 @@ namespace UnityStandardAssets.CrossPlatformInput
         public static bool ButtonExists(string name) => _buttons.ContainsKey(name);
         public static void RegisterVirtualButton(VirtualButton button) => _buttons[button.name] = button;
         public static void UnRegisterVirtualButton(string name) => _buttons.Remove(name);
-        public static VirtualButton GetVirtualButton(string name) => _buttons.TryGetValue(name, out var b) ? b : null;
         public static float GetAxis(string name) => Axes.TryGetValue(name, out var v) ? v : 0;
         public static bool GetButton(string name) => _buttons.TryGetValue(name, out var b) && b.GetButton;
         public static bool GetButtonDown(string name) => _buttons.TryGetValue(name, out var b) && b.GetButtonDown;

@@ -30,6 +30,9 @@ namespace UnityEngine
         static string _pendingScene;
 
         public static string ActiveScene { get; private set; } = "";
+        /// <summary>The project's script execution order: scripts with a lower number start and update first (default 0).</summary>
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+        static List<MonoBehaviour> Ordered() => Behaviours.OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out var o) ? o : 0).ToList();
         public static IEnumerable<GameObject> Objects => Live.ToArray();
 
         /// <summary>Registers the code that builds a scene's objects.</summary>
@@ -58,13 +61,13 @@ namespace UnityEngine
         {
             FrameCount++;
             Time.Advance();
-            foreach (var b in Behaviours.ToList())
+            foreach (var b in Ordered())
                 if (!b._started && b._awoken && b.isActiveAndEnabled)
                 {
                     b._started = true;
                     if (Call(b, "Start") is IEnumerator e) b.StartCoroutine(e);
                 }
-            foreach (var b in Behaviours.ToList()) if (b._started && b.isActiveAndEnabled) Call(b, "Update");
+            foreach (var b in Ordered()) if (b._started && b.isActiveAndEnabled) Call(b, "Update");
             foreach (var b in Behaviours.ToList())
             {
                 if (!b || !b.gameObject.activeInHierarchy) continue;

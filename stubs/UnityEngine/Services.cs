@@ -159,7 +159,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static string[] names { get; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
         public static int Level { get; private set; } = 3;
         public static int GetQualityLevel() => Level;
         public static void SetQualityLevel(int level) => Level = level;
