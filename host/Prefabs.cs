@@ -112,6 +112,7 @@ namespace PixCraft.Host
                 NPCClassType = c,
                 Prefab = c == NPCClassTypes.PixBot ? NPC<PixBotController>("PixBot") : NPC<StandardPersonController>("Person " + c),
             }).ToList();
+            PrefabsNPCs.Build(p);
 
             p.Cube = Model("Cube");
             p.Cube.AddComponent<BoxCollider>();

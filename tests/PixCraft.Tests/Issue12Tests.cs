@@ -1,0 +1,105 @@
+using System.Linq;
+using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.NPCs.States;
+using JalleNor.PixCraft.UI;
+using JalleNor.PixCraft.World;
+using JalleNor.PixCraft.World.Villages;
+using PixCraft.Host;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace PixCraft.Tests
+{
+    /// <summary>Issue 12: NPC, animal, scripting and sound jobs.</summary>
+    public class Issue12Tests
+    {
+        private readonly ITestOutputHelper _out;
+        public Issue12Tests(ITestOutputHelper o) { _out = o; }
+
+        private static Play Start(string world)
+        {
+            var play = new Play(world).Run("world " + world, "wait");
+            for (int i = 0; i < 10 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
+            return play.Run("frames 20", "hold FlyUp 30");
+        }
+
+        /// <summary>An NPC made as a village makes it (NPCController.CreateNPC), standing 3 blocks from the player at the angle.</summary>
+        private static NPC Near(NPCClassTypes type, AvatarTypes avatar, float angle = 0)
+        {
+            var npc = NPCController.Current.CreateNPC(avatar, type);
+            npc.transform.position = Camera.main.transform.position + Quaternion.Euler(0, angle, 0) * new Vector3(0, 0, 3);
+            return npc;
+        }
+
+        /// <summary>Aims at the NPC, presses talk; the first text shown, then reads on until the texts close.</summary>
+        private static string Talk(Play play, NPC npc)
+        {
+            Camera.main.transform.LookAt(npc.transform.position);
+            play.Run("frames 2", "press buttonActivateNPC", "frames 2");
+            var first = Shown();
+            for (int i = 0; i < 40 && JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts.Count > 0; i++)
+            {
+                play.Run(LevelCanvasController.Current.panelText.gameObject.activeSelf ? "press buttonNext" : "frames 1");
+            }
+            return first;
+        }
+
+        private static string Shown() => LevelCanvasController.Current.panelText.textTitle.text + ": " + LevelCanvasController.Current.panelText.textText.text;
+
+        // Job 1: villagers stand idle, turn towards the player when aimed at and back when not.
+        [Fact]
+        public void VillagerTurnsTowardsThePlayerAndBack()
+        {
+            var play = Start("Villagers");
+            var npc = (StandardPersonController)Near(NPCClassTypes.VillageMayor, AvatarTypes.VillageMayor);
+            npc.MinIdleWaitTime = npc.MaxIdleWaitTime = 1;
+            Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
+            play.Run("frames 30");
+            Assert.IsType<NPCStateIdle>(npc.CurrentState);
+            Assert.Equal(AvatarTypes.VillageMayor, npc.Avatar.AvatarType);
+            Assert.Contains(npc.Animator.State, new[] { "Idle_2", "Idle_3" });
+            Assert.Equal(Vector3.forward, npc.transform.forward);
+
+            Camera.main.transform.rotation = Quaternion.identity;
+            play.Run("frames 15");
+            Assert.Same(npc, WorldController.Current.CurrentlyTargetedNPC);
+            Assert.True(Vector3.Dot(npc.transform.forward, Vector3.back) > 0.99f);
+            Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
+            play.Run("frames 15");
+            Assert.IsType<NPCStateIdle>(npc.CurrentState);
+            Assert.True(Vector3.Dot(npc.transform.forward, Vector3.forward) > 0.99f);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        // Job 2: talk: each villager says its text in the player's language and goes on; talk again starts no second conversation.
+        [Fact]
+        public void VillagersTalk()
+        {
+            var play = Start("Talk");
+            var mayor = Near(NPCClassTypes.VillageMayor, AvatarTypes.VillageMayor, 0);
+            var librarian = Near(NPCClassTypes.Librarian, AvatarTypes.Librarian, 120);
+            var shopkeeper = Near(NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, 240);
+            Camera.main.transform.rotation = Quaternion.identity;
+            play.Run("frames 2", "press buttonActivateNPC");
+            Assert.StartsWith("Village Mayor: Hello!", Shown());
+            Assert.IsType<JalleNor.PixCraft.NPCs.States.VillageMayor.NPCStateVillageMayorOnActivate>(mayor.CurrentState);
+            WorldController.Current.ActivateCurrentNPC();
+            play.Run("frames 2");
+            Assert.Single(JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts);
+            for (int i = 0; i < 30 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
+            play.Run("frames 15");
+            Assert.False(mayor.IsActivated);
+
+            JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.ChineseSimplified;
+            Assert.StartsWith("村长: 欢迎您来我们村", Talk(play, mayor));
+            JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.English;
+            Assert.StartsWith("Librarian: Hello!", Talk(play, librarian));
+            Assert.True(JalleNor.PixCraft.Library.LibraryController.Current.panelLibrary.gameObject.activeSelf);
+            JalleNor.PixCraft.Library.LibraryController.Current.Show(false);
+            Assert.StartsWith("Shopkeeper: Hi there!", Talk(play, shopkeeper));
+            Assert.True(JalleNor.PixCraft.Shop.ShopController.Current.Panel.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
