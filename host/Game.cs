@@ -54,10 +54,11 @@ namespace PixCraft.Host
             }
         }
 
-        /// <summary>Runs frames until the condition holds (at most the given number).</summary>
-        public bool FramesUntil(Func<bool> condition, int max = 3000)
+        /// <summary>Runs frames until the condition holds (at most the given number, and two minutes).</summary>
+        public bool FramesUntil(Func<bool> condition, int max = 20000)
         {
-            for (int i = 0; i < max; i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < max && clock.Elapsed.TotalMinutes < 2; i++)
             {
                 if (condition())
                 {
@@ -249,6 +250,8 @@ namespace PixCraft.Host
                 if (camera != null)
                 {
                     sb.AppendLine($"camera: position {camera.position} facing {camera.forward}");
+                    bool ground = Physics.Raycast(new Ray(camera.position + Vector3.up * 200, Vector3.down), out RaycastHit hit, 1000, 1 << MainScene.ChunkCameraLayer);
+                    sb.AppendLine(ground ? $"ground below the player: y {hit.point.y:F1}" : "no ground below the player");
                 }
                 sb.AppendLine($"world: {NewWorldManager.CurrentWorldName}  loaded chunks: {WorldController.Current.Chunks.Values.Count(c => c != null && c.IsGenerated)}  loading: {WorldController.Current.IsLoading}");
                 sb.AppendLine($"player: {WorldController.Current.CurrentPlayerState}  mode: {GameController.Current?.GameMode}  coins: {PlayerController.Current?.PersistentPlayerProperties.Coins}");

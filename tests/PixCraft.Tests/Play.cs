@@ -36,6 +36,6 @@ namespace PixCraft.Tests
 
         /// <summary>The ground below the player's camera, if any.</summary>
         public static bool GroundBelowPlayer(out RaycastHit hit) =>
-            Physics.Raycast(new Ray(Camera.main.transform.position + Vector3.up * 200, Vector3.down), out hit, 1000, 1 << MainScene.ChunkLayer);
+            Physics.Raycast(new Ray(Camera.main.transform.position + Vector3.up * 200, Vector3.down), out hit, 1000, 1 << MainScene.ChunkCameraLayer);
     }
 }

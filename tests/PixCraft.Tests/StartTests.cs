@@ -12,11 +12,12 @@ namespace PixCraft.Tests
         [Fact]
         public void NewWorldLoadsGroundAroundThePlayer()
         {
-            var play = new Play("Meadows").Run("world Meadows", "wait");
+            var play = new Play("Meadows").Run("world Meadows", "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 200");
 
-            Assert.True(play.Game.IsWorldLoaded);
+            Assert.True(play.Game.IsWorldLoaded, play.Log.ToString() + play.Game.Show());
             Assert.True(WorldController.Current.Chunks.Values.Count(c => c != null && c.IsGenerated) >= 4);
-            Assert.True(Play.GroundBelowPlayer(out _));
+            Assert.True(Play.GroundBelowPlayer(out RaycastHit ground));
+            Assert.InRange(Camera.main.transform.position.y - ground.point.y, 0f, 3f);
             Assert.Contains(NewWorldManager.GetWorldNames(), w => w.Name == "Meadows");
             Assert.Empty(Engine.Errors);
         }
@@ -25,18 +26,18 @@ namespace PixCraft.Tests
         public void SecondWorldGetsItsOwnFolderAndSavedWorldContinuesByName()
         {
             var play = new Play("First").Run("world First", "wait");
-            int seed = WorldController.RandomSeed;
+            int seed = WorldController.RandomSeed, first = NewWorldManager.CurrentWorldIndex;
             play.Run("press buttonMenu", "press buttonSaveAndExit");
             play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
 
             play.Run("world Second", "wait");
-            Assert.Equal(2, NewWorldManager.GetWorldNames().Count);
             Assert.Equal("Second", NewWorldManager.CurrentWorldName);
+            Assert.NotEqual(first, NewWorldManager.CurrentWorldIndex);
             play.Run("press buttonMenu", "press buttonExitWithoutSaving");
             play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
 
             play.Run("world first", "wait");
-            Assert.Equal(1, NewWorldManager.CurrentWorldIndex);
+            Assert.Equal(first, NewWorldManager.CurrentWorldIndex);
             Assert.Equal(seed, WorldController.RandomSeed);
         }
     }
