@@ -101,5 +101,45 @@ namespace PixCraft.Tests
             Assert.True(JalleNor.PixCraft.Shop.ShopController.Current.Panel.activeSelf);
             Assert.Empty(Engine.Errors);
         }
+    
+        // Job 3: the PixBot hovers over its village, says its text, and puts back a block of the village the player removed.
+        [Fact]
+        public void PixBotPutsBackARemovedVillageBlock()
+        {
+            var play = Start("PixBot");
+            var chunk = WorldController.Current.GetChunkSafe(new ChunkKey(0, 0, 0));
+            VillageController.Current.CreateVillageOnChunk(chunk);
+            WorldController.Current.UpdateChunk(chunk, new Vector3(8, 8, 8));
+            play.Game.FramesUntil(() => VillageController.Current.Villages.Count > 0 && !chunk.IsDirty, 200);
+            play.Run("frames 40");
+            var village = VillageController.Current.Villages.Single();
+            var bot = village.NPCs.OfType<JalleNor.PixCraft.NPCs.States.PixBot.PixBotController>().Single();
+            Assert.IsType<JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotIdle>(bot.CurrentState);
+            Assert.InRange(bot.transform.position.y - chunk.CenterPosInWorldSpace.y - chunk.HighestYPos, 3, 5);
+            Camera.main.transform.position = bot.transform.position + new Vector3(0, 0, -3);
+            Assert.Equal("Pix Bot: Beep..", Talk(play, bot));
+            Camera.main.transform.rotation = Quaternion.Euler(-90, 0, 0);
+
+            var p = village.Pattern;
+            int start = village.PatternStartingPointOnChunk;
+            var (x, y, z) = Enumerable.Range(0, 256 * p.Height).Select(i => (x: i % 16, y: i / 256, z: i / 16 % 16)).First(b => p.Pattern[b.x][b.y][b.z].BlockType == BlockTypes.Ground);
+            int key = chunk.Blocks[x, y + start, z].BlockKey;
+            // The player removes a village block (the calls RemoveBlockAtCurrentPosition makes).
+            chunk.RemoveNewBlockAt(x, y + start, z, null, null, null, null, null, null, null, null);
+            WorldController.Current.UpdateChunk(chunk, new Vector3(x, y + start, z));
+            Assert.True(play.Game.FramesUntil(() => bot.CurrentState is JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotFixBlockPattern, 200));
+            play.Run("frames 2");
+            Assert.True(bot.LaserLine.enabled);
+            Assert.Contains(bot.LaserSound, bot.AudioSource.Played);
+            Assert.NotNull(WorldController.Current.PixBotRegenerateCubeHighlighter);
+
+            Assert.True(play.Game.FramesUntil(() => p.GetFirstDifference(chunk, start) == null, 400));
+            Assert.Equal(key, chunk.Blocks[x, y + start, z].BlockKey);
+            play.Run("frames 2");
+            Assert.IsType<JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotIdle>(bot.CurrentState);
+            Assert.False(bot.LaserLine.enabled);
+            Assert.Null(WorldController.Current.PixBotRegenerateCubeHighlighter);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
