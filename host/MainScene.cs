@@ -150,6 +150,7 @@ namespace PixCraft.Host
 
             playerController.Tool = BuildPlayer();
             UIScene.Build(prefabs);
+            Animals.Build();
         }
 
         /// <summary>The player: the main camera with its chunk detector and creator triggers and the tool in hand.</summary>

@@ -141,5 +141,35 @@ namespace PixCraft.Tests
             Assert.Null(WorldController.Current.PixBotRegenerateCubeHighlighter);
             Assert.Empty(Engine.Errors);
         }
+    
+        // Job 4: the sheep decides, turns and walks by itself, and stops at a block in its way (or its destination).
+        [Fact]
+        public void SheepWalksAndStopsAtABlock()
+        {
+            var play = Start("Sheep");
+            var sheep = Object.FindObjectOfType<JalleNor.PixCraft.NPCs.Animals.Implementations.SheepController>();
+            Assert.True(Physics.Raycast(new Ray(sheep.transform.position + Vector3.up, Vector3.down), out RaycastHit ground, 1.1f, sheep.GroundColliderLayer));
+            // The sheep is put on the highest ground near the player, where nothing blocks its way at first.
+            var peak = WorldController.Current.Chunks.Values.Where(c => c.IsGenerated && c.Position.y == 0)
+                .SelectMany(c => Enumerable.Range(0, 256).Select(i => c.LocalPositionToWorldPosition(new Vector3(i % 16 + 0.5f, Enumerable.Range(0, 128).Last(y => !c.Blocks[i % 16, y, i / 16].IsBlockEmpty) + 1, i / 16 + 0.5f))))
+                .OrderBy(v => -v.y).First();
+            sheep.transform.position = peak + Vector3.up;
+            sheep.State = JalleNor.PixCraft.NPCs.Animals.Implementations.SheepController.States.Idle;
+            sheep.MoveToPosition = false;
+
+            Assert.True(play.Game.FramesUntil(() => sheep.MoveToPosition, 200));
+            var ahead = sheep.MoveToPositionLocation - sheep.transform.position;
+            ahead.y = 0;
+            Assert.InRange(Quaternion.Angle(sheep.transform.rotation, Quaternion.LookRotation(ahead)), 0, 3);
+            var from = sheep.transform.position;
+            play.Run("frames 10");
+            Assert.Equal(0.2f, Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(sheep.transform.position.x, 0, sheep.transform.position.z)), 2);
+
+            Assert.True(play.Game.FramesUntil(() => !sheep.MoveToPosition, 400));
+            var left = sheep.TravelToDestinationPoint_DestinationPoint - sheep.transform.position;
+            left.y = 0;
+            Assert.True(left.magnitude <= 0.5f || Physics.Raycast(new Ray(sheep.transform.position + sheep.CapsuleCollider.center, ahead), 10, sheep.ColliderLayer));
+            Assert.Empty(Engine.Errors);
+        }
     }
 }

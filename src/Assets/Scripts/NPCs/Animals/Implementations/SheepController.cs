@@ -88,6 +88,7 @@ namespace JalleNor.PixCraft.NPCs.Animals.Implementations
             {
                 collidedWithGround = true;
             }
+            if (!collidedWithGround) gameObject.transform.position = newPosition;
 
             Vector3 oldPosition = new Vector3();
             oldPosition = gameObject.transform.position;
