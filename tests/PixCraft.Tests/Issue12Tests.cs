@@ -171,5 +171,70 @@ namespace PixCraft.Tests
             Assert.True(left.magnitude <= 0.5f || Physics.Raycast(new Ray(sheep.transform.position + sheep.CapsuleCollider.center, ahead), 10, sheep.ColliderLayer));
             Assert.Empty(Engine.Errors);
         }
+    
+        // Job 5: a new game version shows the welcome text once, a line at a time, and the script ends.
+        [Fact]
+        public void WelcomeTextShowsOnceForANewVersion()
+        {
+            var play = new Play("Welcome").Run("world Welcome", "wait");
+            Assert.Equal("Welcome to Pix Craft!: Welcome to this version of PixCraft!", Shown());
+            play.Run("press buttonNext");
+            Assert.Equal("Welcome to Pix Craft!: Build, mine and explore the villages of your world.", Shown());
+            for (int i = 0; i < 5 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
+            play.Run("frames 2");
+            Assert.Empty(JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts);
+            Assert.Equal(Application.version, JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.InstalledGameVersion);
+            Assert.Empty(Engine.Errors);
+
+            play.Run("press buttonMenu", "press buttonSaveAndExit");
+            play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
+            play.Run("world Welcome", "wait", "frames 5");
+            Assert.False(LevelCanvasController.Current.panelText.gameObject.activeSelf);
+        }
+
+        /// <summary>A script action that is done after its second update, noting each update.</summary>
+        private class Step : JalleNor.PixCraft.Scripting.IScriptAction
+        {
+            public System.Collections.Generic.List<string> Log;
+            public string Name;
+            private int _updates;
+            public void Reset() => _updates = 0;
+            public bool Update() { Log.Add(Name); return ++_updates == 2; }
+        }
+
+        private class Steps : JalleNor.PixCraft.Scripting.Script
+        {
+            public System.Collections.Generic.List<JalleNor.PixCraft.Scripting.IScriptAction> List = new();
+            public override System.Collections.Generic.List<JalleNor.PixCraft.Scripting.IScriptAction> Actions => List;
+        }
+
+        // Job 5 rules: the welcome text in the player's language; actions run in order, one at a time, each until done;
+        // a script is refused while it runs.
+        [Fact]
+        public void ScriptsRunActionsInOrderAndRefuseASecondRun()
+        {
+            var play = new Play("Rules");
+            PlayerPrefs.SetInt("Language", (int)SystemLanguage.ChineseSimplified);
+            play.Run("world Rules", "wait");
+            Assert.Equal("Welcome to Pix Craft!: 欢迎来到新版本的 PixCraft！", Shown());
+            for (int i = 0; i < 5 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
+
+            var log = new System.Collections.Generic.List<string>();
+            var steps = new Steps();
+            steps.List.AddRange(new[] { "a", "b" }.Select(n => new Step { Log = log, Name = n }));
+            JalleNor.PixCraft.Scripting.ScriptingController.Current.RunScript(steps);
+            play.Run("frames 6");
+            Assert.Equal(new[] { "a", "a", "b", "b" }, log);
+            Assert.True(steps.IsComplete);
+
+            var door = new JalleNor.PixCraft.Scripting.Scripts.ScriptStandardDoor();
+            Assert.True(door.Setup(new GameObject("door", typeof(Animator)).GetComponent<Animator>(), false, null, null));
+            JalleNor.PixCraft.Scripting.ScriptingController.Current.RunScript(door);
+            Assert.False(door.Setup(door.OpenDoor.Animator, true, null, null));
+            play.Run("frames 4");
+            Assert.True(door.OpenDoor.Animator.GetBool("Open"));
+            Assert.True(door.Setup(door.OpenDoor.Animator, true, null, null));
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
