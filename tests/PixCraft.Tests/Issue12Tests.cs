@@ -236,5 +236,27 @@ namespace PixCraft.Tests
             Assert.True(door.Setup(door.OpenDoor.Animator, true, null, null));
             Assert.Empty(Engine.Errors);
         }
+    
+        // Job 6: background music, the jump sound, the biome's rain loop and the mute options.
+        [Fact]
+        public void SoundsPlayAndObeyTheMuteOptions()
+        {
+            var play = new Play("Sounds").Run("world Sounds", "wait");
+            for (int i = 0; i < 10 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
+            var sound = JalleNor.PixCraft.Player.PlayerScopeSoundController.Current;
+            Assert.True(sound.AudioSourceMusic.isPlaying);
+            Assert.Contains(sound.AudioSourceMusic.clip, sound.Music);
+            play.Run("frames 20", "press buttonJump");
+            Assert.Contains(sound.JumpSound, sound.AudioSourceSfx.Played);
+            sound.CurrentBiome.SetIsRaining(true);
+            sound.UpdateBiomeLoopingSounds();
+            Assert.True(sound.AudioSourceWeatherLooping.isPlaying && sound.AudioSourceWeatherLooping.clip == sound.WeatherRainSound);
+            play.Run("press buttonMenu", "press buttonSFXOff", "press buttonBGMOff");
+            Assert.True(sound.AudioSourceSfx.mute && sound.AudioSourceWeatherLooping.mute && sound.AudioSourceMusic.mute);
+            play.Run("press buttonSFXOn");
+            Assert.False(sound.AudioSourceSfx.mute);
+            Assert.True(sound.AudioSourceMusic.mute);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
