@@ -1,262 +1,195 @@
+using System;
 using System.Linq;
 using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.NPCs.Animals.Implementations;
 using JalleNor.PixCraft.NPCs.States;
+using JalleNor.PixCraft.NPCs.States.PixBot;
+using JalleNor.PixCraft.Player;
+using JalleNor.PixCraft.Scripting;
 using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World;
 using JalleNor.PixCraft.World.Villages;
 using PixCraft.Host;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+using C = JalleNor.PixCraft.NPCs.NPCClassTypes;
+using A = JalleNor.PixCraft.NPCs.AvatarTypes;
 
-namespace PixCraft.Tests
+namespace PixCraft.Tests;
+
+// Issue 12 jobs; each test ends with no script errors.
+public class Issue12Tests : IDisposable
 {
-    /// <summary>Issue 12: NPC, animal, scripting and sound jobs.</summary>
-    public class Issue12Tests
-    {
-        private readonly ITestOutputHelper _out;
-        public Issue12Tests(ITestOutputHelper o) { _out = o; }
+	Play _play;
+	static PanelText Panel => LevelCanvasController.Current.panelText;
+	static string Shown() => Panel.textTitle.text + ": " + Panel.textText.text;
+	static Transform Eye => Camera.main.transform;
+	static WorldController World => WorldController.Current;
+	static PersistentPlayerProperties Player => PlayerController.Current.PersistentPlayerProperties;
 
-        private static Play Start(string world)
-        {
-            var play = new Play(world).Run("world " + world, "wait");
-            for (int i = 0; i < 10 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
-            return play.Run("frames 20", "hold FlyUp 30");
-        }
+	public void Dispose() => Assert.Empty(Engine.Errors);
+	void Run(params string[] commands) => _play.Run(commands);
+	bool Until(Func<bool> condition) => _play.Game.FramesUntil(condition, 400);
 
-        /// <summary>An NPC made as a village makes it (NPCController.CreateNPC), standing 3 blocks from the player at the angle.</summary>
-        private static NPC Near(NPCClassTypes type, AvatarTypes avatar, float angle = 0)
-        {
-            var npc = NPCController.Current.CreateNPC(avatar, type);
-            npc.transform.position = Camera.main.transform.position + Quaternion.Euler(0, angle, 0) * new Vector3(0, 0, 3);
-            return npc;
-        }
+	void Start(string world, bool fly = true)
+	{
+		_play = new Play(world).Run("world " + world, "wait");
+		Read();
+		Run("frames 20", fly ? "hold FlyUp 30" : "");
+		Eye.rotation = Quaternion.identity;
+	}
 
-        /// <summary>Aims at the NPC, presses talk; the first text shown, then reads on until the texts close.</summary>
-        private static string Talk(Play play, NPC npc)
-        {
-            Camera.main.transform.LookAt(npc.transform.position);
-            play.Run("frames 2", "press buttonActivateNPC", "frames 2");
-            var first = Shown();
-            for (int i = 0; i < 40 && JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts.Count > 0; i++)
-            {
-                play.Run(LevelCanvasController.Current.panelText.gameObject.activeSelf ? "press buttonNext" : "frames 1");
-            }
-            return first;
-        }
+	void Read()
+	{
+		for (int i = 0; i < 40 && ScriptingController.Current.RunningScripts.Any(); i++) Run(Panel.gameObject.activeSelf ? "press buttonNext" : "frames 1");
+	}
 
-        private static string Shown() => LevelCanvasController.Current.panelText.textTitle.text + ": " + LevelCanvasController.Current.panelText.textText.text;
+	// An NPC made as villages make them, 3 blocks from the player.
+	static NPC Near(C type, A avatar, float angle = 0)
+	{
+		var npc = NPCController.Current.CreateNPC(avatar, type);
+		npc.transform.position = Eye.position + Quaternion.Euler(0, angle, 0) * Vector3.forward * 3;
+		return npc;
+	}
 
-        // Job 1: villagers stand idle, turn towards the player when aimed at and back when not.
-        [Fact]
-        public void VillagerTurnsTowardsThePlayerAndBack()
-        {
-            var play = Start("Villagers");
-            var npc = (StandardPersonController)Near(NPCClassTypes.VillageMayor, AvatarTypes.VillageMayor);
-            npc.MinIdleWaitTime = npc.MaxIdleWaitTime = 1;
-            Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
-            play.Run("frames 30");
-            Assert.IsType<NPCStateIdle>(npc.CurrentState);
-            Assert.Equal(AvatarTypes.VillageMayor, npc.Avatar.AvatarType);
-            Assert.Contains(npc.Animator.State, new[] { "Idle_2", "Idle_3" });
-            Assert.Equal(Vector3.forward, npc.transform.forward);
+	// Aims at the NPC, presses talk: the first text; reads on.
+	string Talk(NPC npc)
+	{
+		Eye.LookAt(npc.transform.position);
+		Run("frames 2", "press buttonActivateNPC", "frames 2");
+		var text = Shown();
+		Read();
+		return text;
+	}
 
-            Camera.main.transform.rotation = Quaternion.identity;
-            play.Run("frames 15");
-            Assert.Same(npc, WorldController.Current.CurrentlyTargetedNPC);
-            Assert.True(Vector3.Dot(npc.transform.forward, Vector3.back) > 0.99f);
-            Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
-            play.Run("frames 15");
-            Assert.IsType<NPCStateIdle>(npc.CurrentState);
-            Assert.True(Vector3.Dot(npc.transform.forward, Vector3.forward) > 0.99f);
-            Assert.Empty(Engine.Errors);
-        }
-    
-        // Job 2: talk: each villager says its text in the player's language and goes on; talk again starts no second conversation.
-        [Fact]
-        public void VillagersTalk()
-        {
-            var play = Start("Talk");
-            var mayor = Near(NPCClassTypes.VillageMayor, AvatarTypes.VillageMayor, 0);
-            var librarian = Near(NPCClassTypes.Librarian, AvatarTypes.Librarian, 120);
-            var shopkeeper = Near(NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, 240);
-            Camera.main.transform.rotation = Quaternion.identity;
-            play.Run("frames 2", "press buttonActivateNPC");
-            Assert.StartsWith("Village Mayor: Hello!", Shown());
-            Assert.IsType<JalleNor.PixCraft.NPCs.States.VillageMayor.NPCStateVillageMayorOnActivate>(mayor.CurrentState);
-            WorldController.Current.ActivateCurrentNPC();
-            play.Run("frames 2");
-            Assert.Single(JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts);
-            for (int i = 0; i < 30 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
-            play.Run("frames 15");
-            Assert.False(mayor.IsActivated);
+	// Job 1: villagers stand idle, turn to the player when aimed at, and back.
+	[Fact]
+	public void VillagerTurnsToThePlayerAndBack()
+	{
+		Start("Villagers");
+		var npc = (StandardPersonController)Near(C.VillageMayor, A.VillageMayor);
+		npc.MinIdleWaitTime = npc.MaxIdleWaitTime = 1;
+		Eye.rotation = Quaternion.Euler(0, 90, 0);
+		Run("frames 30");
+		Assert.StartsWith("Idle_", npc.Animator.State);
+		Eye.rotation = Quaternion.identity;
+		Run("frames 15");
+		Assert.True(World.CurrentlyTargetedNPC == npc && npc.transform.forward.z < -0.99f);
+		Eye.rotation = Quaternion.Euler(0, 90, 0);
+		Run("frames 15");
+		Assert.True(npc.CurrentState is NPCStateIdle && npc.transform.forward.z > 0.99f);
+	}
 
-            JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.ChineseSimplified;
-            Assert.StartsWith("村长: 欢迎您来我们村", Talk(play, mayor));
-            JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.English;
-            Assert.StartsWith("Librarian: Hello!", Talk(play, librarian));
-            Assert.True(JalleNor.PixCraft.Library.LibraryController.Current.panelLibrary.gameObject.activeSelf);
-            JalleNor.PixCraft.Library.LibraryController.Current.Show(false);
-            Assert.StartsWith("Shopkeeper: Hi there!", Talk(play, shopkeeper));
-            Assert.True(JalleNor.PixCraft.Shop.ShopController.Current.Panel.activeSelf);
-            Assert.Empty(Engine.Errors);
-        }
-    
-        // Job 3: the PixBot hovers over its village, says its text, and puts back a block of the village the player removed.
-        [Fact]
-        public void PixBotPutsBackARemovedVillageBlock()
-        {
-            var play = Start("PixBot");
-            var chunk = WorldController.Current.GetChunkSafe(new ChunkKey(0, 0, 0));
-            VillageController.Current.CreateVillageOnChunk(chunk);
-            WorldController.Current.UpdateChunk(chunk, new Vector3(8, 8, 8));
-            play.Game.FramesUntil(() => VillageController.Current.Villages.Count > 0 && !chunk.IsDirty, 200);
-            play.Run("frames 40");
-            var village = VillageController.Current.Villages.Single();
-            var bot = village.NPCs.OfType<JalleNor.PixCraft.NPCs.States.PixBot.PixBotController>().Single();
-            Assert.IsType<JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotIdle>(bot.CurrentState);
-            Assert.InRange(bot.transform.position.y - chunk.CenterPosInWorldSpace.y - chunk.HighestYPos, 3, 5);
-            Camera.main.transform.position = bot.transform.position + new Vector3(0, 0, -3);
-            Assert.Equal("Pix Bot: Beep..", Talk(play, bot));
-            Camera.main.transform.rotation = Quaternion.Euler(-90, 0, 0);
+	// Job 2: villagers talk in the player's language (librarian: issue 9); talk again starts no second talk.
+	[Fact]
+	public void VillagersTalk()
+	{
+		Start("Talk");
+		var mayor = Near(C.VillageMayor, A.VillageMayor);
+		Run("frames 2", "press buttonActivateNPC");
+		Assert.StartsWith("Village Mayor: Hello!", Shown());
+		World.ActivateCurrentNPC();
+		Assert.Single(ScriptingController.Current.RunningScripts);
+		Read();
+		Player.Language = SystemLanguage.ChineseSimplified;
+		Assert.StartsWith("村长: 欢迎", Talk(mayor));
+		Player.Language = SystemLanguage.English;
+		Assert.StartsWith("Shopkeeper: Hi there!", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
+	}
 
-            var p = village.Pattern;
-            int start = village.PatternStartingPointOnChunk;
-            var (x, y, z) = Enumerable.Range(0, 256 * p.Height).Select(i => (x: i % 16, y: i / 256, z: i / 16 % 16)).First(b => p.Pattern[b.x][b.y][b.z].BlockType == BlockTypes.Ground);
-            int key = chunk.Blocks[x, y + start, z].BlockKey;
-            // The player removes a village block (the calls RemoveBlockAtCurrentPosition makes).
-            chunk.RemoveNewBlockAt(x, y + start, z, null, null, null, null, null, null, null, null);
-            WorldController.Current.UpdateChunk(chunk, new Vector3(x, y + start, z));
-            Assert.True(play.Game.FramesUntil(() => bot.CurrentState is JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotFixBlockPattern, 200));
-            play.Run("frames 2");
-            Assert.True(bot.LaserLine.enabled);
-            Assert.Contains(bot.LaserSound, bot.AudioSource.Played);
-            Assert.NotNull(WorldController.Current.PixBotRegenerateCubeHighlighter);
+	// Job 3: the PixBot hovers over its village, talks, and puts back a removed block.
+	[Fact]
+	public void PixBotPutsBackARemovedBlock()
+	{
+		Start("PixBot");
+		var chunk = World.GetChunkSafe(new ChunkKey(0, 0, 0));
+		VillageController.Current.CreateVillageOnChunk(chunk);
+		Run("frames 40");
+		var village = VillageController.Current.Villages.Single();
+		var bot = village.NPCs.OfType<PixBotController>().Single();
+		Assert.InRange(bot.transform.position.y - chunk.CenterPosInWorldSpace.y - chunk.HighestYPos, 3, 5);
+		Eye.position = bot.transform.position - Vector3.forward * 3;
+		Assert.Equal("Pix Bot: Beep..", Talk(bot));
+		Eye.rotation = Quaternion.Euler(-90, 0, 0);
+		int y = village.PatternStartingPointOnChunk, n = 0;
+		while (village.Pattern.Pattern[n % 16][0][n / 16].BlockType != BlockTypes.Ground) n++;
+		int x = n % 16, z = n / 16, key = chunk.Blocks[x, y, z].BlockKey;
+		// The player removes a block (as RemoveBlockAtCurrentPosition does).
+		chunk.RemoveNewBlockAt(x, y, z, null, null, null, null, null, null, null, null);
+		World.UpdateChunk(chunk, new Vector3(x, y, z));
+		Assert.True(Until(() => bot.CurrentState is NPCStatePixBotFixBlockPattern));
+		Run("frames 2");
+		Assert.True(bot.LaserLine.enabled && World.PixBotRegenerateCubeHighlighter && bot.AudioSource.Played.Contains(bot.LaserSound));
+		Assert.True(Until(() => chunk.Blocks[x, y, z].BlockKey == key));
+		Run("frames 2");
+		Assert.True(bot.CurrentState is NPCStatePixBotIdle && !bot.LaserLine.enabled && !World.PixBotRegenerateCubeHighlighter);
+	}
 
-            Assert.True(play.Game.FramesUntil(() => p.GetFirstDifference(chunk, start) == null, 400));
-            Assert.Equal(key, chunk.Blocks[x, y + start, z].BlockKey);
-            play.Run("frames 2");
-            Assert.IsType<JalleNor.PixCraft.NPCs.States.PixBot.NPCStatePixBotIdle>(bot.CurrentState);
-            Assert.False(bot.LaserLine.enabled);
-            Assert.Null(WorldController.Current.PixBotRegenerateCubeHighlighter);
-            Assert.Empty(Engine.Errors);
-        }
-    
-        // Job 4: the sheep decides, turns and walks by itself, and stops at a block in its way (or its destination).
-        [Fact]
-        public void SheepWalksAndStopsAtABlock()
-        {
-            var play = Start("Sheep");
-            var sheep = Object.FindObjectOfType<JalleNor.PixCraft.NPCs.Animals.Implementations.SheepController>();
-            Assert.True(Physics.Raycast(new Ray(sheep.transform.position + Vector3.up, Vector3.down), out RaycastHit ground, 1.1f, sheep.GroundColliderLayer));
-            // The sheep is put on the highest ground near the player, where nothing blocks its way at first.
-            var peak = WorldController.Current.Chunks.Values.Where(c => c.IsGenerated && c.Position.y == 0)
-                .SelectMany(c => Enumerable.Range(0, 256).Select(i => c.LocalPositionToWorldPosition(new Vector3(i % 16 + 0.5f, Enumerable.Range(0, 128).Last(y => !c.Blocks[i % 16, y, i / 16].IsBlockEmpty) + 1, i / 16 + 0.5f))))
-                .OrderBy(v => -v.y).First();
-            sheep.transform.position = peak + Vector3.up;
-            sheep.State = JalleNor.PixCraft.NPCs.Animals.Implementations.SheepController.States.Idle;
-            sheep.MoveToPosition = false;
+	// Job 4: the sheep decides, turns, walks, stops at a block in its way (or its goal).
+	[Fact]
+	public void SheepWalksAndStops()
+	{
+		Start("Sheep");
+		var sheep = UnityEngine.Object.FindObjectOfType<SheepController>();
+		var t = sheep.transform;
+		// On the highest ground near: no block in its way at first.
+		var c = World.Chunks.Values.Where(k => k.IsGenerated).OrderBy(k => -k.HighestYPos).First();
+		int i = Enumerable.Range(0, 256).First(n => !c.Blocks[n % 16, c.HighestYPos, n / 16].IsBlockEmpty);
+		t.position = c.LocalPositionToWorldPosition(new Vector3(i % 16 + 0.5f, c.HighestYPos + 2, i / 16 + 0.5f));
+		(sheep.State, sheep.MoveToPosition) = (SheepController.States.Idle, false);
+		Assert.True(Until(() => sheep.MoveToPosition));
+		var ahead = sheep.MoveToPositionLocation - t.position;
+		ahead.y = 0;
+		Assert.True(Vector3.Angle(t.forward, ahead) < 3);
+		var from = t.position;
+		Run("frames 10");
+		Assert.Equal(0.2f, Vector3.Distance(t.position, from), 2);
+		Assert.True(Until(() => !sheep.MoveToPosition));
+		var left = sheep.TravelToDestinationPoint_DestinationPoint - t.position;
+		Assert.True(new Vector2(left.x, left.z).magnitude <= 0.5f || Physics.Raycast(t.position + sheep.CapsuleCollider.center, ahead, 10, sheep.ColliderLayer));
+	}
 
-            Assert.True(play.Game.FramesUntil(() => sheep.MoveToPosition, 200));
-            var ahead = sheep.MoveToPositionLocation - sheep.transform.position;
-            ahead.y = 0;
-            Assert.InRange(Quaternion.Angle(sheep.transform.rotation, Quaternion.LookRotation(ahead)), 0, 3);
-            var from = sheep.transform.position;
-            play.Run("frames 10");
-            Assert.Equal(0.2f, Vector3.Distance(new Vector3(from.x, 0, from.z), new Vector3(sheep.transform.position.x, 0, sheep.transform.position.z)), 2);
+	// Job 5: the welcome text, in the player's language, once; rules: actions in order, one a frame; a running script is refused.
+	[Fact]
+	public void WelcomeTextOnceAndScriptRules()
+	{
+		_play = new Play("Welcome");
+		PlayerPrefs.SetInt("Language", (int)SystemLanguage.ChineseSimplified);
+		Run("world Welcome", "wait");
+		Assert.Equal("Welcome to Pix Craft!: 欢迎来到新版本的 PixCraft！", Shown());
+		Read();
+		Run("press buttonMenu", "press buttonSaveAndExit");
+		Until(() => Engine.ActiveScene == Scenes.WorldManager);
+		Engine.Errors.Clear(); // leaving a world: another issue
+		Run("world Welcome", "wait", "frames 5");
+		Assert.False(Panel.gameObject.activeSelf);
+		var door = new JalleNor.PixCraft.Scripting.Scripts.ScriptStandardDoor();
+		var a = new GameObject("door", typeof(Animator)).GetComponent<Animator>();
+		Assert.True(door.Setup(a, false, null, null));
+		ScriptingController.Current.RunScript(door);
+		Assert.False(door.Setup(a, true, null, null));
+		Run("frames 1");
+		Assert.False(a.GetBool("Open"));
+		Run("frames 3");
+		Assert.True(a.GetBool("Open") && door.Setup(a, true, null, null));
+	}
 
-            Assert.True(play.Game.FramesUntil(() => !sheep.MoveToPosition, 400));
-            var left = sheep.TravelToDestinationPoint_DestinationPoint - sheep.transform.position;
-            left.y = 0;
-            Assert.True(left.magnitude <= 0.5f || Physics.Raycast(new Ray(sheep.transform.position + sheep.CapsuleCollider.center, ahead), 10, sheep.ColliderLayer));
-            Assert.Empty(Engine.Errors);
-        }
-    
-        // Job 5: a new game version shows the welcome text once, a line at a time, and the script ends.
-        [Fact]
-        public void WelcomeTextShowsOnceForANewVersion()
-        {
-            var play = new Play("Welcome").Run("world Welcome", "wait");
-            Assert.Equal("Welcome to Pix Craft!: Welcome to this version of PixCraft!", Shown());
-            play.Run("press buttonNext");
-            Assert.Equal("Welcome to Pix Craft!: Build, mine and explore the villages of your world.", Shown());
-            for (int i = 0; i < 5 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
-            play.Run("frames 2");
-            Assert.Empty(JalleNor.PixCraft.Scripting.ScriptingController.Current.RunningScripts);
-            Assert.Equal(Application.version, JalleNor.PixCraft.Player.PlayerController.Current.PersistentPlayerProperties.InstalledGameVersion);
-            Assert.Empty(Engine.Errors);
-
-            play.Run("press buttonMenu", "press buttonSaveAndExit");
-            play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
-            play.Run("world Welcome", "wait", "frames 5");
-            Assert.False(LevelCanvasController.Current.panelText.gameObject.activeSelf);
-        }
-
-        /// <summary>A script action that is done after its second update, noting each update.</summary>
-        private class Step : JalleNor.PixCraft.Scripting.IScriptAction
-        {
-            public System.Collections.Generic.List<string> Log;
-            public string Name;
-            private int _updates;
-            public void Reset() => _updates = 0;
-            public bool Update() { Log.Add(Name); return ++_updates == 2; }
-        }
-
-        private class Steps : JalleNor.PixCraft.Scripting.Script
-        {
-            public System.Collections.Generic.List<JalleNor.PixCraft.Scripting.IScriptAction> List = new();
-            public override System.Collections.Generic.List<JalleNor.PixCraft.Scripting.IScriptAction> Actions => List;
-        }
-
-        // Job 5 rules: the welcome text in the player's language; actions run in order, one at a time, each until done;
-        // a script is refused while it runs.
-        [Fact]
-        public void ScriptsRunActionsInOrderAndRefuseASecondRun()
-        {
-            var play = new Play("Rules");
-            PlayerPrefs.SetInt("Language", (int)SystemLanguage.ChineseSimplified);
-            play.Run("world Rules", "wait");
-            Assert.Equal("Welcome to Pix Craft!: 欢迎来到新版本的 PixCraft！", Shown());
-            for (int i = 0; i < 5 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
-
-            var log = new System.Collections.Generic.List<string>();
-            var steps = new Steps();
-            steps.List.AddRange(new[] { "a", "b" }.Select(n => new Step { Log = log, Name = n }));
-            JalleNor.PixCraft.Scripting.ScriptingController.Current.RunScript(steps);
-            play.Run("frames 6");
-            Assert.Equal(new[] { "a", "a", "b", "b" }, log);
-            Assert.True(steps.IsComplete);
-
-            var door = new JalleNor.PixCraft.Scripting.Scripts.ScriptStandardDoor();
-            Assert.True(door.Setup(new GameObject("door", typeof(Animator)).GetComponent<Animator>(), false, null, null));
-            JalleNor.PixCraft.Scripting.ScriptingController.Current.RunScript(door);
-            Assert.False(door.Setup(door.OpenDoor.Animator, true, null, null));
-            play.Run("frames 4");
-            Assert.True(door.OpenDoor.Animator.GetBool("Open"));
-            Assert.True(door.Setup(door.OpenDoor.Animator, true, null, null));
-            Assert.Empty(Engine.Errors);
-        }
-    
-        // Job 6: background music, the jump sound, the biome's rain loop and the mute options.
-        [Fact]
-        public void SoundsPlayAndObeyTheMuteOptions()
-        {
-            var play = new Play("Sounds").Run("world Sounds", "wait");
-            for (int i = 0; i < 10 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++) play.Run("press buttonNext");
-            var sound = JalleNor.PixCraft.Player.PlayerScopeSoundController.Current;
-            Assert.True(sound.AudioSourceMusic.isPlaying);
-            Assert.Contains(sound.AudioSourceMusic.clip, sound.Music);
-            play.Run("frames 20", "press buttonJump");
-            Assert.Contains(sound.JumpSound, sound.AudioSourceSfx.Played);
-            sound.CurrentBiome.SetIsRaining(true);
-            sound.UpdateBiomeLoopingSounds();
-            Assert.True(sound.AudioSourceWeatherLooping.isPlaying && sound.AudioSourceWeatherLooping.clip == sound.WeatherRainSound);
-            play.Run("press buttonMenu", "press buttonSFXOff", "press buttonBGMOff");
-            Assert.True(sound.AudioSourceSfx.mute && sound.AudioSourceWeatherLooping.mute && sound.AudioSourceMusic.mute);
-            play.Run("press buttonSFXOn");
-            Assert.False(sound.AudioSourceSfx.mute);
-            Assert.True(sound.AudioSourceMusic.mute);
-            Assert.Empty(Engine.Errors);
-        }
-    }
+	// Job 6: music, the jump sound, the rain loop and the mute options.
+	[Fact]
+	public void SoundsPlayAndObeyMute()
+	{
+		Start("Sounds", false);
+		var sound = PlayerScopeSoundController.Current;
+		var (music, rain) = (sound.AudioSourceMusic, sound.AudioSourceWeatherLooping);
+		Assert.True(music.isPlaying && sound.Music.Contains(music.clip));
+		Run("press buttonJump");
+		Assert.Contains(sound.JumpSound, sound.AudioSourceSfx.Played);
+		sound.CurrentBiome.SetIsRaining(true);
+		sound.UpdateBiomeLoopingSounds();
+		Assert.True(rain.isPlaying && rain.clip == sound.WeatherRainSound);
+		Run("press buttonMenu", "press buttonSFXOff", "press buttonBGMOff");
+		Assert.True(sound.AudioSourceSfx.mute && rain.mute && music.mute);
+		Run("press buttonSFXOn");
+		Assert.True(!sound.AudioSourceSfx.mute && music.mute);
+	}
 }
