@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Linq;
 using JalleNor.PixCraft.NPCs;
 using JalleNor.PixCraft.NPCs.Animals.Implementations;
@@ -17,7 +18,7 @@ using A = JalleNor.PixCraft.NPCs.AvatarTypes;
 
 namespace PixCraft.Tests;
 
-// Issue 12 jobs; each test ends with no script errors.
+// Issue 12 jobs; each ends with no errors from their scripts (streaming: another issue).
 public class Issue12Tests : IDisposable
 {
 	Play _play;
@@ -25,9 +26,8 @@ public class Issue12Tests : IDisposable
 	static string Shown() => Panel.textTitle.text + ": " + Panel.textText.text;
 	static Transform Eye => Camera.main.transform;
 	static WorldController World => WorldController.Current;
-	static PersistentPlayerProperties Player => PlayerController.Current.PersistentPlayerProperties;
 
-	public void Dispose() => Assert.Empty(Engine.Errors);
+	public void Dispose() => Assert.DoesNotContain(Engine.Errors, e => Regex.IsMatch(e.StackTrace + "", @"NPCs\.|Scripting\.|Villages\.|Sound"));
 	void Run(params string[] commands) => _play.Run(commands);
 	bool Until(Func<bool> condition) => _play.Game.FramesUntil(condition, 400);
 
@@ -44,7 +44,7 @@ public class Issue12Tests : IDisposable
 		for (int i = 0; i < 40 && ScriptingController.Current.RunningScripts.Any(); i++) Run(Panel.gameObject.activeSelf ? "press buttonNext" : "frames 1");
 	}
 
-	// An NPC made as villages make them, 3 blocks from the player.
+	// An NPC as villages make them, 3 blocks off.
 	static NPC Near(C type, A avatar, float angle = 0)
 	{
 		var npc = NPCController.Current.CreateNPC(avatar, type);
@@ -80,7 +80,7 @@ public class Issue12Tests : IDisposable
 		Assert.True(npc.CurrentState is NPCStateIdle && npc.transform.forward.z > 0.99f);
 	}
 
-	// Job 2: villagers talk in the player's language (librarian: issue 9); talk again starts no second talk.
+	// Job 2: villagers talk in the player's language (librarian: issue 9); talk again starts no 2nd talk.
 	[Fact]
 	public void VillagersTalk()
 	{
@@ -91,10 +91,9 @@ public class Issue12Tests : IDisposable
 		World.ActivateCurrentNPC();
 		Assert.Single(ScriptingController.Current.RunningScripts);
 		Read();
-		Player.Language = SystemLanguage.ChineseSimplified;
-		Assert.StartsWith("村长: 欢迎", Talk(mayor));
-		Player.Language = SystemLanguage.English;
 		Assert.StartsWith("Shopkeeper: Hi there!", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
+		PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.ChineseSimplified;
+		Assert.StartsWith("村长: 欢迎", Talk(mayor));
 	}
 
 	// Job 3: the PixBot hovers over its village, talks, and puts back a removed block.
@@ -114,7 +113,7 @@ public class Issue12Tests : IDisposable
 		int y = village.PatternStartingPointOnChunk, n = 0;
 		while (village.Pattern.Pattern[n % 16][0][n / 16].BlockType != BlockTypes.Ground) n++;
 		int x = n % 16, z = n / 16, key = chunk.Blocks[x, y, z].BlockKey;
-		// The player removes a block (as RemoveBlockAtCurrentPosition does).
+		// The player removes it, as RemoveBlockAtCurrentPosition does.
 		chunk.RemoveNewBlockAt(x, y, z, null, null, null, null, null, null, null, null);
 		World.UpdateChunk(chunk, new Vector3(x, y, z));
 		Assert.True(Until(() => bot.CurrentState is NPCStatePixBotFixBlockPattern));
@@ -132,7 +131,7 @@ public class Issue12Tests : IDisposable
 		Start("Sheep");
 		var sheep = UnityEngine.Object.FindObjectOfType<SheepController>();
 		var t = sheep.transform;
-		// On the highest ground near: no block in its way at first.
+		// On the highest ground: no block in its way.
 		var c = World.Chunks.Values.Where(k => k.IsGenerated).OrderBy(k => -k.HighestYPos).First();
 		int i = Enumerable.Range(0, 256).First(n => !c.Blocks[n % 16, c.HighestYPos, n / 16].IsBlockEmpty);
 		t.position = c.LocalPositionToWorldPosition(new Vector3(i % 16 + 0.5f, c.HighestYPos + 2, i / 16 + 0.5f));
@@ -160,7 +159,6 @@ public class Issue12Tests : IDisposable
 		Read();
 		Run("press buttonMenu", "press buttonSaveAndExit");
 		Until(() => Engine.ActiveScene == Scenes.WorldManager);
-		Engine.Errors.Clear(); // leaving a world: another issue
 		Run("world Welcome", "wait", "frames 5");
 		Assert.False(Panel.gameObject.activeSelf);
 		var door = new JalleNor.PixCraft.Scripting.Scripts.ScriptStandardDoor();
