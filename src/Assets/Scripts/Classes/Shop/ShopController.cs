@@ -71,8 +71,8 @@ namespace JalleNor.PixCraft.Shop
 			var buyMode = page == Pages.Buy;
 			var sellMode = page == Pages.Sell;
 
-			this.buttonBuy.interactable = buyMode;
-			this.buttonSell.interactable = sellMode;
+			this.buttonBuy.interactable = sellMode;
+			this.buttonSell.interactable = buyMode;
 
 			this.panelBuy.gameObject.SetActive(buyMode);
 			this.panelSell.gameObject.SetActive(sellMode);

@@ -1,0 +1,148 @@
+using System.Linq;
+using JalleNor.PixCraft.Controllers;
+using JalleNor.PixCraft.Inventory;
+using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.Player;
+using JalleNor.PixCraft.Shop;
+using JalleNor.PixCraft.World;
+using PixCraft.Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PixCraft.Tests
+{
+    /// <summary>Issue 9: shop, coins and library jobs.</summary>
+    public class Issue9Tests
+    {
+        private static Play Start(int coins, string dataPath = null)
+        {
+            var play = new Play("Shop", dataPath);
+            if (dataPath == null)
+            {
+                PlayerPrefs.SetInt("Coins", coins);
+            }
+            return ReadDialog(play.Run("world Shop", "wait"));
+        }
+
+        /// <summary>Presses Next until the dialog (the welcome, an NPC's talk) has closed or the wanted panel shows.</summary>
+        private static Play ReadDialog(Play play, string until = "panelText")
+        {
+            for (int i = 0; i < 30 && Shown(until) == (until == "panelText"); i++)
+            {
+                play.Run(Shown("panelText/buttonNext") ? "press panelText/buttonNext" : "frames 1");
+            }
+            return play;
+        }
+
+        private static int Coins => PlayerController.Current.PersistentPlayerProperties.Coins;
+        private static int Owned(string name) => Inventory.Current.GetItemAmount(InventoryItemTypes.Item, name);
+        private static bool Shown(string path) => Engine.Objects.Any(g => g.activeInHierarchy && (g.name == path || Path(g).EndsWith("/" + path)));
+        private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
+        private static string TextOf(string path) => Game.Find<Text>(path).text;
+
+        /// <summary>Puts an NPC of that class in front of the player, talks to it and reads its dialog to the end.</summary>
+        private static void Talk(Play play, NPCClassTypes type, AvatarTypes avatar, string until)
+        {
+            var npc = NPCController.Current.CreateNPC(avatar, type);
+            var camera = Camera.main.transform;
+            npc.transform.position = camera.position + camera.forward * 2;
+            Assert.True(play.Game.FramesUntil(() => WorldController.Current.CurrentlyTargetedNPC == npc, 20));
+            ReadDialog(play.Run("press buttonActivateNPC"), until);
+        }
+
+        // Job 1: Buy
+        [Fact]
+        public void BuyTakesCoinsAndAddsItemsThenClosingLetsThePlayerMove()
+        {
+            var play = Start(25).Run("press buttonShop");
+            Assert.Equal(GameController.GameModes.MenuOpen, GameController.Current.GameMode);
+            Assert.Equal(5, Game.FindObject("panelBuy").transform.childCount);
+            play.Run("press panelBuy/Map Paper", "press panelBuyItem/buttonPlus", "press panelBuyItem/buttonPlus");
+            Assert.Equal("2", TextOf("panelBuyItem/textAmount"));
+            play.Run("press panelBuyItem/buttonBuy");
+            Assert.Equal(5, Coins);
+            Assert.Equal(2, Owned("Map Paper"));
+            Assert.False(Shown("panelBuyItem"));
+
+            play.Run("press panelShop/buttonClose");
+            Assert.Equal(GameController.GameModes.InGame, GameController.Current.GameMode);
+            var before = Camera.main.transform.position;
+            play.Run("hold Vertical 10 1");
+            Assert.NotEqual(before.z, Camera.main.transform.position.z);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 2: Sell
+        [Fact]
+        public void SellRemovesItemsAndAddsCoinsThatSurviveARestart()
+        {
+            var play = Start(0);
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Door", 4);
+            play.Run("press buttonShop", "press panelShop/buttonSell");
+            Assert.Equal(new[] { "Door" }, Game.FindObject("panelSell").transform.Cast<Transform>().Select(t => t.name));
+            play.Run("press panelSell/Door", "press panelSellItem/buttonPlus", "press panelSellItem/buttonPlus", "press panelSellItem/buttonSell");
+            Assert.Equal(15, Coins);
+            Assert.Equal(1, Owned("Door"));
+
+            Start(0, play.DataPath);
+            Assert.Equal(15, Coins);
+            Assert.Equal(1, Owned("Door"));
+        }
+
+        // Job 3: Free samples
+        [Fact]
+        public void ShopkeeperGivesEachCommonItemOnceAndOpensTheShop()
+        {
+            var play = Start(0);
+            Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop");
+            Assert.True(Shown("panelShop"));
+            Assert.Equal(new[] { 10, 10, 10, 0 }, new[] { "Map Paper", "Door", "Map Marker", "Dynamite" }.Select(Owned));
+            Assert.Equal(1, PlayerPrefs.GetInt("SampleShopItems_ReceivedFree_Door"));
+
+            // rule: the samples are not given twice
+            play.Run("press panelShop/buttonClose");
+            Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop");
+            Assert.True(Shown("panelShop"));
+            Assert.Equal(10, Owned("Door"));
+        }
+
+        // Job 4: Library
+        [Fact]
+        public void LibrarianOpensTheLibraryAndABookShowsItsTitleInThePlayersLanguage()
+        {
+            var play = new Play("Books");
+            PlayerPrefs.SetInt("Language", (int)SystemLanguage.ChineseSimplified);
+            ReadDialog(play.Run("world Books", "wait"));
+            Talk(play, NPCClassTypes.Librarian, AvatarTypes.Librarian, "panelLibrary");
+            Assert.Equal(new[] { "村庄的历史", "用方块建造" }, Game.FindObject("panelBooks").transform.Cast<Transform>().Select(t => t.name));
+            play.Run("press panelBooks/用方块建造");
+            Assert.Equal("用方块建造", TextOf("panelLibraryBook/textTitle"));
+            play.Run("press panelLibraryBook/buttonClose");
+            Assert.False(Shown("panelLibraryBook"));
+            Assert.True(Shown("panelLibrary"));
+        }
+
+        // Rule (job 1): the amount stops at what the coins pay for, and a purchase beyond the coins is refused
+        [Fact]
+        public void BuyingMoreThanTheCoinsAllowIsRefused()
+        {
+            var play = Start(25).Run("press buttonShop", "press panelBuy/Lamp", "press panelBuyItem/buttonPlus", "press panelBuyItem/buttonPlus", "press panelBuyItem/buttonPlus");
+            Assert.Equal("2", TextOf("panelBuyItem/textAmount"));
+            Assert.False(CommerceController.Current.PerformPurchase(CommerceController.Current.PurchasableItems.First(), 3));
+            Assert.Equal(25, Coins);
+            Assert.Equal(0, Owned("Map Paper"));
+        }
+
+        // Rule (job 2): what the player does not own is neither listed nor sold
+        [Fact]
+        public void SellingWhatThePlayerDoesNotOwnIsRefused()
+        {
+            var play = Start(0).Run("press buttonShop", "press panelShop/buttonSell");
+            Assert.Equal(0, Game.FindObject("panelSell").transform.childCount);
+            Assert.True(Shown("panelShop/textNothingToSell"));
+            Assert.False(CommerceController.Current.PerformSale(new SellableItem(CommerceController.Current.PurchasableItems.First(), 3), 3));
+            Assert.Equal(0, Coins);
+        }
+    }
+}
