@@ -2,6 +2,7 @@ using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
 using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.NPCs.States;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.Shop;
 using JalleNor.PixCraft.World;
@@ -41,14 +42,20 @@ namespace PixCraft.Tests
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
         private static string TextOf(string path) => Game.Find<Text>(path).text;
 
-        /// <summary>Puts an NPC of that class in front of the player, talks to it and reads its dialog to the end.</summary>
-        private static void Talk(Play play, NPCClassTypes type, AvatarTypes avatar, string until)
+        /// <summary>Once the player stands, puts an NPC of that class in front of them (or uses the one given), talks to it and reads its dialog.</summary>
+        private static StandardPersonController Talk(Play play, NPCClassTypes type, AvatarTypes avatar, string until, StandardPersonController npc = null)
         {
-            var npc = NPCController.Current.CreateNPC(avatar, type);
-            var camera = Camera.main.transform;
-            npc.transform.position = camera.position + camera.forward * 2;
+            float last = -1;
+            play.Game.FramesUntil(() => { float y = Camera.main.transform.position.y, l = last; last = y; return y == l; }, 400);
+            if (npc == null)
+            {
+                npc = (StandardPersonController)NPCController.Current.CreateNPC(avatar, type);
+                npc.Animator ??= npc.Mesh.AddComponent<Animator>(); // the avatar's art (NPC work, issue of its own) may lack it
+                npc.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 2;
+            }
             Assert.True(play.Game.FramesUntil(() => WorldController.Current.CurrentlyTargetedNPC == npc, 20));
-            ReadDialog(play.Run("press buttonActivateNPC"), until);
+            ReadDialog(play.Run("press buttonActivateNPC"), until).Run("frames 1");
+            return npc;
         }
 
         // Job 1: Buy
@@ -95,16 +102,17 @@ namespace PixCraft.Tests
         public void ShopkeeperGivesEachCommonItemOnceAndOpensTheShop()
         {
             var play = Start(0);
-            Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop");
+            var npc = Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop");
             Assert.True(Shown("panelShop"));
             Assert.Equal(new[] { 10, 10, 10, 0 }, new[] { "Map Paper", "Door", "Map Marker", "Dynamite" }.Select(Owned));
             Assert.Equal(1, PlayerPrefs.GetInt("SampleShopItems_ReceivedFree_Door"));
 
             // rule: the samples are not given twice
             play.Run("press panelShop/buttonClose");
-            Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop");
+            Talk(play, NPCClassTypes.Shopkeeper, AvatarTypes.Shopkeeper, "panelShop", npc);
             Assert.True(Shown("panelShop"));
             Assert.Equal(10, Owned("Door"));
+            Assert.Empty(Engine.Errors);
         }
 
         // Job 4: Library
@@ -121,6 +129,7 @@ namespace PixCraft.Tests
             play.Run("press panelLibraryBook/buttonClose");
             Assert.False(Shown("panelLibraryBook"));
             Assert.True(Shown("panelLibrary"));
+            Assert.Empty(Engine.Errors);
         }
 
         // Rule (job 1): the amount stops at what the coins pay for, and a purchase beyond the coins is refused
