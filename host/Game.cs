@@ -18,7 +18,7 @@ namespace PixCraft.Host
     /// <summary>
     /// A running game: the scenes, the frame loop and the player's typed commands.
     /// </summary>
-    public class Game
+    public partial class Game
     {
         private readonly string _defaultWorld;
 
@@ -123,6 +123,9 @@ namespace PixCraft.Host
                 case "hold":
                     Hold(rest.Split(' '));
                     break;
+                case "touch":
+                    Touch(rest.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray());
+                    break;
                 case "drag":
                     var names = rest.Split(' ');
                     Drag(names[0], names[1]);
@@ -139,7 +142,7 @@ namespace PixCraft.Host
                     Output(Show());
                     break;
                 default:
-                    Output($"Unknown command '{command}'. Commands: worlds, world NAME, frames N, wait, press BUTTON, key KEY, hold NAME N [AXIS VALUE], drag FROM TO, type FIELD TEXT, slide SLIDER VALUE, show, quit");
+                    Output($"Unknown command '{command}'. Commands: worlds, world NAME, frames N, wait, press BUTTON, key KEY, hold NAME N [AXIS VALUE], touch X Y DX DY N, drag FROM TO, type FIELD TEXT, slide SLIDER VALUE, show, quit");
                     break;
             }
             return true;

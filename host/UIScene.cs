@@ -37,6 +37,7 @@ namespace PixCraft.Host
             Shop(canvas, prefabs);
             Library(canvas);
             Map(canvas, level);
+            Player(level);
         }
 
         /// <summary>An asset (not in the scene) with the given components.</summary>
