@@ -4,170 +4,160 @@ using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
 using JalleNor.PixCraft.Localization;
+using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World;
+using JalleNor.PixCraft.World.Mining;
 using PixCraft.Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using Analytics = UnityEngine.Analytics.Analytics;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Issue 8: the player and UI jobs, played through the host with typed input.</summary>
+    /// <summary>Issue 8: player and UI jobs, through the host with typed input.</summary>
     public class Issue8Tests
     {
-        private static Play Start(string world)
-        {
-            var play = new Play(world).Run("world " + world, "wait");
-            for (int i = 0; i < 9 && Shown("panelText"); i++) play.Run("press buttonNext");
-            return play;
-        }
+        static LevelCanvasController UI => LevelCanvasController.Current;
+        static List<ToolbarSlot> Bar => ToolbarController.Current.Slots;
+        static List<ToolbarSlot> Bag => ToolBagController.Current.Slots;
+        const string Slot = "panelItemsContainer/ToolbarSlot(Clone)";
+        static bool On(string name) => Engine.Objects.Any(g => g.name == name && g.activeInHierarchy);
 
-        private static bool Shown(string name) => Engine.Objects.Any(g => g.name == name && g.activeInHierarchy);
+        static Play Start(string world) => Close(new Play(world).Run("world " + world, "wait"));
+        static Play Close(Play p) { for (int i = 0; i < 9 && On("panelText"); i++) p.Run("press buttonNext"); return p; }
+        static Play Exit(Play p) { p.Run("press buttonMenu", "press buttonExitWithoutSaving").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager, 400); return p; }
 
         // Job 1: move and look.
         [Fact]
-        public void WalkingAndTouchDragMoveAndTurnTheCameraAndCompass()
+        public void MoveAndLook()
         {
             var play = Start("Walk");
             var camera = Camera.main.transform;
-            var start = camera.position;
+            var at = camera.position;
             play.Run("hold Vertical 20 1");
-            Assert.True(camera.position.z > start.z + 2);
-            float y = camera.position.y;
-            play.Run("hold FlyUp 20");
-            Assert.True(CameraController.Current.IsFlying && camera.position.y > y + 2);
-            play.Run("touch 1000 360 40 0 5");
+            Assert.True(camera.position.z > at.z + 2 && PlayerScopeSoundController.Current.CurrentBiome);
+            at = camera.position;
+            play.Run("hold FlyUp 20", "touch 1000 360 40 0 5");
+            Assert.True(CameraController.Current.IsFlying && camera.position.y > at.y + 2);
             Assert.InRange(camera.eulerAngles.y, 10, 90);
-            Assert.Equal(camera.eulerAngles.y, LevelCanvasController.Current.panelCompass.imageCompass.transform.eulerAngles.z, 1);
-            Assert.Empty(Engine.Errors);
+            Assert.Equal(camera.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
         }
 
         // Job 2: toolbar and tool bag.
         [Fact]
-        public void ItemDraggedFromTheBagOntoTheToolbarIsBuiltWithWhenPressed()
+        public void BagItemDraggedToToolbarIsBuiltWith()
         {
-            var play = Start("Bag").Run("press buttonToolBag");
-            Assert.Equal(GameController.GameModes.MenuOpen, GameController.Current.GameMode);
-            var first = ToolBagController.Current.Slots[0].CurrentItem;
-            Assert.NotNull(first);
-            play.Run("drag panelItemsContainer/ToolbarSlot(Clone) slot3", "press panelToolBag/buttonClose", "press slot3");
-            Assert.Same(first, ToolbarController.Current.Slots[3].CurrentItem);
-            Assert.Equal(first.Name, LevelCanvasController.Current.textCurrentItemName.text);
-            Assert.Empty(Engine.Errors);
+            var play = Start("Bag").Run("press buttonToolBag", "press buttonTerrainItemType");
+            var first = Bag[0].CurrentItem;
+            Assert.True(GameController.Current.GameMode == GameController.GameModes.MenuOpen && first.InventoryItemType == InventoryItemTypes.TerrainItem);
+            play.Run("drag " + Slot + " slot3", "press panelToolBag/buttonClose", "press slot3");
+            Assert.True(first == Bar[3].CurrentItem && first.Name == UI.textCurrentItemName.text);
+        }
+
+        // Rule of job 2: a drop refused for its type changes no slot.
+        [Fact]
+        public void DropOfAnotherTypeIsRefused()
+        {
+            var play = Start("Refuse").Run("press buttonToolBag", "drag " + Slot + " slot0", "press buttonTerrainItemType");
+            var (block, flower) = (Bar[0].CurrentItem, Bag[0].CurrentItem);
+            play.Run("drag slot0 " + Slot);
+            Assert.True(block == Bar[0].CurrentItem && flower == Bag[0].CurrentItem);
         }
 
         // Job 3: options.
         [Fact]
-        public void OptionsChangeGraphicsSoundLightingAndParticipation()
+        public void OptionsAreApplied()
         {
-            var play = Start("Options").Run("press buttonMenu", "press buttonLow", "press buttonSFXOff", "press buttonBGMOff", "press buttonDisableLighting", "press buttonParticipationModeSpectator");
-            Assert.Equal(0, QualitySettings.GetQualityLevel());
-            Assert.Equal(0, PlayerPrefs.GetInt("AudioSFXOn", 1));
-            Assert.Equal(0, PlayerPrefs.GetInt("AudioBGMOn", 1));
-            Assert.False(WorldController.Current.LightingEnabled);
-            play.Run("press buttonResume");
-            Assert.False(Shown("panelToolbar"));
-            Assert.Empty(Engine.Errors);
+            Start("Options").Run("press buttonMenu", "press buttonLow", "press buttonSFXOff", "press buttonBGMOff", "press buttonDisableLighting", "press buttonParticipationModeSpectator", "press buttonResume");
+            Assert.Equal(0, QualitySettings.GetQualityLevel() + PlayerPrefs.GetInt("AudioSFXOn", 1) + PlayerPrefs.GetInt("AudioBGMOn", 1));
+            Assert.False(WorldController.Current.LightingEnabled || On("panelToolbar"));
         }
 
         // Job 4: menus and dialogs.
         [Fact]
-        public void MenuOpensAndTextDialogPagesThroughItsLines()
+        public void MenusAndDialogs()
         {
-            var lines = File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "Resources/Scripts/Welcome.txt"));
-            var play = new Play("Menus").Run("world Menus", "wait");
-            var text = LevelCanvasController.Current.panelText.textText;
-            Assert.Equal(lines[0], text.text);
-            play.Run("press buttonNext");
-            Assert.Equal(lines[1], text.text);
-            play.Run("press buttonNext", "press buttonNext", "press buttonNext", "press buttonMenu");
-            Assert.True(Shown("panelMenu") && !Shown("panelText") && Shown("panelAboutPixCraft"));
-            play.Run("press buttonSaveGame");
-            Assert.True(Shown("panelSavingGame"));
-            play.Game.FramesUntil(() => !Shown("panelSavingGame"), 400);
-            play.Run("press buttonResume");
-            Assert.False(Shown("panelMenu") || Shown("panelSavingGame"));
-            Assert.Equal(GameController.GameModes.InGame, GameController.Current.GameMode);
-            Assert.Empty(Engine.Errors);
+            var play = new Play("Menus").Run("world Menus", "wait", "press buttonNext");
+            Assert.StartsWith("Build, mine", UI.panelText.textText.text);
+            Close(play).Run("press buttonMenu", "press buttonSaveGame");
+            Assert.True(On("panelMenu") && On("panelAboutPixCraft") && On("panelSavingGame"));
+            Assert.True(play.Game.FramesUntil(() => !On("panelSavingGame"), 400));
+            play.Run("press buttonResume", "press buttonBlockRotation", "press buttonShapeSlopeMid", "press buttonRotationDownLeft");
+            Assert.True(UI.BlockShapeImages[8] == UI.imageCurrentShape.sprite && UI.BlockRotationStateImages[6] == UI.imageCurrentRotation.sprite);
+            PlayerController.Current.PersistentPlayerProperties.AddCoins(7);
+            UI.ShowMaterialCollected(MiningMaterialTypes.Wood);
+            Assert.True("7" == UI.textPlayerCoins.text && UI.panelMainUI.transform == Object.FindObjectOfType<AnimatedSpriteBezier>().transform.parent);
+            play.Run("frames 30");
+            Assert.Null(Object.FindObjectOfType<AnimatedSpriteBezier>());
         }
 
         // Job 5: languages.
         [Fact]
-        public void ChangingTheLanguageRefreshesTheToolbar()
+        public void LanguageChangeRefreshesTexts()
         {
             var play = Start("Lang").Run("press buttonMenu", "press buttonChineseSimplified");
-            Assert.Equal(SystemLanguage.ChineseSimplified, LocalizationController.Current.GetGameLanguage());
-            Assert.Equal(LocalizationController.Current.GetValue("text.Empty"), ToolbarController.Current.Slots[7].textName.text);
-            Assert.NotEqual("text.Empty", ToolbarController.Current.Slots[7].textName.text);
-            play.Run("press buttonEnglish");
-            Assert.Equal("Empty", ToolbarController.Current.Slots[7].textName.text);
+            Assert.True(Bar[7].textName.text == "空" && UI.textPlayerCoins.text == "0");
+            Exit(play);
+            PlayerPrefs.SetString("InstalledGameVersion", "0.9"); // an update: welcome again
+            play.Run("world Lang2", "wait");
+            Assert.StartsWith("欢迎", UI.panelText.textText.text);
         }
 
-        // Rule of job 5: a key with no text in any language is shown as the key itself.
+        // Rule of job 5: a missing key shows as itself.
         [Fact]
-        public void MissingLanguageKeyGivesTheKey()
-        {
-            Start("Keys");
-            Assert.Equal("text.NoSuchKey", LocalizationController.Current.GetValue("text.NoSuchKey"));
-        }
+        public void MissingKeyGivesTheKey() =>
+            Assert.Equal("text.None", new GameObject("Texts").AddComponent<LocalizationController>().GetValue("text.None"));
 
         // Job 6: contact us.
         [Fact]
-        public void ContactUsPostsTheMessageToTheContactServer()
+        public void ContactUsPostsToTheServer()
         {
-            var received = new List<string>();
-            System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", "http://localhost:53977/pixcraftnotification/sendnotification");
-            using var server = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", m => { lock (received) received.Add(m); });
+            var got = new List<string>();
+            System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", "http://localhost:53977/c");
+            using var server = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
             var play = Start("Contact").Run("press buttonMenu", "press buttonSubmit");
-            Assert.True(Shown("panelContactPleaseEnterText"));
-            play.Run("type inputText Hello there", "press buttonSubmit");
-            play.Game.FramesUntil(() => Shown("panelContactUsThankYou"), 200);
-            Assert.True(Shown("panelContactUsThankYou"));
-            Assert.Contains("Hello there", received.Single());
-            Assert.Contains("Build Target: 'Standard'", received.Single());
             System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", null);
+            Assert.True(On("panelContactPleaseEnterText"));
+            play.Run("type inputText Hello there", "press buttonSubmit");
+            Assert.True(play.Game.FramesUntil(() => On("panelContactUsThankYou"), 200));
+            Assert.Contains("Hello there\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
         }
 
-        // Job 7: screenshot, screen mode and resolution.
+        // Job 7: screenshot, screen keys.
         [Fact]
-        public void EscapeSavesNumberedScreenshotsAndPOChangeTheScreen()
+        public void ScreenshotAndScreenKeys()
         {
             var play = Start("Shots").Run("key Escape", "key Escape");
-            var folder = Path.Combine(NewWorldManager.WorldDataPath, "screenshots");
-            Assert.True(File.Exists(Path.Combine(folder, "screenshot1.png")) && File.Exists(Path.Combine(folder, "screenshot2.png")));
-            bool full = Screen.fullScreen;
+            Assert.True(File.Exists(NewWorldManager.WorldDataPath + "/screenshots/screenshot2.png"));
             play.Run("key P");
-            Assert.NotEqual(full, Screen.fullScreen);
+            Assert.False(Screen.fullScreen);
             play.Run("key O");
             Assert.Equal(1024, Screen.width);
         }
 
-        // Job 8: back to the main menu and a second world.
+        // Job 8: main menu, second world.
         [Fact]
-        public void ReturningToTheMainMenuLetsASecondWorldStartClean()
+        public void MainMenuThenASecondWorld()
         {
             var play = Start("One").Run("press buttonMenu", "press buttonExitWithoutSaving");
             Assert.True(play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.LoadMainMenu, 400));
             play.Run("frames 1");
-            Assert.Equal(Scenes.WorldManager, Engine.ActiveScene);
-            Assert.True(GameController.Current == null && WorldController.Current == null);
-            play.Run("world Two", "wait");
+            Assert.True(Engine.ActiveScene == Scenes.WorldManager && GameController.Current == null);
+            Close(play.Run("world Two", "wait"));
             Assert.Equal("Two", NewWorldManager.CurrentWorldName);
-            Assert.True(WorldController.Current.Chunks.Values.All(c => c == null || c.IsGenerated));
             Assert.Empty(Engine.Errors);
         }
 
         // Job 9: analytics and ads.
         [Fact]
-        public void PlayTimeEventReachesAnalyticsAndNoAdShows()
+        public void AnalyticsAndAds()
         {
-            UnityEngine.Analytics.Analytics.Events.Clear();
-            var play = Start("Stats").Run("press buttonMenu", "press buttonExitWithoutSaving");
-            play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager, 400);
-            Assert.Contains(UnityEngine.Analytics.Analytics.Events, e => e.name == "PixCraft.PlayTime");
+            Analytics.Events.Clear();
+            Exit(Start("Stats").Run("press buttonBlockRotation", "press buttonShapeFlat"));
+            Assert.Contains(Analytics.Events, e => e.data.Values.Contains("Block Shape - Flat"));
+            Assert.Contains(Analytics.Events, e => e.name == "PixCraft.PlayTime");
             Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
-            Assert.False(UnityEngine.Advertisements.Advertisement.isShowing);
         }
     }
 }

@@ -376,7 +376,7 @@ namespace JalleNor.PixCraft.UI
 
         public override void RefreshLanguage()
         {
-            textPlayerCoins.text = LocalizationController.Current.GetValue("text.Unlimited");
+            textPlayerCoins.text = GameController.Current.IsPremiumVersion ? LocalizationController.Current.GetValue("text.Unlimited") : PlayerController.Current.PersistentPlayerProperties.Coins.ToString();
 
         }
 

@@ -33,6 +33,7 @@ namespace JalleNor.PixCraft.Inventory
         {
             bool itemSet = false;
 
+            if (item != null && this.AcceptedItemTypes != InventoryItemTypes.Any && this.AcceptedItemTypes != item.InventoryItemType) return false;
             CurrentItem = item;           
 
             if (item != null)
