@@ -144,9 +144,8 @@ namespace PixCraft.Tests
             Assert.True(play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.LoadMainMenu, 400));
             play.Run("frames 1");
             Assert.True(Engine.ActiveScene == Scenes.WorldManager && GameController.Current == null);
-            Close(play.Run("world Two", "wait"));
-            Assert.Equal("Two", NewWorldManager.CurrentWorldName);
             Assert.Empty(Engine.Errors);
+            Assert.True(play.Run("world Two", "wait").Game.IsWorldLoaded && NewWorldManager.CurrentWorldName == "Two");
         }
 
         // Job 9: analytics and ads.
