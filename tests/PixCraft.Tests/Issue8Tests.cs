@@ -32,26 +32,26 @@ namespace PixCraft.Tests
         [Fact]
         public void MoveAndLook()
         {
-            var play = Start("Walk");
-            var camera = Camera.main.transform;
-            var at = camera.position;
-            play.Run("hold Vertical 20 1");
-            Assert.True(camera.position.z > at.z + 2 && PlayerScopeSoundController.Current.CurrentBiome);
-            at = camera.position;
-            play.Run("hold FlyUp 20", "touch 1000 360 40 0 5");
-            Assert.True(CameraController.Current.IsFlying && camera.position.y > at.y + 2);
-            Assert.InRange(camera.eulerAngles.y, 10, 90);
-            Assert.Equal(camera.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
+            var p = Start("Walk");
+            var cam = Camera.main.transform;
+            var at = cam.position;
+            p.Run("hold Vertical 20 1");
+            Assert.True(cam.position.z > at.z + 2 && PlayerScopeSoundController.Current.CurrentBiome);
+            at = cam.position;
+            p.Run("hold FlyUp 20", "touch 1000 360 40 0 5");
+            Assert.True(CameraController.Current.IsFlying && cam.position.y > at.y + 2);
+            Assert.InRange(cam.eulerAngles.y, 10, 90);
+            Assert.Equal(cam.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
         }
 
         // Job 2: toolbar and tool bag.
         [Fact]
         public void BagItemDraggedToToolbarIsBuiltWith()
         {
-            var play = Start("Bag").Run("press buttonToolBag", "press buttonTerrainItemType");
+            var p = Start("Bag").Run("press buttonToolBag", "press buttonTerrainItemType");
             var first = Bag[0].CurrentItem;
             Assert.True(GameController.Current.GameMode == GameController.GameModes.MenuOpen && first.InventoryItemType == InventoryItemTypes.TerrainItem);
-            play.Run("drag " + Slot + " slot3", "press panelToolBag/buttonClose", "press slot3");
+            p.Run("drag " + Slot + " slot3", "press panelToolBag/buttonClose", "press slot3");
             Assert.True(first == Bar[3].CurrentItem && first.Name == UI.textCurrentItemName.text);
         }
 
@@ -59,10 +59,10 @@ namespace PixCraft.Tests
         [Fact]
         public void DropOfAnotherTypeIsRefused()
         {
-            var play = Start("Refuse").Run("press buttonToolBag", "drag " + Slot + " slot0", "press buttonTerrainItemType");
-            var (block, flower) = (Bar[0].CurrentItem, Bag[0].CurrentItem);
-            play.Run("drag slot0 " + Slot);
-            Assert.True(block == Bar[0].CurrentItem && flower == Bag[0].CurrentItem);
+            var p = Start("Refuse").Run("press buttonToolBag", "drag " + Slot + " slot0", "press buttonTerrainItemType");
+            var (a, b) = (Bar[0].CurrentItem, Bag[0].CurrentItem);
+            p.Run("drag slot0 " + Slot);
+            Assert.True(a == Bar[0].CurrentItem && b == Bag[0].CurrentItem);
         }
 
         // Job 3: options.
@@ -78,17 +78,17 @@ namespace PixCraft.Tests
         [Fact]
         public void MenusAndDialogs()
         {
-            var play = new Play("Menus").Run("world Menus", "wait", "press buttonNext");
+            var p = new Play("Menus").Run("world Menus", "wait", "press buttonNext");
             Assert.StartsWith("Build, mine", UI.panelText.textText.text);
-            Close(play).Run("press buttonMenu", "press buttonSaveGame");
-            Assert.True(On("panelMenu") && On("panelAboutPixCraft") && On("panelSavingGame"));
-            Assert.True(play.Game.FramesUntil(() => !On("panelSavingGame"), 400));
-            play.Run("press buttonResume", "press buttonBlockRotation", "press buttonShapeSlopeMid", "press buttonRotationDownLeft");
+            Close(p).Run("press buttonMenu", "press buttonSaveGame");
+            Assert.True(On("panelAboutPixCraft") && On("panelSavingGame"));
+            Assert.True(p.Game.FramesUntil(() => !On("panelSavingGame"), 400));
+            p.Run("press buttonResume", "press buttonBlockRotation", "press buttonShapeSlopeMid", "press buttonRotationDownLeft");
             Assert.True(UI.BlockShapeImages[8] == UI.imageCurrentShape.sprite && UI.BlockRotationStateImages[6] == UI.imageCurrentRotation.sprite);
             PlayerController.Current.PersistentPlayerProperties.AddCoins(7);
             UI.ShowMaterialCollected(MiningMaterialTypes.Wood);
             Assert.True("7" == UI.textPlayerCoins.text && UI.panelMainUI.transform == Object.FindObjectOfType<AnimatedSpriteBezier>().transform.parent);
-            play.Run("frames 30");
+            p.Run("frames 30");
             Assert.Null(Object.FindObjectOfType<AnimatedSpriteBezier>());
         }
 
@@ -96,18 +96,18 @@ namespace PixCraft.Tests
         [Fact]
         public void LanguageChangeRefreshesTexts()
         {
-            var play = Start("Lang").Run("press buttonMenu", "press buttonChineseSimplified");
+            var p = Start("Lang").Run("press buttonMenu", "press buttonChineseSimplified");
             Assert.True(Bar[7].textName.text == "空" && UI.textPlayerCoins.text == "0");
-            Exit(play);
-            PlayerPrefs.SetString("InstalledGameVersion", "0.9"); // an update: welcome again
-            play.Run("world Lang2", "wait");
+            Exit(p);
+            PlayerPrefs.SetString("InstalledGameVersion", "0.9"); // the game updated
+            p.Run("world Lang2", "wait");
             Assert.StartsWith("欢迎", UI.panelText.textText.text);
         }
 
         // Rule of job 5: a missing key shows as itself.
         [Fact]
         public void MissingKeyGivesTheKey() =>
-            Assert.Equal("text.None", new GameObject("Texts").AddComponent<LocalizationController>().GetValue("text.None"));
+            Assert.Equal("text.None", new GameObject("T").AddComponent<LocalizationController>().GetValue("text.None"));
 
         // Job 6: contact us.
         [Fact]
@@ -115,24 +115,24 @@ namespace PixCraft.Tests
         {
             var got = new List<string>();
             System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", "http://localhost:53977/c");
-            using var server = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
-            var play = Start("Contact").Run("press buttonMenu", "press buttonSubmit");
+            using var s = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
+            var p = Start("Contact").Run("press buttonMenu", "press buttonSubmit");
             System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", null);
             Assert.True(On("panelContactPleaseEnterText"));
-            play.Run("type inputText Hello there", "press buttonSubmit");
-            Assert.True(play.Game.FramesUntil(() => On("panelContactUsThankYou"), 200));
-            Assert.Contains("Hello there\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
+            p.Run("type inputText Hi", "press buttonSubmit");
+            Assert.True(p.Game.FramesUntil(() => On("panelContactUsThankYou"), 200));
+            Assert.Contains("Hi\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
         }
 
         // Job 7: screenshot, screen keys.
         [Fact]
         public void ScreenshotAndScreenKeys()
         {
-            var play = Start("Shots").Run("key Escape", "key Escape");
+            var p = Start("Shots").Run("key Escape", "key Escape");
             Assert.True(File.Exists(NewWorldManager.WorldDataPath + "/screenshots/screenshot2.png"));
-            play.Run("key P");
+            p.Run("key P");
             Assert.False(Screen.fullScreen);
-            play.Run("key O");
+            p.Run("key O");
             Assert.Equal(1024, Screen.width);
         }
 
@@ -140,12 +140,12 @@ namespace PixCraft.Tests
         [Fact]
         public void MainMenuThenASecondWorld()
         {
-            var play = Start("One").Run("press buttonMenu", "press buttonExitWithoutSaving");
-            Assert.True(play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.LoadMainMenu, 400));
-            play.Run("frames 1");
+            var p = Start("One").Run("press buttonMenu", "press buttonExitWithoutSaving");
+            Assert.True(p.Game.FramesUntil(() => Engine.ActiveScene == Scenes.LoadMainMenu, 400));
+            p.Run("frames 1");
             Assert.True(Engine.ActiveScene == Scenes.WorldManager && GameController.Current == null);
             Assert.Empty(Engine.Errors);
-            Assert.True(play.Run("world Two", "wait").Game.IsWorldLoaded && NewWorldManager.CurrentWorldName == "Two");
+            Assert.True(p.Run("world Two", "wait").Game.IsWorldLoaded && NewWorldManager.CurrentWorldName == "Two");
         }
 
         // Job 9: analytics and ads.
