@@ -38,6 +38,7 @@ namespace PixCraft.Host
             Library(canvas);
             Map(canvas, level);
             ShopButtons(canvas, level);
+            Player(level);
         }
 
         /// <summary>An asset (not in the scene) with the given components.</summary>
