@@ -97,7 +97,7 @@ namespace PixCraft.Host
                 Item("Map Paper", ItemTypes.StandardItem, ItemRarityTypes.Common, typeof(StandardItem)),
                 Item("Door", ItemTypes.StandardDoor, ItemRarityTypes.Common, typeof(StandardDoor)),
                 Item("Dynamite", ItemTypes.Dynomite, ItemRarityTypes.Uncommon, typeof(Dynomite)),
-                Item("Map Marker", ItemTypes.MapMarker, ItemRarityTypes.Common, typeof(MapMarker)),
+                Item("Map Marker", ItemTypes.MapMarker, ItemRarityTypes.Common, typeof(MapMarker)).WithMapMarkerParts(),
                 Item("Lamp", ItemTypes.AnimationOnOff, ItemRarityTypes.Rare, typeof(AnimationOnOff)),
                 Item("Treasure Chest - Common", ItemTypes.TreasureChest, ItemRarityTypes.System, typeof(TreasureChest)),
             };

@@ -68,7 +68,7 @@ namespace PixCraft.Host
         /// <summary>The map panel and the colour picker.</summary>
         private static void Map(GameObject canvas, LevelCanvasController level)
         {
-            level.panelMap = Inspector.Add<PanelMap>(canvas.transform, "panelMap");
+            level.panelMap = MapPanel(canvas);
             var picker = level.panelColorPicker = Inspector.Add<PanelColorPicker>(canvas.transform, "panelColorPicker", "sliderRed", "sliderGreen", "sliderBlue");
             ColorSlider Slider(string name)
             {
@@ -81,6 +81,7 @@ namespace PixCraft.Host
             picker.sliderBlue = Slider("sliderBlue");
             Button(picker.transform, "buttonOK", picker.OK);
             Button(picker.transform, "buttonCancel", picker.Cancel);
+            ColorPicker(picker, level);
         }
     }
 }

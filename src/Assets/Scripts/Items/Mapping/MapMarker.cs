@@ -103,7 +103,7 @@ namespace JalleNor.PixCraft.Items.Mapping
 			float.TryParse(split[0], out r);
 			float.TryParse(split[1], out g);
 			float.TryParse(split[2], out b);
-			float.TryParse(split[2], out a);
+			float.TryParse(split[3], out a);
 
 			return new Color(r, g, b, a);
 		}
@@ -190,7 +190,7 @@ namespace JalleNor.PixCraft.Items.Mapping
         private static string BuildMapMarkerKey(Vector3 pos, Color color)
         {
             var keyPos = BuildKey(pos);
-            var keyColor = string.Format("{0}:{1}:{2}", color.r, color.g, color.b);
+            var keyColor = string.Format("{0}:{1}:{2}:{3}", color.r, color.g, color.b, color.a);
             return string.Format("{0};{1}", keyPos, keyColor);
         }
 		
@@ -201,7 +201,7 @@ namespace JalleNor.PixCraft.Items.Mapping
 
 		private static string GetMapMarkerFileName()
 		{
-			return string.Format("{0}\\mapmarkers.dat", World.NewWorldManager.WorldDataPath);
+			return Path.Combine(World.NewWorldManager.WorldDataPath, "mapmarkers.dat");
 		}
 
 		#region IActivatableItem

@@ -334,7 +334,7 @@ namespace JalleNor.PixCraft.Mapping
                 PlayerPosition.transform.SetParent(panelScrollable.transform);
             }
 
-            PlayerPosition.transform.localPosition = new Vector3(CameraController.Current.transform.position.x * scale.x, CameraController.Current.transform.position.z * scale.y, 1f);
+            PlayerPosition.transform.localPosition = new Vector3((CameraController.Current.transform.position.x + Chunk.ChunkSizeX * WorldController.Current.VisibleRange / 2) * scale.x, (CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y, 1f);
 
             float zRot = 360 - CameraController.Current.transform.rotation.eulerAngles.y;
             PlayerPosition.transform.rotation = Quaternion.Euler(0f, 0f, zRot);
@@ -346,7 +346,7 @@ namespace JalleNor.PixCraft.Mapping
                 {
                     Image marker = Instantiate<Image>(MapMarkerPositionPrefab, Vector3.zero, Quaternion.identity);
                     marker.transform.SetParent(panelScrollable.transform);
-                    marker.transform.localPosition = new Vector3(markerPos.Key.x * scale.x, markerPos.Key.z * scale.y, 1f);
+                    marker.transform.localPosition = new Vector3((markerPos.Key.x + Chunk.ChunkSizeX * WorldController.Current.VisibleRange / 2) * scale.x, (markerPos.Key.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y, 1f);
                     marker.color = new Color(markerPos.Value.r, markerPos.Value.g, markerPos.Value.b, 1f);
 
                     MapMarkerPositions.Add(marker);
@@ -667,8 +667,8 @@ namespace JalleNor.PixCraft.Mapping
             float screenWidth = screensize.width;
             float sreenHeight = screensize.height;
 
-            Vector3 scrollablePos = new Vector3(-CameraController.Current.transform.position.x * scale.x + screenWidth / 2,
-                                                -CameraController.Current.transform.position.z * scale.y + sreenHeight / 2,
+            Vector3 scrollablePos = new Vector3(-(CameraController.Current.transform.position.x + Chunk.ChunkSizeX * WorldController.Current.VisibleRange / 2) * scale.x + screenWidth / 2,
+                                                -(CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y + sreenHeight / 2,
                                                 1f);
             panelScrollable.transform.position = scrollablePos;
         }
