@@ -70,5 +70,30 @@ namespace PixCraft.Tests
             Assert.Equal(GameController.GameModes.InGame, GameController.Current.GameMode);
             Assert.Empty(Engine.Errors);
         }
+
+        private static int Paper => Inventory.Current.GetItemAmount(InventoryItemTypes.Item, "Map Paper");
+
+        // Job 2: in write mode a press on the player's segment spends one Map Paper and maps the chunk, kept across a restart.
+        [Fact]
+        public void WritingASegmentSpendsMapPaperAndIsKeptAcrossARestart()
+        {
+            var play = Start("Paper");
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Map Paper", 2);
+            string chunk = PlayerChunk();
+            play.Run("press buttonMap", "press buttonSetWriteModeOn");
+            Assert.Equal("2", Map.textMapPaperAmount.text);
+            Assert.Same(Map.UnknownMapSegment.sprite, SegmentAt(Map.PlayerPosition.transform.position).sprite);
+
+            play.Run("press panelMapSegments/" + chunk);
+            Assert.Equal(1, Paper);
+            Assert.Equal("1", Map.textMapPaperAmount.text);
+            var sprite = SegmentAt(Map.PlayerPosition.transform.position).sprite;
+            Assert.NotSame(Map.UnknownMapSegment.sprite, sprite);
+            Assert.Equal(256, sprite.texture.width);
+            Assert.Empty(Engine.Errors);
+
+            Start("Paper", play.DataPath).Run("press buttonMap");
+            Assert.NotSame(Map.UnknownMapSegment.sprite, Map.Map.SelectMany(c => c).Single(s => s.name == chunk).sprite);
+        }
     }
 }
