@@ -52,7 +52,10 @@ namespace PixCraft.Host
             return map;
         }
 
-        /// <summary>The colour picker's sliders tint their fill and the final colour; OK and Cancel also close it.</summary>
+        /// <summary>
+        /// The colour picker's sliders tint their fill and the final colour; OK and Cancel also close it.
+        /// The use item button shows the targeted item's action (a map marker's "change colour") in its text.
+        /// </summary>
         private static void ColorPicker(PanelColorPicker picker, LevelCanvasController level)
         {
             foreach (var (slider, end) in new[] { (picker.sliderRed, Color.red), (picker.sliderGreen, Color.green), (picker.sliderBlue, Color.blue) })
@@ -65,6 +68,10 @@ namespace PixCraft.Host
             foreach (var name in new[] { "buttonOK", "buttonCancel" })
             {
                 Bind(picker.transform.Find(name).GetComponent<Button>(), () => level.SetShowColorPicker(false));
+            }
+            if (level.buttonUseItem.GetComponentInChildren<Text>() == null)
+            {
+                Inspector.Child(level.buttonUseItem.transform, "Text", typeof(Text));
             }
         }
 

@@ -1,6 +1,8 @@
 using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
+using JalleNor.PixCraft.Items;
+using JalleNor.PixCraft.Items.Mapping;
 using JalleNor.PixCraft.Mapping;
 using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World;
@@ -94,6 +96,58 @@ namespace PixCraft.Tests
 
             Start("Paper", play.DataPath).Run("press buttonMap");
             Assert.NotSame(Map.UnknownMapSegment.sprite, Map.Map.SelectMany(c => c).Single(s => s.name == chunk).sprite);
+        }
+
+        private static string Markers => System.IO.File.ReadAllText(System.IO.Path.Combine(NewWorldManager.WorldDataPath, "mapmarkers.dat"));
+
+        /// <summary>Places a map marker on the ground of the player's chunk, as a press of buttonPlaceBlock does, and aims at it.</summary>
+        private static MapMarker PlaceMarker(Play play, int x)
+        {
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Map Marker", 1);
+            var chunk = WorldController.Current.Chunks[PlayerChunk()];
+            int y = Chunk.ChunkSizeY - 1;
+            while (chunk.GetBlockAt(x, y, 8).BlockType == BlockTypes.Empty) y--;
+            chunk.AddActivatableObjectAt(ItemsController.Current.GetItem("Map Marker"), new Vector3(x, y + 1, 8));
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Map Marker", -1);
+            var marker = Object.FindObjectsOfType<MapMarker>().Single(m => m.PositionInChunk == new Vector3(x, y + 1, 8));
+            Aim(play, marker);
+            return marker;
+        }
+
+        private static void Aim(Play play, MapMarker marker)
+        {
+            CameraController.Current.SetIsFlying(true);
+            Camera.main.transform.position = marker.transform.position + Vector3.up * 3;
+            Camera.main.transform.localEulerAngles = new Vector3(89.9f, 0, 0);
+            play.Run("frames 2");
+        }
+
+        // Job 3: a placed marker is in the file and on the map; OK recolours it; a reload shows its colour; recall removes it.
+        [Fact]
+        public void MapMarkerIsShownRecolouredReloadedAndRecalled()
+        {
+            var play = Start("Marks");
+            var marker = PlaceMarker(play, 8);
+            Assert.Single(MapMarker.GetMapMarkerPositionsInWorldSpace());
+            play.Run("press buttonMap");
+            Assert.Equal(new Color(1, 0, 1, 1), Assert.Single(Map.MapMarkerPositions).color);
+            play.Run("press panelMap/buttonClose", "frames 2", "press buttonUseItem");
+            Assert.True(LevelCanvasController.Current.panelColorPicker.gameObject.activeInHierarchy);
+            play.Run("slide sliderRed 255", "slide sliderGreen 0", "slide sliderBlue 0", "press buttonOK");
+            Assert.False(LevelCanvasController.Current.panelColorPicker.gameObject.activeInHierarchy);
+            Assert.Equal(Color.red, marker.Color);
+            Assert.EndsWith(";1:0:0:1", Markers.Trim());
+
+            play.Run("press buttonMenu", "press buttonSaveAndExit");
+            play.Game.FramesUntil(() => Engine.ActiveScene == PixCraft.Host.Scenes.WorldManager);
+            play = Start("Marks", play.DataPath);
+            marker = Object.FindObjectsOfType<MapMarker>().Single();
+            Assert.Equal(Color.red, marker.Color);
+            Aim(play, marker);
+            play.Run("press buttonRecallItem");
+            Assert.Equal("", Markers.Trim());
+            Assert.Equal(1, Inventory.Current.GetItemAmount(InventoryItemTypes.Item, "Map Marker"));
+            Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors.Select(e => (e.InnerException ?? e).ToString())));
         }
     }
 }
