@@ -149,5 +149,49 @@ namespace PixCraft.Tests
             Assert.Equal(1, Inventory.Current.GetItemAmount(InventoryItemTypes.Item, "Map Marker"));
             Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors.Select(e => (e.InnerException ?? e).ToString())));
         }
+
+        // Job 2 rules: a mapped segment, a chunk not loaded, or no Map Paper left leave the paper and the map as they were.
+        [Fact]
+        public void OnlyAnUnmappedLoadedSegmentWithPaperLeftIsWritten()
+        {
+            var play = Start("Rules");
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Map Paper", 2);
+            string chunk = PlayerChunk();
+            play.Run("press buttonMap", "press buttonSetWriteModeOn", "press panelMapSegments/" + chunk, "press panelMapSegments/" + chunk);
+            Assert.Equal(1, Paper);
+            var unloaded = Map.Map.SelectMany(c => c).First(s => !WorldController.Current.Chunks.TryGetValue(s.name, out var c) || c == null);
+            play.Run("press panelMapSegments/" + unloaded.name);
+            Assert.Equal(1, Paper);
+            Assert.Same(Map.UnknownMapSegment.sprite, unloaded.sprite);
+
+            var key = new ChunkKey(chunk);
+            play.Run($"press panelMapSegments/{key.X + 1}:0:{key.Z}", $"press panelMapSegments/{key.X - 1}:0:{key.Z}");
+            Assert.Equal(0, Paper);
+            Assert.Equal("0", Map.textMapPaperAmount.text);
+            Assert.NotSame(Map.UnknownMapSegment.sprite, Map.Map.SelectMany(c => c).Single(s => s.name == $"{key.X + 1}:0:{key.Z}").sprite);
+            Assert.Same(Map.UnknownMapSegment.sprite, Map.Map.SelectMany(c => c).Single(s => s.name == $"{key.X - 1}:0:{key.Z}").sprite);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 3 rules: two markers keep their own colours; Cancel in the colour picker keeps the old colour.
+        [Fact]
+        public void TwoMarkersKeepTheirColoursAndCancelKeepsTheOldOne()
+        {
+            var play = Start("Pair");
+            var first = PlaceMarker(play, 4);
+            var second = PlaceMarker(play, 12);
+            string before = Markers;
+            play.Run("press buttonUseItem", "slide sliderRed 0", "press buttonCancel");
+            Assert.False(LevelCanvasController.Current.panelColorPicker.gameObject.activeInHierarchy);
+            Assert.Equal(new Color(1, 0, 1, 1), second.Color);
+            Assert.Equal(before, Markers);
+
+            play.Run("press buttonUseItem", "slide sliderRed 0", "slide sliderGreen 255", "slide sliderBlue 0", "press buttonOK", "press buttonMap");
+            Assert.Equal(Color.green, second.Color);
+            Assert.Equal(new Color(1, 0, 1, 1), first.Color);
+            Assert.Equal(new[] { Color.green, new Color(1, 0, 1, 1) }, MapMarker.GetMapMarkerPositionsInWorldSpace().Values.OrderBy(c => c.r));
+            Assert.Equal(2, Map.MapMarkerPositions.Count);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
