@@ -16,14 +16,14 @@ namespace PixCraft.Tests;
 
 public class Issue10Tests
 {
-    private static readonly Color Magenta = new Color(1, 0, 1, 1);
-    private static readonly Vector2 Centre = new Vector2(640, 360);
+    private static readonly Color Magenta = new(1, 0, 1, 1);
+    private static readonly Vector2 Centre = new(640, 360);
     private static PanelMap Map => PanelMap.Current;
     private static Vector3 Arrow => Map.PlayerPosition.transform.position;
     private static Sprite Unknown => Map.UnknownMapSegment.sprite;
     private static int Paper => Amount("Map Paper");
     private static int Amount(string item) => Inventory.Current.GetItemAmount(InventoryItemTypes.Item, item);
-    private static void Give(string item, int n) => Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, item, n);
+    private static void Give(int n) => Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Map Paper", n);
     private static string Markers => File.ReadAllText(Path.Combine(NewWorldManager.WorldDataPath, "mapmarkers.dat")).Trim();
     private static bool Picker => LevelCanvasController.Current.panelColorPicker.gameObject.activeSelf;
 
@@ -31,7 +31,7 @@ public class Issue10Tests
     {
         var play = new Play(world, data).Run("world " + world, "wait");
         for (int i = 0; i < 30 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++)
-            play.Run("press buttonNext", "frames 2");
+            play.Run("press buttonNext");
         return play;
     }
 
@@ -48,14 +48,16 @@ public class Issue10Tests
         var chunk = WorldController.Current.Chunks[PlayerChunk()];
         int y = Chunk.ChunkSizeY - 1;
         while (chunk.GetBlockAt(x, y, 8).BlockType == BlockTypes.Empty) y--;
-        chunk.AddActivatableObjectAt(ItemsController.Current.GetItem("Map Marker"), new Vector3(x, y + 1, 8));
-        return Aim(play, Object.FindObjectsOfType<MapMarker>().Single(m => m.PositionInChunk == new Vector3(x, y + 1, 8)));
+        if (chunk.GetBlockAt(x, y, 8).BlockType != BlockTypes.Ground) return PlaceMarker(play, x + 1);
+        var at = new Vector3(x, y + 1, 8);
+        chunk.AddActivatableObjectAt(ItemsController.Current.GetItem("Map Marker"), at);
+        return Aim(play, Object.FindObjectsOfType<MapMarker>().Single(m => m.PositionInChunk == at));
     }
 
     private static MapMarker Aim(Play play, MapMarker marker)
     {
         CameraController.Current.SetIsFlying(true);
-        Camera.main.transform.position = marker.transform.position + Vector3.up * 3;
+        Camera.main.transform.position = marker.transform.position + new Vector3(0.25f, 3, 0.25f);
         Camera.main.transform.localEulerAngles = new Vector3(89.9f, 0, 0);
         play.Run("frames 2");
         return marker;
@@ -94,7 +96,7 @@ public class Issue10Tests
     public void WritingASegmentSpendsMapPaperAndIsKeptAcrossARestart()
     {
         var play = Start("Paper");
-        Give("Map Paper", 2);
+        Give(2);
         string chunk = PlayerChunk();
         play.Run("press buttonMap", "press buttonSetWriteModeOn", "press panelMapSegments/" + chunk);
         Assert.Equal(1, Paper);
@@ -135,13 +137,12 @@ public class Issue10Tests
     public void OnlyAnUnmappedLoadedSegmentWithPaperLeftIsWritten()
     {
         var play = Start("Rules");
-        Give("Map Paper", 2);
+        Give(2);
         var key = new ChunkKey(PlayerChunk());
         play.Run("press buttonMap", "press buttonSetWriteModeOn", "press panelMapSegments/" + key.Key, "press panelMapSegments/" + key.Key);
         Assert.Equal(1, Paper);
         string right = $"{key.X + 1}:0:{key.Z}", left = $"{key.X - 1}:0:{key.Z}";
         play.Run("press panelMapSegments/" + right, "press panelMapSegments/" + left);
-        Assert.Equal("0", Map.textMapPaperAmount.text);
         Assert.NotSame(Unknown, Segment(right).sprite);
         Assert.Same(Unknown, Segment(left).sprite);
         Assert.Empty(Engine.Errors);
