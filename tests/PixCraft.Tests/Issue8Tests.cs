@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using JalleNor.PixCraft.Controllers;
+using JalleNor.PixCraft.Inventory;
+using JalleNor.PixCraft.Localization;
+using JalleNor.PixCraft.Player;
+using JalleNor.PixCraft.UI;
+using JalleNor.PixCraft.World;
+using JalleNor.PixCraft.World.Mining;
+using PixCraft.Host;
+using UnityEngine;
+using Xunit;
+using Analytics = UnityEngine.Analytics.Analytics;
+
+namespace PixCraft.Tests
+{
+    /// <summary>Issue 8: player and UI jobs, through the host with typed input.</summary>
+    public class Issue8Tests
+    {
+        static LevelCanvasController UI => LevelCanvasController.Current;
+        static List<ToolbarSlot> Bar => ToolbarController.Current.Slots;
+        static List<ToolbarSlot> Bag => ToolBagController.Current.Slots;
+        const string Slot = "panelItemsContainer/ToolbarSlot(Clone)";
+        static bool On(string name) => Engine.Objects.Any(g => g.name == name && g.activeInHierarchy);
+
+        static Play Start(string world) => Close(new Play(world).Run("world " + world, "wait"));
+        static Play Close(Play p) { for (int i = 0; i < 9 && On("panelText"); i++) p.Run("press buttonNext"); return p; }
+        static Play Exit(Play p) { p.Run("press buttonMenu", "press buttonExitWithoutSaving").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager, 400); return p; }
+
+        // Job 1: move and look.
+        [Fact]
+        public void MoveAndLook()
+        {
+            var p = Start("Walk");
+            var cam = Camera.main.transform;
+            var at = cam.position;
+            p.Run("hold Vertical 20 1");
+            Assert.True(cam.position.z > at.z + 2 && PlayerScopeSoundController.Current.CurrentBiome);
+            at = cam.position;
+            p.Run("hold FlyUp 20", "touch 1000 360 40 0 5");
+            Assert.True(CameraController.Current.IsFlying && cam.position.y > at.y + 2);
+            Assert.InRange(cam.eulerAngles.y, 10, 90);
+            Assert.Equal(cam.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
+        }
+
+        // Job 2: toolbar and tool bag.
+        [Fact]
+        public void BagItemDraggedToToolbarIsBuiltWith()
+        {
+            var p = Start("Bag").Run("press buttonToolBag", "press buttonTerrainItemType");
+            var first = Bag[0].CurrentItem;
+            Assert.True(GameController.Current.GameMode == GameController.GameModes.MenuOpen && first.InventoryItemType == InventoryItemTypes.TerrainItem);
+            p.Run("drag " + Slot + " slot3", "press panelToolBag/buttonClose", "press slot3");
+            Assert.True(first == Bar[3].CurrentItem && first.Name == UI.textCurrentItemName.text);
+        }
+
+        // Rule of job 2: a drop refused for its type changes no slot.
+        [Fact]
+        public void DropOfAnotherTypeIsRefused()
+        {
+            var p = Start("Refuse").Run("press buttonToolBag", "drag " + Slot + " slot0", "press buttonTerrainItemType");
+            var (a, b) = (Bar[0].CurrentItem, Bag[0].CurrentItem);
+            p.Run("drag slot0 " + Slot);
+            Assert.True(a == Bar[0].CurrentItem && b == Bag[0].CurrentItem);
+        }
+
+        // Job 3: options.
+        [Fact]
+        public void OptionsAreApplied()
+        {
+            Start("Options").Run("press buttonMenu", "press buttonLow", "press buttonSFXOff", "press buttonBGMOff", "press buttonDisableLighting", "press buttonParticipationModeSpectator", "press buttonResume");
+            Assert.Equal(0, QualitySettings.GetQualityLevel() + PlayerPrefs.GetInt("AudioSFXOn", 1) + PlayerPrefs.GetInt("AudioBGMOn", 1));
+            Assert.False(WorldController.Current.LightingEnabled || On("panelToolbar"));
+        }
+
+        // Job 4: menus and dialogs.
+        [Fact]
+        public void MenusAndDialogs()
+        {
+            var p = new Play("Menus").Run("world Menus", "wait", "press buttonNext");
+            Assert.StartsWith("Build, mine", UI.panelText.textText.text);
+            Close(p).Run("press buttonMenu", "press buttonSaveGame");
+            Assert.True(On("panelAboutPixCraft") && On("panelSavingGame"));
+            Assert.True(p.Game.FramesUntil(() => !On("panelSavingGame"), 400));
+            p.Run("press buttonResume", "press buttonBlockRotation", "press buttonShapeSlopeMid", "press buttonRotationDownLeft");
+            Assert.True(UI.BlockShapeImages[8] == UI.imageCurrentShape.sprite && UI.BlockRotationStateImages[6] == UI.imageCurrentRotation.sprite);
+            PlayerController.Current.PersistentPlayerProperties.AddCoins(7);
+            UI.ShowMaterialCollected(MiningMaterialTypes.Wood);
+            Assert.True("7" == UI.textPlayerCoins.text && UI.panelMainUI.transform == Object.FindObjectOfType<AnimatedSpriteBezier>().transform.parent);
+            p.Run("frames 30");
+            Assert.Null(Object.FindObjectOfType<AnimatedSpriteBezier>());
+        }
+
+        // Job 5: languages.
+        [Fact]
+        public void LanguageChangeRefreshesTexts()
+        {
+            var p = Start("Lang").Run("press buttonMenu", "press buttonChineseSimplified");
+            Assert.True(Bar[7].textName.text == "空" && UI.textPlayerCoins.text == "0");
+            Exit(p);
+            PlayerPrefs.SetString("InstalledGameVersion", "0.9"); // the game updated
+            p.Run("world Lang2", "wait");
+            Assert.StartsWith("欢迎", UI.panelText.textText.text);
+        }
+
+        // Rule of job 5: a missing key shows as itself.
+        [Fact]
+        public void MissingKeyGivesTheKey() =>
+            Assert.Equal("text.None", new GameObject("T").AddComponent<LocalizationController>().GetValue("text.None"));
+
+        // Job 6: contact us.
+        [Fact]
+        public void ContactUsPostsToTheServer()
+        {
+            var got = new List<string>();
+            System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", "http://localhost:53977/c");
+            using var s = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
+            var p = Start("Contact").Run("press buttonMenu", "press buttonSubmit");
+            System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", null);
+            Assert.True(On("panelContactPleaseEnterText"));
+            p.Run("type inputText Hi", "press buttonSubmit");
+            Assert.True(p.Game.FramesUntil(() => On("panelContactUsThankYou"), 200));
+            Assert.Contains("Hi\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
+        }
+
+        // Job 7: screenshot, screen keys.
+        [Fact]
+        public void ScreenshotAndScreenKeys()
+        {
+            var p = Start("Shots").Run("key Escape", "key Escape");
+            Assert.True(File.Exists(NewWorldManager.WorldDataPath + "/screenshots/screenshot2.png"));
+            p.Run("key P");
+            Assert.False(Screen.fullScreen);
+            p.Run("key O");
+            Assert.Equal(1024, Screen.width);
+        }
+
+        // Job 8: main menu, second world.
+        [Fact]
+        public void MainMenuThenASecondWorld()
+        {
+            var p = Start("One").Run("press buttonMenu", "press buttonExitWithoutSaving");
+            Assert.True(p.Game.FramesUntil(() => Engine.ActiveScene == Scenes.LoadMainMenu, 400));
+            p.Run("frames 1");
+            Assert.True(Engine.ActiveScene == Scenes.WorldManager && GameController.Current == null);
+            Assert.Empty(Engine.Errors);
+            Assert.True(p.Run("world Two", "wait").Game.IsWorldLoaded && NewWorldManager.CurrentWorldName == "Two");
+        }
+
+        // Job 9: analytics and ads.
+        [Fact]
+        public void AnalyticsAndAds()
+        {
+            Analytics.Events.Clear();
+            Exit(Start("Stats").Run("press buttonBlockRotation", "press buttonShapeFlat"));
+            Assert.Contains(Analytics.Events, e => e.data.Values.Contains("Block Shape - Flat"));
+            Assert.Contains(Analytics.Events, e => e.name == "PixCraft.PlayTime");
+            Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
+        }
+    }
+}
