@@ -85,15 +85,14 @@ public class Issue12Tests : IDisposable
 	public void VillagersTalk()
 	{
 		Start("Talk");
-		var mayor = Near(C.VillageMayor, A.VillageMayor);
+		PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.ChineseSimplified;
+		Near(C.VillageMayor, A.VillageMayor);
 		Run("frames 2", "press buttonActivateNPC");
-		Assert.StartsWith("Village Mayor: Hello!", Shown());
+		Assert.StartsWith("村长: 欢迎您来我们村", Shown());
 		World.ActivateCurrentNPC();
 		Assert.Single(ScriptingController.Current.RunningScripts);
 		Read();
-		Assert.StartsWith("Shopkeeper: Hi there!", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
-		PlayerController.Current.PersistentPlayerProperties.Language = SystemLanguage.ChineseSimplified;
-		Assert.StartsWith("村长: 欢迎", Talk(mayor));
+		Assert.StartsWith("店主: 欢迎光临", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
 	}
 
 	// Job 3: the PixBot hovers over its village, talks, and puts back a removed block.
