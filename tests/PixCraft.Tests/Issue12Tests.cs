@@ -35,7 +35,7 @@ public class Issue12Tests : IDisposable
 	{
 		_play = new Play(world).Run("world " + world, "wait");
 		Read();
-		Run("frames 20", fly ? "hold FlyUp 30" : "");
+		Run("frames 20", fly ? "hold FlyUp 60" : "");
 		Eye.rotation = Quaternion.identity;
 	}
 
@@ -80,7 +80,7 @@ public class Issue12Tests : IDisposable
 		Assert.True(npc.CurrentState is NPCStateIdle && npc.transform.forward.z > 0.99f);
 	}
 
-	// Job 2: villagers talk in the player's language (librarian: issue 9); talk again starts no 2nd talk.
+	// Job 2: villagers talk in the player's language; talk again starts no 2nd talk.
 	[Fact]
 	public void VillagersTalk()
 	{
@@ -92,6 +92,7 @@ public class Issue12Tests : IDisposable
 		World.ActivateCurrentNPC();
 		Assert.Single(ScriptingController.Current.RunningScripts);
 		Read();
+		Assert.StartsWith("图书管理员: 欢迎光临", Talk(Near(C.Librarian, A.Librarian, 120)));
 		Assert.StartsWith("店主: 欢迎光临", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
 	}
 
