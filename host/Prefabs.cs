@@ -223,11 +223,11 @@ namespace PixCraft.Host
             controller.RayCollider = Enumerable.Range(0, 4).Select(i =>
             {
                 var g = Inspector.Child(chunk.transform, "RayCollider" + i, typeof(MeshCollider));
-                g.layer = MainScene.ChunkLayer;
+                g.layer = MainScene.ChunkLayer; g.tag = "Chunk";
                 return g.GetComponent<MeshCollider>();
             }).ToArray();
             var camera = Inspector.Child(chunk.transform, "CameraCollider", typeof(MeshCollider));
-            camera.layer = MainScene.ChunkCameraLayer;
+            camera.layer = MainScene.ChunkCameraLayer; camera.tag = "Chunk";
             controller.CameraCollider = camera.GetComponent<MeshCollider>();
             chunk.AddComponent<FarmingController>().ChunkMeshController = controller;
             controller.ChunkWeatherController = Inspector.Fill(chunk.AddComponent<ChunkWeatherController>());

@@ -31,6 +31,7 @@ namespace PixCraft.Host
             level.MobileSingleStickControl = Inspector.Child(canvas.transform, "MobileSingleStickControl", typeof(TouchInputController));
 
             level.panelInviteToUseAmazonUnderground.SetActive(false);
+            Items(level, prefabs);
             World(level);
             Menu(canvas, level);
             Toolbar(canvas, level);

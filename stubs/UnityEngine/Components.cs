@@ -276,7 +276,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
         /// <summary>Animation events of the art: when a bool is set to a value, a method of the object's scripts is called.</summary>
-        public readonly List<(string parameter, bool value, string method)> Events = new List<(string, bool, string)>();
+        public List<(string parameter, bool value, string method)> Events = new List<(string, bool, string)>();
         public void SetBool(string name, bool value)
         {
             _parameters[name] = value;

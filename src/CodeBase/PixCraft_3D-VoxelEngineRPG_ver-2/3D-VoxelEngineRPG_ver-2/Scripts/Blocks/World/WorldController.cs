@@ -1614,6 +1614,7 @@ namespace JalleNor.PixCraft.World
                     activatableItem.ActivateSecondary();
                 else
                     activatableItem.Activate();
+                LevelCanvasController.Current.SetBuildingControlsByPlayerState(this.CurrentPlayerState);
             }
         }
 
