@@ -1,4 +1,5 @@
 using System.Linq;
+using JalleNor.PixCraft.Items.Destruction;
 using JalleNor.PixCraft.Items.TreasureChests;
 using JalleNor.PixCraft.UI;
 using UnityEngine;
@@ -8,12 +9,16 @@ namespace PixCraft.Host
 {
     public static partial class UIScene
     {
-        /// <summary>The item buttons' labels (the item names its use), and the treasure chest art's animation events.</summary>
+        /// <summary>The item buttons' labels (the item names its use), the treasure chest art's animation events; dynamite sets off what is on the item layer.</summary>
         private static void Items(LevelCanvasController level, Prefabs prefabs)
         {
             foreach (var button in new[] { level.buttonUseItem, level.buttonUseItemSecondary, level.buttonRecallItem })
             {
                 Inspector.Child(button.transform, "Text", typeof(Text)).GetComponent<Text>().text = button.name;
+            }
+            foreach (var dynamite in prefabs.Items.Select(i => i.Prefab.GetComponent<Dynomite>()).Where(d => d != null))
+            {
+                dynamite.LayerMaskExplodable = 1 << MainScene.ItemLayer;
             }
             foreach (var chest in prefabs.Items.Select(i => i.Prefab.GetComponent<TreasureChest>()).Where(c => c != null))
             {

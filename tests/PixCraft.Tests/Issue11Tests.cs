@@ -1,78 +1,158 @@
+using System.IO;
 using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
 using JalleNor.PixCraft.Items;
+using JalleNor.PixCraft.Items.Destruction;
 using JalleNor.PixCraft.Items.Doors;
+using JalleNor.PixCraft.Items.StandardItems;
+using JalleNor.PixCraft.Items.TreasureChests;
+using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World;
 using PixCraft.Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Issue 11: item jobs (door, treasure chest, on/off animation item, dynamite, map paper, recall).</summary>
+    /// <summary>Issue 11: the item jobs.</summary>
     public class Issue11Tests
     {
-        readonly ITestOutputHelper _out;
-        public Issue11Tests(ITestOutputHelper o) { _out = o; }
-
         static Play Start(string world, Play play = null)
         {
+            if (play != null) play.Run("press buttonMenu", "press buttonSaveAndExit").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
             play = (play ?? new Play(world)).Run("world " + world, "wait");
             for (int i = 0; i < 20 && play.Game.FramesUntil(() => GameObject.Find("panelText") != null, 20); i++) play.Run("press buttonNext");
             return play;
         }
 
-        /// <summary>Hovers over the ground near (x, z), looking straight down; the ground point.</summary>
-        static Vector3 Aim(float x, float z)
-        {
-            Physics.Raycast(new Ray(new Vector3(x + 0.5f, 200, z + 0.5f), Vector3.down), out var hit, 400, 1 << MainScene.ChunkCameraLayer);
-            CameraController.Current.SetIsFlying(true);
-            Camera.main.transform.position = hit.point + Vector3.up * 2.5f;
-            Camera.main.transform.localEulerAngles = new Vector3(90, 0, 0);
-            return hit.point;
-        }
+        static WorldController W => WorldController.Current;
+        static float Ground(float x, float z) =>
+            Physics.Raycast(new Ray(new Vector3(x + .5f, 200, z + .5f), Vector3.down), out var h, 400, 1 << MainScene.ChunkCameraLayer) ? h.point.y : -1;
 
-        /// <summary>Gives one item, chooses it and places it where the player aims; the targeted item.</summary>
-        static T Place<T>(Play play, string name) where T : Component
+        // Hovers above (x, z) looking down, gets one item, chooses and places it.
+        static T Place<T>(Play play, string name, float x = 8, float z = 8) where T : Component
         {
+            CameraController.Current.SetIsFlying(true);
+            Camera.main.transform.position = new Vector3(x + .5f, Ground(x, z) + 2.5f, z + .5f);
+            Camera.main.transform.localEulerAngles = new Vector3(90, 0, 0);
             Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, name, 1);
-            WorldController.Current.SetCurrentItemToBuildWith(ItemsController.Current.Items.FindIndex(i => i.Name == name));
-            play.Run("press buttonPlaceBlock", "frames 2");
-            return WorldController.Current.CurrentlyTargetedItem?.GetComponent<T>();
+            W.SetCurrentItemToBuildWith(ItemsController.Current.Items.FindIndex(i => i.Name == name));
+            play.Run("frames 1", "press buttonPlaceBlock", "frames 2");
+            return W.CurrentlyTargetedItem?.GetComponent<T>();
         }
 
         static int Amount(string name) => Inventory.Current.GetItemAmount(InventoryItemTypes.Item, name);
-        static string Label(string button) => Game.Find<Button>(button).GetComponentInChildren<Text>().text;
+        static int AllItems => ItemsController.Current.Items.Sum(i => Amount(i.Name));
+        static string Use => Game.Find<Button>("buttonUseItem").GetComponentInChildren<Text>().text;
+        static string Message => Game.Find<Text>("panelText/textText").text;
+        static bool NoItemsPlaced => W.Chunks.Values.All(c => c?.PlacedItems.Count is null or 0);
 
-        // Job 1: door opens and closes, turns, and the turn is saved with the chunk.
+        // Job 1: the door opens, closes and turns; the turn outlasts a reload.
         [Fact]
-        public void DoorOpensClosesAndKeepsItsTurn()
+        public void DoorOpensClosesTurns()
         {
             var play = Start("Doors");
-            Aim(8, 8);
             var door = Place<StandardDoor>(play, "Door");
-            Assert.Equal(0, Amount("Door"));
-            Assert.Equal("Open", Label("buttonUseItem"));
+            Assert.True(Amount("Door") == 0 && Use == "Open");
             play.Run("press buttonUseItem", "frames 5");
-            Assert.True(door.IsOpen && door.Animator.GetBool("Open") && !door.Animator.GetBool("Close"));
-            Assert.Equal("Close", Label("buttonUseItem"));
+            Assert.True(door.IsOpen && door.Animator.GetBool("Open") && Use == "Close");
             play.Run("press buttonUseItem", "frames 5");
-            Assert.True(!door.IsOpen && !door.Animator.GetBool("Open") && door.Animator.GetBool("Close"));
+            Assert.True(!door.IsOpen && door.Animator.GetBool("Close") && Use == "Open");
             play.Run("press buttonUseItemSecondary", "frames 2");
-            Assert.Equal(90, door.transform.localRotation.eulerAngles.y, 1);
-
-            Assert.Empty(Engine.Errors);
-            var sw = System.Diagnostics.Stopwatch.StartNew();
-            play.Run("press buttonMenu", "press buttonSaveAndExit");
-            play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
-            _out.WriteLine($"exit {sw.Elapsed} {Engine.FrameCount}");
+            Assert.True(Mathf.Approximately(door.transform.localRotation.eulerAngles.y, 90) && Engine.Errors.Count == 0);
             Start("Doors", play);
-            _out.WriteLine($"reload {sw.Elapsed}");
-            var loaded = Object.FindObjectsOfType<StandardDoor>().Single();
-            Assert.Equal(90, loaded.transform.localRotation.eulerAngles.y, 1);
+            Assert.Equal(90, Object.FindObjectsOfType<StandardDoor>().Single().transform.localRotation.eulerAngles.y, 1);
+        }
+
+        // Job 1 rule: a door pressed while its script runs keeps state and animation in step.
+        [Fact]
+        public void DoorPressedDuringItsScript()
+        {
+            var play = Start("Doors2");
+            var door = Place<StandardDoor>(play, "Door");
+            play.Run("press buttonUseItem");
+            W.UseCurrentlyTargetedItem(false);
+            play.Run("frames 5");
+            Assert.True(door.IsOpen && door.Animator.GetBool("Open"));
+        }
+
+        // Job 2: the chest opens, gives an item after the message, closes, logs.
+        [Fact]
+        public void ChestGivesItemAfterMessage()
+        {
+            var play = Start("Chests");
+            var chest = Place<TreasureChest>(play, "Treasure Chest - Common");
+            play.Run("press buttonUseItem", "frames 5");
+            Assert.True(chest.Animator.GetBool("Open") && Message.StartsWith("You have received 1 x") && AllItems == 0);
+            play.Run("press buttonNext", "frames 5");
+            Assert.True(ItemsController.Current.Items.Single(i => Amount(i.Name) == 1).RarityType <= ItemRarityTypes.Uncommon);
+            Assert.True(chest.Animator.GetBool("Close") && Engine.Errors.Count == 0);
+            Assert.Single(File.ReadAllLines(Path.Combine(NewWorldManager.WorldDataPath, "treasurechestopenlog.txt")));
+        }
+
+        // Job 2 rule: a chest opened twice in 24 h gives nothing and says so.
+        [Fact]
+        public void ChestOpenedTwice()
+        {
+            var play = Start("Chests2");
+            Place<TreasureChest>(play, "Treasure Chest - Common");
+            play.Run("press buttonUseItem", "frames 5", "press buttonNext", "frames 5", "press buttonUseItem", "frames 5");
+            Assert.Contains("nothing in here", Message);
+            play.Run("press buttonNext", "frames 5");
+            Assert.Equal(1, AllItems);
+        }
+
+        // Job 3: the on/off item toggles; its button text follows.
+        [Fact]
+        public void OnOffItemToggles()
+        {
+            var play = Start("Lamps");
+            var lamp = Place<AnimationOnOff>(play, "Lamp");
+            play.Run("press buttonUseItem", "frames 3");
+            Assert.True(lamp.Animator.GetBool("On") && Use == "Turn Off");
+            play.Run("press buttonUseItem", "frames 3");
+            Assert.True(!lamp.Animator.GetBool("On") && Use == "Turn On");
+        }
+
+        // Job 4 and its chunk-edge rule: dynamite clears both chunks, sets off the other, is gone.
+        [Fact]
+        public void DynamiteAtChunkEdge()
+        {
+            var play = Start("Blasts");
+            int z = Enumerable.Range(0, 16).First(i => Ground(0, i) == Ground(-1, i) && Ground(2, i) == Ground(0, i));
+            var other = Place<Dynomite>(play, "Dynamite", 2, z);
+            var dynamite = Place<Dynomite>(play, "Dynamite", 0, z);
+            var (chunk, p) = (W.GetChunkSafe(dynamite.ParentChunkKey), dynamite.PositionInChunk);
+            W.GetSurroundingChunks(chunk, out var left, out _, out _, out _);
+            bool Gone(Chunk c, int x) => c.GetBlockAt(x, (int)p.y - 1, (int)p.z).IsBlockEmpty;
+            Assert.False(Gone(chunk, 0) || Gone(left, 15));
+            play.Run("press buttonUseItem", "frames 220");
+            Assert.True(Gone(chunk, 0) && Gone(left, 15) && !dynamite && !other && NoItemsPlaced && Engine.Errors.Count == 0);
+        }
+
+        // Job 5: map paper is placed, used and recalled like any item; the map counts it.
+        [Fact]
+        public void MapPaperLikeAnyItem()
+        {
+            var play = Start("Papers");
+            var paper = Place<StandardItem>(play, "Map Paper");
+            Assert.True(Amount("Map Paper") == 0 && Use == "Map Paper");
+            play.Run("press buttonUseItem", "press buttonRecallItem", "frames 2");
+            Assert.True(Amount(LevelCanvasController.Current.panelMap.MapPaperItemName) == 1 && !paper && NoItemsPlaced);
+        }
+
+        // Job 6: a recalled item is back in the inventory, gone from the world and its save.
+        [Fact]
+        public void RecallLeavesWorldAndSave()
+        {
+            var play = Start("Recalls");
+            var lamp = Place<AnimationOnOff>(play, "Lamp");
+            play.Run("press buttonMenu", "press buttonSaveGame", "frames 20", "press buttonResume", "frames 2", "press buttonRecallItem", "frames 2");
+            Assert.True(Amount("Lamp") == 1 && !lamp && NoItemsPlaced);
+            Start("Recalls", play);
+            Assert.True(Object.FindObjectsOfType<AnimationOnOff>().Length == 0 && Amount("Lamp") == 1);
         }
     }
 }

@@ -713,7 +713,7 @@ namespace JalleNor.PixCraft.World
 
         public void RemoveNewBlockAtQuickWithBounds(int x, int y, int z, 
             Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight,
-            bool removeFromOtherChunks = false)
+            bool removeFromOtherChunks = true)
         {
             if (x >= 0 && x < ChunkSizeX && y >= 0 && y < ChunkSizeY && z >= 0 && z < ChunkSizeZ)
             {

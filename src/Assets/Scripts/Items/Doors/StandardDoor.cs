@@ -98,8 +98,8 @@ namespace JalleNor.PixCraft.Items.Doors
 			if (this.ScriptDoor.Setup(this.Animator, this.IsOpen, this.OpenSound, this.CloseSound))
 			{
 				Scripting.ScriptingController.Current.RunScript(this.ScriptDoor);
+				IsOpen = !IsOpen;
 			}
-			IsOpen = !IsOpen;
 		}
 		
 		public void ActivateSecondary()
