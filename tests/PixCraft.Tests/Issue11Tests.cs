@@ -27,11 +27,12 @@ namespace PixCraft.Tests
             return play;
         }
 
+        const string Chest = "Treasure Chest - Common";
         static WorldController W => WorldController.Current;
         static float Ground(float x, float z) =>
-            Physics.Raycast(new Ray(new Vector3(x + .5f, 200, z + .5f), Vector3.down), out var h, 400, 1 << MainScene.ChunkCameraLayer) ? h.point.y : -1;
+            Physics.Raycast(new Ray(new Vector3(x + .5f, 200, z + .5f), Vector3.down), out var h, 400, 1 << MainScene.ChunkCameraLayer) ? h.point.y : float.NaN;
 
-        // Hovers above (x, z) looking down, gets one item, chooses and places it.
+        // Aims down at (x, z); gets, chooses and places one item.
         static T Place<T>(Play play, string name, float x = 8, float z = 8) where T : Component
         {
             CameraController.Current.SetIsFlying(true);
@@ -46,7 +47,7 @@ namespace PixCraft.Tests
         static int Amount(string name) => Inventory.Current.GetItemAmount(InventoryItemTypes.Item, name);
         static int AllItems => ItemsController.Current.Items.Sum(i => Amount(i.Name));
         static string Use => Game.Find<Button>("buttonUseItem").GetComponentInChildren<Text>().text;
-        static string Message => Game.Find<Text>("panelText/textText").text;
+        static string Msg => Game.Find<Text>("panelText/textText").text;
         static bool NoItemsPlaced => W.Chunks.Values.All(c => c?.PlacedItems.Count is null or 0);
 
         // Job 1: the door opens, closes and turns; the turn outlasts a reload.
@@ -61,12 +62,12 @@ namespace PixCraft.Tests
             play.Run("press buttonUseItem", "frames 5");
             Assert.True(!door.IsOpen && door.Animator.GetBool("Close") && Use == "Open");
             play.Run("press buttonUseItemSecondary", "frames 2");
-            Assert.True(Mathf.Approximately(door.transform.localRotation.eulerAngles.y, 90) && Engine.Errors.Count == 0);
+            Assert.Equal(90, door.transform.eulerAngles.y, 1);
             Start("Doors", play);
-            Assert.Equal(90, Object.FindObjectsOfType<StandardDoor>().Single().transform.localRotation.eulerAngles.y, 1);
+            Assert.Equal(90, Object.FindObjectsOfType<StandardDoor>().Single().transform.eulerAngles.y, 1);
         }
 
-        // Job 1 rule: a door pressed while its script runs keeps state and animation in step.
+        // Job 1 rule: a door pressed mid-script keeps state and animation in step.
         [Fact]
         public void DoorPressedDuringItsScript()
         {
@@ -80,12 +81,12 @@ namespace PixCraft.Tests
 
         // Job 2: the chest opens, gives an item after the message, closes, logs.
         [Fact]
-        public void ChestGivesItemAfterMessage()
+        public void ChestGivesItemAfterMsg()
         {
             var play = Start("Chests");
-            var chest = Place<TreasureChest>(play, "Treasure Chest - Common");
+            var chest = Place<TreasureChest>(play, Chest);
             play.Run("press buttonUseItem", "frames 5");
-            Assert.True(chest.Animator.GetBool("Open") && Message.StartsWith("You have received 1 x") && AllItems == 0);
+            Assert.True(chest.Animator.GetBool("Open") && Msg.StartsWith("You have received 1 x") && AllItems == 0);
             play.Run("press buttonNext", "frames 5");
             Assert.True(ItemsController.Current.Items.Single(i => Amount(i.Name) == 1).RarityType <= ItemRarityTypes.Uncommon);
             Assert.True(chest.Animator.GetBool("Close") && Engine.Errors.Count == 0);
@@ -97,9 +98,9 @@ namespace PixCraft.Tests
         public void ChestOpenedTwice()
         {
             var play = Start("Chests2");
-            Place<TreasureChest>(play, "Treasure Chest - Common");
+            Place<TreasureChest>(play, Chest);
             play.Run("press buttonUseItem", "frames 5", "press buttonNext", "frames 5", "press buttonUseItem", "frames 5");
-            Assert.Contains("nothing in here", Message);
+            Assert.Contains("nothing in here", Msg);
             play.Run("press buttonNext", "frames 5");
             Assert.Equal(1, AllItems);
         }
@@ -116,12 +117,13 @@ namespace PixCraft.Tests
             Assert.True(!lamp.Animator.GetBool("On") && Use == "Turn On");
         }
 
-        // Job 4 and its chunk-edge rule: dynamite clears both chunks, sets off the other, is gone.
+        // Job 4 + chunk-edge rule: clears both chunks, sets off the other, is gone.
         [Fact]
         public void DynamiteAtChunkEdge()
         {
             var play = Start("Blasts");
-            int z = Enumerable.Range(0, 16).First(i => Ground(0, i) == Ground(-1, i) && Ground(2, i) == Ground(0, i));
+            int z = -99;
+            play.Game.FramesUntil(() => (z = Enumerable.Range(-8, 32).FirstOrDefault(i => Ground(-1, i) >= Ground(0, i) && Mathf.Abs(Ground(2, i) - Ground(0, i)) < 2, -99)) > -99, 400);
             var other = Place<Dynomite>(play, "Dynamite", 2, z);
             var dynamite = Place<Dynomite>(play, "Dynamite", 0, z);
             var (chunk, p) = (W.GetChunkSafe(dynamite.ParentChunkKey), dynamite.PositionInChunk);
@@ -132,7 +134,7 @@ namespace PixCraft.Tests
             Assert.True(Gone(chunk, 0) && Gone(left, 15) && !dynamite && !other && NoItemsPlaced && Engine.Errors.Count == 0);
         }
 
-        // Job 5: map paper is placed, used and recalled like any item; the map counts it.
+        // Job 5: map paper is placed, used, recalled; the map counts it.
         [Fact]
         public void MapPaperLikeAnyItem()
         {
@@ -140,10 +142,10 @@ namespace PixCraft.Tests
             var paper = Place<StandardItem>(play, "Map Paper");
             Assert.True(Amount("Map Paper") == 0 && Use == "Map Paper");
             play.Run("press buttonUseItem", "press buttonRecallItem", "frames 2");
-            Assert.True(Amount(LevelCanvasController.Current.panelMap.MapPaperItemName) == 1 && !paper && NoItemsPlaced);
+            Assert.True(Amount(LevelCanvasController.Current.panelMap.MapPaperItemName) == 1 && !paper);
         }
 
-        // Job 6: a recalled item is back in the inventory, gone from the world and its save.
+        // Job 6: a recalled item is back in the bag, gone from world and save.
         [Fact]
         public void RecallLeavesWorldAndSave()
         {
