@@ -205,7 +205,7 @@ namespace UnityEngine
                     if (Overlap(rb, o.WorldBounds())) now.Add((r, o));
                 }
             }
-            foreach (var p in _touching.Where(p => !now.Contains(p)).ToList()) Send(p.Item1, "OnTriggerExit", p.Item2);
+            foreach (var p in _touching.Where(p => !now.Contains(p) && p.Item2 && p.Item2.enabled && p.Item2.gameObject.activeInHierarchy).ToList()) Send(p.Item1, "OnTriggerExit", p.Item2); // as Unity: no exit for a collider switched off
             foreach (var p in now.Where(p => !_touching.Contains(p)).ToList()) Send(p.Item1, "OnTriggerEnter", p.Item2);
             _touching.Clear();
             _touching.UnionWith(now);
