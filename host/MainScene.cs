@@ -130,8 +130,8 @@ namespace PixCraft.Host
             world.BlockHighlighter = highlighter;
             world.PixBotRegenerateCubeHighlighterPrefab = prefabs.PixBotHighlighter;
             world.DefaultCubeMaterial = Inspector.SetName(new Material(), "DefaultCubeMaterial");
-            world.PlaceBlockLayerMask = (1 << ChunkLayer) | (1 << ItemLayer);
-            world.NPCColliderMask = (1 << ChunkLayer) | (1 << ItemLayer) | (1 << NPCLayer);
+            world.PlaceBlockLayerMask = (1 << ChunkLayer) | (1 << ChunkCameraLayer) | (1 << ItemLayer);
+            world.NPCColliderMask = (1 << ChunkLayer) | (1 << ChunkCameraLayer) | (1 << ItemLayer) | (1 << NPCLayer);
             world.BlockDescriptor = new BlockDescriptor
             {
                 DefaultWorldBlockPackIndex = 0,

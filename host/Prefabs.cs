@@ -224,10 +224,12 @@ namespace PixCraft.Host
             {
                 var g = Inspector.Child(chunk.transform, "RayCollider" + i, typeof(MeshCollider));
                 g.layer = MainScene.ChunkLayer;
+                g.tag = "Chunk";
                 return g.GetComponent<MeshCollider>();
             }).ToArray();
             var camera = Inspector.Child(chunk.transform, "CameraCollider", typeof(MeshCollider));
             camera.layer = MainScene.ChunkCameraLayer;
+            camera.tag = "Chunk";
             controller.CameraCollider = camera.GetComponent<MeshCollider>();
             chunk.AddComponent<FarmingController>().ChunkMeshController = controller;
             controller.ChunkWeatherController = Inspector.Fill(chunk.AddComponent<ChunkWeatherController>());

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using JalleNor.PixCraft.Controllers;
+using JalleNor.PixCraft.Player;
+using JalleNor.PixCraft.UI;
+using JalleNor.PixCraft.World.TypesOfBlocks;
+using JalleNor.PixCraft.World;
+using PixCraft.Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace PixCraft.Tests
+{
+    public class Issue6Tests
+    {
+        private readonly ITestOutputHelper _out;
+        public Issue6Tests(ITestOutputHelper o) { _out = o; }
+
+        /// <summary>A new world with a fixed seed (the world's settings file), past the welcome dialog.</summary>
+        private static Play Start(string world, int seed = 12345)
+        {
+            var play = new Play(world);
+            NewWorldManager.SetupNewWorld(world);
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
+            return play.Run("world " + world, "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 40", "hold Horizontal 1 1", "frames 10");
+        }
+
+        /// <summary>Looks down by a touch drag on the right of the screen, as the player's finger does.</summary>
+        private static void LookDown(Play play, float degrees)
+        {
+            var touch = TouchInputController.Current;
+            var centre = new Vector2(Screen.width * 0.6f, Screen.height * 0.5f);
+            touch.OnPointerDown(new PointerEventData { position = centre });
+            touch.OnDrag(new PointerEventData { position = centre, delta = new Vector2(0, -degrees * 5) });
+            play.Game.Frames(1);
+        }
+
+        /// <summary>The chunk holding a world position, and the position inside it.</summary>
+        private static Chunk ChunkAt(Vector3 w, out (int x, int y, int z) local)
+        {
+            var wc = WorldController.Current;
+            var p = w + new Vector3(Chunk.ChunkSizeX * wc.VisibleRange / 2, (int)wc.ChunkYPos, Chunk.ChunkSizeZ * wc.VisibleRange / 2);
+            int cx = Mathf.FloorToInt(p.x / Chunk.ChunkSizeX), cz = Mathf.FloorToInt(p.z / Chunk.ChunkSizeZ);
+            local = (Mathf.FloorToInt(p.x) - cx * Chunk.ChunkSizeX, Mathf.FloorToInt(p.y), Mathf.FloorToInt(p.z) - cz * Chunk.ChunkSizeZ);
+            return wc.Chunks[ChunkKey.GetChunkKey(cx, 0, cz)];
+        }
+
+        private static Block BlockAt(Vector3 w) => ChunkAt(w, out var l).GetBlockAt(l.x, l.y, l.z);
+
+        private static int Vertices(Vector3 w) => ChunkAt(w, out _).Controller.GetComponent<MeshFilter>().mesh.vertexCount;
+
+        /// <summary>The centre of the targeted block and of the empty place in front of the targeted face.</summary>
+        private static (Vector3 Target, Vector3 Front) Targeted()
+        {
+            var h = WorldController.Current.BlockHighlighter.transform;
+            var target = h.GetChild(0).position;
+            return (target, target + (h.position - target) * 2);
+        }
+
+        // Job 1, aim: the crosshair ray finds the ground; the highlighter, the player state and the build buttons follow.
+        [Fact]
+        public void AimAtTheGroundTargetsABlock()
+        {
+            var play = Start("Aim");
+            LookDown(play, 60);
+            play.Run("frames 2");
+            Assert.True(WorldController.Current.BlockHighlighter.activeSelf);
+            Assert.NotEqual(BlockTypes.Empty, BlockAt(Targeted().Target).BlockType);
+            Assert.Contains(WorldController.Current.CurrentPlayerState, new[] { PlayerStates.Building, PlayerStates.Mining });
+            Assert.True(LevelCanvasController.Current.buttonPlaceBlock.gameObject.activeSelf || LevelCanvasController.Current.buttonMine.gameObject.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 2, build: the block shape and rotation buttons, then the place button; the rebuilt chunk is targeted one block higher.
+        [Fact]
+        public void BuildPlacesTheBlockWithShapeAndRotation()
+        {
+            var play = Start("Build");
+            play.Run("press buttonBlockRotation", "press buttonShapeStair2", "press buttonRotationUpLeft", "press panelBlockRotation/buttonClose");
+            LookDown(play, 60);
+            var (_, front) = Targeted();
+            int vertices = Vertices(front);
+            play.Run("press buttonPlaceBlock", "frames 10");
+            var placed = BlockAt(front);
+            Assert.Equal(BlockTypes.Ground, placed.BlockType);
+            Assert.Equal(BlockShapes.Stair2, placed.BlockShape);
+            Assert.Equal(BlockRotationStates.UpLeft, placed.RotationState);
+            Assert.NotEqual(vertices, Vertices(front));
+            Assert.Equal(1, GameController.Current.NumberOfBlocksBuilt);
+            Assert.Empty(Engine.Errors);
+        }
+
+    }
+}
