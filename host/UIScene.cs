@@ -27,7 +27,7 @@ namespace PixCraft.Host
             level.panelSavingGame = Inspector.Add<PanelSavingGame>(canvas.transform, "panelSavingGame");
             level.panelText = Inspector.Add<PanelText>(canvas.transform, "panelText");
             level.panelCompass = Inspector.Add<CompassController>(canvas.transform, "panelCompass");
-            level.CollectedMaterialPrefab = Prefab("CollectedMaterial", typeof(Image));
+            level.CollectedMaterialPrefab = Prefab("CollectedMaterial", typeof(Image), typeof(AnimatedSpriteBezier));
             level.MobileSingleStickControl = Inspector.Child(canvas.transform, "MobileSingleStickControl", typeof(TouchInputController));
 
             level.panelInviteToUseAmazonUnderground.SetActive(false);

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using JalleNor.PixCraft.Controllers;
+using JalleNor.PixCraft.Inventory;
+using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World.TypesOfBlocks;
@@ -92,5 +94,49 @@ namespace PixCraft.Tests
             Assert.Empty(Engine.Errors);
         }
 
+
+        // Job 3, paint: the decal button sets the current block's tile on the targeted face.
+        [Fact]
+        public void PaintSetsADecalOnTheTargetedFace()
+        {
+            var play = Start("Paint");
+            LookDown(play, 60);
+            var (target, _) = Targeted();
+            play.Run("press buttonPlaceDecal", "frames 10");
+            Assert.Single(BlockAt(target).BlockDecalData.FaceOverrideDetails);
+            Assert.Equal(1, GameController.Current.NumberOfDecalsPlaced);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 4, remove: the destroy button empties the targeted block.
+        [Fact]
+        public void RemoveEmptiesTheTargetedBlock()
+        {
+            var play = Start("Remove");
+            LookDown(play, 60);
+            var (target, _) = Targeted();
+            play.Run("press buttonDestroyBlock", "frames 10");
+            Assert.Equal(BlockTypes.Empty, BlockAt(target).BlockType);
+            Assert.Equal(1, GameController.Current.NumberOfBlocksDestroyed);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 4, mine: a tree built in front is attacked twice with the mine button; its wood goes to the inventory.
+        [Fact]
+        public void MiningATreeCollectsWood()
+        {
+            var play = Start("Mine");
+            LookDown(play, 60);
+            WorldController.Current.SetCurrentTerrainItemToBuildWith(TerrainItemTypes.Tree1);
+            play.Run("press buttonPlaceBlock", "frames 10");
+            Assert.Equal(PlayerStates.Mining, WorldController.Current.CurrentPlayerState);
+            var wood = Targeted().Target;
+            Assert.Equal(BlockTypes.TerrainItem, BlockAt(wood).BlockType);
+            play.Run("press buttonMine", "frames 10", "press buttonMine", "frames 10");
+            Assert.Equal(BlockTypes.Empty, BlockAt(wood).BlockType);
+            Assert.Equal(1, Inventory.Current.GetItemAmount(InventoryItemTypes.MiningMaterial, "Wood"));
+            Assert.Equal(1, GameController.Current.AmountOfWoodMined);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
