@@ -76,6 +76,7 @@ namespace PixCraft.Host
             Bind(level.buttonUseItem, () => World().UseCurrentlyTargetedItem(false));
             Bind(level.buttonUseItemSecondary, () => World().UseCurrentlyTargetedItem(true));
             Bind(level.buttonRecallItem, () => World().RecallCurrentlyTargetedItem());
+            foreach (var b in new[] { level.buttonUseItem, level.buttonUseItemSecondary }) Inspector.Child(b.transform, "Text", typeof(Text));
             level.buttonJump.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "Jump";
             Bind(level.buttonStopFlying, () => { CameraController.Current.SetIsFlying(false); level.UpdateFlyingMode(); });
             level.buttonFlyStraight.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "FlyStraight";

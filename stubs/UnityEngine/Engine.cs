@@ -205,11 +205,14 @@ namespace UnityEngine
                     if (Overlap(rb, o.WorldBounds())) now.Add((r, o));
                 }
             }
-            foreach (var p in _touching.Where(p => !now.Contains(p)).ToList()) Send(p.Item1, "OnTriggerExit", p.Item2);
+            // As in Unity, a collider deactivated or destroyed inside a trigger sends no exit.
+            foreach (var p in _touching.Where(p => !now.Contains(p) && Touchable(p.Item1) && Touchable(p.Item2)).ToList()) Send(p.Item1, "OnTriggerExit", p.Item2);
             foreach (var p in now.Where(p => !_touching.Contains(p)).ToList()) Send(p.Item1, "OnTriggerEnter", p.Item2);
             _touching.Clear();
             _touching.UnionWith(now);
         }
+
+        static bool Touchable(Collider c) => c && c.enabled && c.gameObject.activeInHierarchy;
 
         static void Send(Collider to, string message, Collider other)
         {

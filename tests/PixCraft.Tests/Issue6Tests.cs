@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
+using JalleNor.PixCraft.Items;
 using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.UI;
@@ -136,6 +137,32 @@ namespace PixCraft.Tests
             Assert.Equal(BlockTypes.Empty, BlockAt(wood).BlockType);
             Assert.Equal(1, Inventory.Current.GetItemAmount(InventoryItemTypes.MiningMaterial, "Wood"));
             Assert.Equal(1, GameController.Current.AmountOfWoodMined);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 5, save and reload: built, painted and removed blocks, a placed item and the player's place come back.
+        [Fact]
+        public void SavedWorldComesBackAsLeft()
+        {
+            var play = Start("Save");
+            LookDown(play, 60);
+            var (target, front) = Targeted();
+            play.Run("press buttonPlaceBlock", "frames 10", "press buttonPlaceDecal", "frames 10");
+            var (built, _) = Targeted();
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Lamp", 1);
+            WorldController.Current.SetCurrentItemToBuildWith(ItemsController.Current.Items.FindIndex(i => i.Name == "Lamp"));
+            LookDown(play, -20);
+            var (_, itemPlace) = Targeted();
+            play.Run("press buttonPlaceBlock", "frames 10");
+            var camera = Camera.main.transform.position;
+            int items = UnityEngine.Object.FindObjectsOfType<ItemController>().Length;
+            play.Run("press buttonMenu", "press buttonSaveAndExit");
+            Assert.True(play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager));
+            play.Run("world Save", "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext");
+            Assert.Equal(BlockTypes.Ground, BlockAt(front).BlockType);
+            Assert.NotNull(BlockAt(built).BlockDecalData);
+            Assert.Equal(items, UnityEngine.Object.FindObjectsOfType<ItemController>().Length);
+            Assert.True(Vector3.Distance(camera, Camera.main.transform.position) < 0.5f);
             Assert.Empty(Engine.Errors);
         }
     }
