@@ -165,5 +165,23 @@ namespace PixCraft.Tests
             Assert.True(Vector3.Distance(camera, Camera.main.transform.position) < 0.5f);
             Assert.Empty(Engine.Errors);
         }
+
+        // Job 6, streaming: walking far away unloads (and saves) the changed chunk and loads new ones; coming back shows the change.
+        [Fact]
+        public void WalkingAwayAndBackKeepsTheChange()
+        {
+            var play = Start("Stream");
+            LookDown(play, 60);
+            var (_, front) = Targeted();
+            play.Run("press buttonPlaceBlock", "frames 10");
+            var key = ChunkAt(front, out _).Key.Key;
+            LookDown(play, -60);
+            play.Run("hold FlyUp 150", "hold Vertical 300 1", "frames 100");
+            Assert.DoesNotContain(key, WorldController.Current.Chunks.Keys);
+            Assert.True(System.IO.File.Exists(ChunkSerializer.GetChunkSaveFileName(NewWorldManager.WorldDataPath, key)));
+            play.Run("hold Vertical 300 -1", "frames 100");
+            Assert.Equal(BlockTypes.Ground, BlockAt(front).BlockType);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
