@@ -183,5 +183,38 @@ namespace PixCraft.Tests
             Assert.Equal(BlockTypes.Ground, BlockAt(front).BlockType);
             Assert.Empty(Engine.Errors);
         }
+
+        // Job 7, lighting: with lighting off (options panel) a torch lights nothing; turned on, the recalculation lights the blocks around it.
+        [Fact]
+        public void LightingOnLightsTheBlocksAroundATorch()
+        {
+            var play = Start("Light");
+            LookDown(play, 60);
+            var (_, front) = Targeted();
+            play.Run("press buttonMenu", "press buttonDisableLighting", "press buttonResume");
+            Assert.Equal(0, PlayerPrefs.GetInt("LightingEnabled", 1));
+            WorldController.Current.SetCurrentTerrainItemToBuildWith(TerrainItemTypes.FireTorch1);
+            play.Run("press buttonPlaceBlock", "frames 10");
+            Assert.Null(BlockAt(front + Vector3.up).BlockLightData);
+            play.Run("press buttonMenu", "press buttonEnableLighting", "press buttonResume", "frames 10");
+            Assert.Equal(WorldController.Current.SaturatedLightLevel, BlockAt(front + Vector3.up).BlockLightData.LightLevelFromLight);
+            Assert.True(ChunkAt(front, out var l).IsLightSource(l.x, l.y, l.z));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Job 8, graphics level: the options' buttons keep the level in PlayerPrefs, set the quality level and the chunks' material.
+        [Fact]
+        public void GraphicsLevelSetsQualityAndChunkMaterials()
+        {
+            var play = Start("Graphics");
+            string Material() => WorldController.Current.Chunks.Values.First(c => c != null && c.Controller != null).Controller.GetComponent<MeshRenderer>().material.name;
+            play.Run("press buttonMenu", "press panelGraphicsModes/buttonHigh");
+            Assert.Equal((2, 2, "BlocksHigh"), (PlayerPrefs.GetInt("GraphicsLevel", -1), QualitySettings.GetQualityLevel(), Material()));
+            play.Run("press panelGraphicsModes/buttonMedium");
+            Assert.Equal((1, 1, "BlocksLow"), (PlayerPrefs.GetInt("GraphicsLevel", -1), QualitySettings.GetQualityLevel(), Material()));
+            play.Run("press panelGraphicsModes/buttonLow");
+            Assert.Equal((0, 0), (PlayerPrefs.GetInt("GraphicsLevel", -1), QualitySettings.GetQualityLevel()));
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
