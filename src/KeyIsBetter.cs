@@ -6,6 +6,7 @@ using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.Items;
 using JalleNor.PixCraft.World;
 using JalleNor.PixCraft.World.Biomes;
+using JalleNor.PixCraft.World.Mining;
 using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.World.TypesOfBlocks;
 using JalleNor.PixCraft.World.Villages;
@@ -428,6 +429,12 @@ namespace JalleNor.PixCraft.World {
 
                         if (lightLevel > WorldController.Current.MinLightLevel || lightLevelFromLight > 0) {
                             chunk.Blocks[x,y,z].BlockLightData = new BlockLightData { LightLevel = lightLevel, LightLevelFromLight = lightLevelFromLight };
+                        }
+
+                        if (type == BlockTypes.MinedMaterial) {
+                            BlockTypeMiningMaterial minedMaterial = chunk.GetBlockData (x, y, z) as BlockTypeMiningMaterial;
+                            minedMaterial.SetMaterial (MiningController.Current.GetMiningMaterialByType ((MiningMaterialTypes)blockDataLength));
+                            chunk.SetBlockData (x, y, z, minedMaterial);
                         }
 
                         if (type == BlockTypes.TerrainItem) {

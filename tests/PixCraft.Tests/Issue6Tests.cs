@@ -3,6 +3,7 @@ using System.Linq;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Inventory;
 using JalleNor.PixCraft.Items;
+using JalleNor.PixCraft.World.Mining;
 using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.UI;
@@ -27,16 +28,16 @@ namespace PixCraft.Tests
             var play = new Play(world);
             NewWorldManager.SetupNewWorld(world);
             System.IO.File.WriteAllBytes(System.IO.Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
-            return play.Run("world " + world, "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 40", "hold Horizontal 1 1", "frames 10");
+            return play.Run("world " + world, "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 40", "hold Horizontal 1 1", "frames 60");
         }
 
         /// <summary>Looks down by a touch drag on the right of the screen, as the player's finger does.</summary>
-        private static void LookDown(Play play, float degrees)
+        private static void LookDown(Play play, float degrees, float right = 0)
         {
             var touch = TouchInputController.Current;
             var centre = new Vector2(Screen.width * 0.6f, Screen.height * 0.5f);
             touch.OnPointerDown(new PointerEventData { position = centre });
-            touch.OnDrag(new PointerEventData { position = centre, delta = new Vector2(0, -degrees * 5) });
+            touch.OnDrag(new PointerEventData { position = centre, delta = new Vector2(right * 5, -degrees * 5) });
             play.Game.Frames(1);
         }
 
@@ -214,6 +215,59 @@ namespace PixCraft.Tests
             Assert.Equal((1, 1, "BlocksLow"), (PlayerPrefs.GetInt("GraphicsLevel", -1), QualitySettings.GetQualityLevel(), Material()));
             play.Run("press panelGraphicsModes/buttonLow");
             Assert.Equal((0, 0), (PlayerPrefs.GetInt("GraphicsLevel", -1), QualitySettings.GetQualityLevel()));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Rule (build, remove): digging at a chunk edge rebuilds the neighbour chunk, which shows its face behind the hole.
+        [Fact]
+        public void DiggingAtAChunkEdgeShowsTheNeighboursFace()
+        {
+            var play = Start("Edge");
+            LookDown(play, 0, 180);
+            play.Run("hold Vertical 22 1", "frames 20");
+            LookDown(play, 60);
+            var (target, _) = Targeted();
+            ChunkAt(target, out var l);
+            Assert.Equal(0, l.z);
+            int neighbour = Vertices(target + Vector3.back);
+            play.Run("press buttonDestroyBlock", "frames 10");
+            Assert.Equal(BlockTypes.Empty, BlockAt(target).BlockType);
+            Assert.Equal(neighbour + 4, Vertices(target + Vector3.back));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Rule (mine, save and reload): a mining material block keeps its material in the saved chunk and is mined after the reload.
+        [Fact]
+        public void MiningMaterialIsKeptAcrossAReload()
+        {
+            var play = Start("Ore");
+            LookDown(play, 60);
+            var (target, _) = Targeted();
+            var chunk = ChunkAt(target, out var l);
+            chunk.AddMiningMaterialBlockAt(l.x, l.y, l.z, MiningMaterialTypes.Iron);
+            play.Run("press buttonMenu", "press buttonSaveAndExit");
+            play.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
+            play.Run("world Ore", "wait", "press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 5");
+            Assert.Equal(BlockTypes.MinedMaterial, BlockAt(target).BlockType);
+            Assert.Equal(PlayerStates.Mining, WorldController.Current.CurrentPlayerState);
+            play.Run("press buttonMine", "frames 10", "press buttonMine", "frames 10");
+            Assert.Equal(BlockTypes.Empty, BlockAt(target).BlockType);
+            Assert.Equal(1, Inventory.Current.GetItemAmount(InventoryItemTypes.MiningMaterial, "Iron"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Rule (build, paint, remove): with nothing targeted (the sky) the build, decal and destroy calls do nothing.
+        [Fact]
+        public void BuildingWithNothingTargetedIsHarmless()
+        {
+            var play = Start("Sky");
+            LookDown(play, -80);
+            Assert.False(WorldController.Current.BlockHighlighter.activeSelf);
+            WorldController.Current.PlaceBlockAtCurrentPosition(true);
+            WorldController.Current.PlaceBlockAtCurrentPosition(false);
+            WorldController.Current.RemoveBlockAtCurrentPosition();
+            play.Run("frames 5");
+            Assert.Equal(0, GameController.Current.NumberOfBlocksBuilt + GameController.Current.NumberOfDecalsPlaced + GameController.Current.NumberOfBlocksDestroyed);
             Assert.Empty(Engine.Errors);
         }
     }
