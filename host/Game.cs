@@ -135,6 +135,7 @@ namespace PixCraft.Host
                     var slid = rest.Split(' ');
                     Find<Slider>(slid[0]).value = float.Parse(slid[1], CultureInfo.InvariantCulture);
                     break;
+                case "look": GameLook.Look(this, rest); break;
                 case "show":
                     Output(Show());
                     break;

@@ -11,7 +11,6 @@ using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.World.TypesOfBlocks;
 using PixCraft.Host;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace PixCraft.Tests;
@@ -37,14 +36,10 @@ public class Issue6Tests : IDisposable
         return Look(down);
     }
 
-    // Turns the camera by a touch drag; gives the target and the place before it.
+    // The "look" command (a touch drag); gives the target and the place before its face.
     (Vector3 Target, Vector3 Front) Look(float down, float right = 0)
     {
-        var at = new PointerEventData { position = new Vector2(800, 360), delta = new Vector2(right, -down) * 5 };
-        var touch = TouchInputController.Current;
-        touch.OnPointerDown(at);
-        touch.OnDrag(at);
-        p.Game.Frames(2);
+        p.Run(FormattableString.Invariant($"look {down} {right}"));
         var h = W.BlockHighlighter.transform;
         return (h.GetChild(0).position, h.position * 2 - h.GetChild(0).position);
     }
