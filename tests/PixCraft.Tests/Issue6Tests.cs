@@ -113,6 +113,7 @@ public class Issue6Tests : IDisposable
         W.SetCurrentItemToBuildWith(ItemsController.Current.Items.FindIndex(i => i.Name == "Lamp"));
         Look(-20);
         p.Run("press buttonPlaceBlock", F);
+        Assert.Equal(0, Inventory.Current.GetItemAmount(InventoryItemTypes.Item, "Lamp"));
         var camera = Camera.main.transform.position;
         p.Run("press buttonMenu", "press buttonSaveAndExit");
         p.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
