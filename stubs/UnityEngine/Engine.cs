@@ -160,7 +160,7 @@ namespace UnityEngine
                 Wipe(g);
                 g.transform.SetParentRaw(null);
             }
-            else if (o is Component c && ReferenceEquals(c._gameObject, null)) c._destroyed = true;
+            else if (o is Component orphan && ReferenceEquals(orphan._gameObject, null)) orphan._destroyed = true;
             else if (o is Component c)
             {
                 if (c is MonoBehaviour b && c.gameObject.activeInHierarchy)

@@ -313,7 +313,7 @@ namespace JalleNor.PixCraft.Threading
                 return;
 
             var terrainType = World.TerrainItems.TerrainItemTypes.Fence1;
-            if (biome.GetTerrainType(x, yPos, z, chunk.Key.X, chunk.Key.Y, ref terrainType))
+            if (biome.GetTerrainType(x, yPos, z, chunk.Key.X, chunk.Key.Z, ref terrainType))
             {
                 chunk.AddTerrainItemAt(x, yPos, z, terrainType, World.TypesOfBlocks.BlockShapes.Block, RotatedCubeFaceSelector.Default, left, right, near, far, farLeft, farRight, nearLeft, nearRight, true, true);
             }
