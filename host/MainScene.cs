@@ -113,6 +113,7 @@ namespace PixCraft.Host
             cloud.CloudMesh = Inspector.Child(cloud.transform, "CloudMesh", typeof(MeshFilter), typeof(MeshRenderer));
             cloud.Width = cloud.Height = 32;
             cloud.Speed = 10;
+            EnvironmentScene.Build(prefabs, sunlight, cloud);
 
             var biomes = Controller<BiomesController>("BiomeControllerPrefab");
             biomes.BiomeControllerPrefab = prefabs.BiomeController;

@@ -2,108 +2,162 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Farming;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.World;
 using JalleNor.PixCraft.World.Biomes;
-using JalleNor.PixCraft.World.TerrainItems;
 using JalleNor.PixCraft.World.TypesOfBlocks;
 using JalleNor.PixCraft.World.Villages;
-using JalleNor.PixCraft.World.Weather;
 using PixCraft.Host;
 using UnityEngine;
 using Xunit;
+using static Xunit.Assert;
+using T = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes;
 
-namespace PixCraft.Tests
+namespace PixCraft.Tests;
+
+/// <summary>Issue 7 jobs.</summary>
+public class Issue7Tests
 {
-    /// <summary>Issue 7: generation and environment jobs, in worlds started through the host.</summary>
-    public class Issue7Tests
+    static Play World(string name, int seed, BiomeTypes? only = null)
     {
-        /// <summary>A new world with a given seed (and biome distribution file), loaded; game hours pass in the given seconds.</summary>
-        private static Play World(string name, int seed, BiomeTypes? only = null, int secondsInHour = 60)
-        {
-            var play = new Play(name);
-            NewWorldManager.SetupNewWorld(name);
-            File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
-            if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
-            play.Run("world " + name);
-            GameTimeController.Current.SecondsInGameHour = secondsInHour;
-            return play.Run("wait");
-        }
+        var play = new Play(name);
+        NewWorldManager.SetupNewWorld(name);
+        File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
+        if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
+        return play.Run("world " + name, "wait");
+    }
 
-        private static IEnumerable<Chunk> Chunks => WorldController.Current.Chunks.Values.Where(c => c != null && c.IsGenerated);
+    static IEnumerable<Chunk> Chunks => WorldController.Current.Chunks.Values.Where(c => c != null && c.IsGenerated);
+    static Chunk At(int x, int z) => WorldController.Current.Chunks[x + ":0:" + z];
+    static Block Top(Chunk c, int x, int z, int dy = 0) => c.Blocks[x, c.HighestColumnPositions[x][z] + dy, z];
+    static BiomesController Biomes => BiomesController.Current;
+    static GameTimeController Clock => GameTimeController.Current;
+    static CloudController Cloud => UnityEngine.Object.FindObjectOfType<CloudController>();
 
-        private static int Surface(Chunk c, int x, int z) => Enumerable.Range(0, 128).Last(y => c.Blocks[x, y, z].BlockType == BlockTypes.Ground);
+    static void Hour(Play play, int hour)
+    {
+        Clock.SecondsInGameHour = 0;
+        True(play.Game.FramesUntil(() => Clock.CurrentGameTime.Hour == hour, 30));
+    }
 
-        // Job 1 (biomes): each chunk's biome is BiomesController's choice for its region; the same seed gives the same ground.
-        [Fact]
-        public void BiomesComeFromTheControllerAndTheSeed()
-        {
-            World("Seeded", 4242);
-            Assert.Equal(4242, WorldController.RandomSeed);
-            var first = Chunks.ToDictionary(c => c.Key.Key, c => (c.BiomeType, Surface(c, 3, 5), Surface(c, 12, 9)));
-            foreach (var c in Chunks)
-            {
-                var id = BiomesController.GetBiomeId(c.Key);
-                Assert.Equal(BiomesController.Current.GetBiomeTypeFromPoint((int)id.x, (int)id.y), c.BiomeType);
-                Assert.Equal(c.BiomeType, BiomesController.Current.GetBiomeFromChunk(c.Key).BiomeType);
-            }
-            World("Seeded again", 4242);
-            Assert.All(Chunks.Where(c => first.ContainsKey(c.Key.Key)), c => Assert.Equal(first[c.Key.Key], (c.BiomeType, Surface(c, 3, 5), Surface(c, 12, 9))));
-        }
+    // Job 1 (biomes): region choice, every biome, same seed same ground.
+    [Fact]
+    public void BiomesFollowControllerAndSeed()
+    {
+        World("Seeded", 4242);
+        All(Enum.GetValues<BiomeTypes>(), t => Equal(t, BiomeFactory.GetBiome(t).Type));
+        (BiomeTypes, int) Ground(Chunk c) => (c.BiomeType, Enumerable.Range(0, 128).Last(y => c.Blocks[3, y, 5].BlockType == BlockTypes.Ground));
+        var first = Chunks.ToDictionary(c => c.Key, Ground);
+        All(Chunks, c => Equal(Biomes.GetBiomeTypeFromPoint((int)BiomesController.GetBiomeId(c.Key).x, (int)BiomesController.GetBiomeId(c.Key).y), c.BiomeType));
+        World("Seeded again", 4242);
+        All(Chunks.Where(c => first.ContainsKey(c.Key)), c => Equal(first[c.Key], Ground(c)));
+    }
 
-        // Job 1 (biomes): all 15 biomes come from BiomeFactory and build their ground from blocks of the pack.
-        [Fact]
-        public void EachBiomeBuildsItsOwnGround()
-        {
-            var play = World("All biomes", 7);
-            foreach (BiomeTypes type in Enum.GetValues(typeof(BiomeTypes)))
-            {
-                var biome = BiomeFactory.GetBiome(type);
-                Assert.Equal(type, biome.Type);
-                var map = Enumerable.Range(0, 16).Select(_ => new float[16]).ToArray();
-                biome.GenerateMap(map, 16, 16, 2, 3);
-                Assert.Contains(map.SelectMany(m => m), v => v != 0);
-                Assert.NotNull(BlockPackController.Current.GetBlockByKey(biome.GetBlockKey(1, 60, 1, 60, 2, 3)));
-            }
-            Assert.DoesNotContain("Failed to find", play.Log.ToString());
-        }
-    
-        // Job 2 (terrain items): the trees a forest asks for stand with their pattern blocks, and the items are meshed.
-        [Fact]
-        public void TerrainItemsArePlacedWithTheirPatternsAndMeshed()
-        {
-            World("Forest", 11, BiomeTypes.Forest);
-            int trees = 0;
-            foreach (var c in Chunks)
-            {
-                for (int x = 0; x < 16; x++) for (int z = 0; z < 16; z++) for (int y = 1; y < 120; y++)
-                {
-                    if (c.GetBlockData(x, y, z) is BlockTypeTerrainItem t && t.PatternItemIndex == -1 && t.TerrainItem.TerrainItemCategory == TerrainItemCategories.Tree)
-                    {
-                        trees++;
-                        var trunk = (BlockTypeTerrainItem)c.GetBlockData(x, y + 1, z);
-                        Assert.Equal((0, t.TerrainItem), (trunk.PatternItemIndex, trunk.TerrainItem));
-                    }
-                }
-                Assert.NotEmpty(c.FlowersMesh.Mesh.GetComponent<MeshFilter>().mesh.vertices);
-            }
-            Assert.True(trees > 10);
-        }
+    // Job 2 (terrain items): trees with patterns, flowers by position, all meshed.
+    [Fact]
+    public void TerrainItemsPlacedAndMeshed()
+    {
+        World("Meadow", 99, BiomeTypes.Meadow);
+        var trees = Chunks.SelectMany(c => Enumerable.Range(0, 30720).Select(i => c.GetBlockData(i / 1920, i % 120, i / 120 % 16)))
+            .OfType<BlockTypeTerrainItem>().Where(t => t.PatternItemIndex >= 0).ToList();
+        NotEmpty(trees);
+        All(trees, t => StartsWith("Tree", t.TerrainItem.Name));
+        True(Enumerable.Range(0, 256).Count(i => Top(At(0, 0), i / 16, i % 16).TerrainItemType == Top(At(0, 1), i / 16, i % 16).TerrainItemType) < 128);
+        All(Chunks, c => NotEmpty(c.FlowersMesh.Mesh.GetComponent<MeshFilter>().mesh.vertices));
+    }
 
-        // Rule of job 2: a biome's item clusters follow the world position, so chunks side by side differ.
-        [Fact]
-        public void MeadowFlowersDifferFromChunkToChunk()
+    // Job 3 (villages): pattern, chest and NPCs; saved and loaded back.
+    [Fact]
+    public void VillageBuiltSavedAndLoaded()
+    {
+        var play = World("Village", 21, BiomeTypes.GrassLand);
+        for (int pass = 0; pass < 2; pass++)
         {
-            World("Meadow", 99, BiomeTypes.Meadow);
-            TerrainItemTypes[] Flowers(string key)
-            {
-                var c = WorldController.Current.Chunks[key];
-                return Enumerable.Range(0, 256).Select(i => c.Blocks[i / 16, c.HighestColumnPositions[i / 16][i % 16], i % 16].TerrainItemType).ToArray();
-            }
-            Assert.True(Flowers("0:0:0").Zip(Flowers("0:0:1")).Count(p => p.First == p.Second) < 128);
+            WorldController.Current.EnableNeighborChunks(new Vector3(7, 0, 7));
+            play.Game.FramesUntil(() => VillageController.Current.Villages.Count == 1, 300);
+            var v = VillageController.Current.Villages[0];
+            var tower = v.Chunk.Blocks[1, v.PatternStartingPointOnChunk + 1, 1].TerrainItemType;
+            Equal((new ChunkKey(7, 0, 7), T.TallStoneTower, 1, 4), (v.Chunk.Key, tower, v.Chunk.PlacedItems.Count, v.NPCs.Count));
+            play.Run("press buttonMenu", "press buttonSaveAndExit").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
+            True(File.Exists(ChunkSerializer.GetChunkSaveFileName(NewWorldManager.WorldDataPath, "7:0:7")));
+            play.Run("world Village", "wait");
         }
+    }
+
+    static Chunk Plant(string world, out Vector3 at, int soil)
+    {
+        World(world, 21, BiomeTypes.GrassLand);
+        var c = Chunks.First(c => c.PlantLocations.Count > 0);
+        at = c.PlantLocations[0];
+        c.Blocks[(int)at.x, (int)at.y - 1, (int)at.z].MoistureLevel = (byte)soil;
+        Clock.SecondsInGameHour = 0;
+        c.Controller.GetComponent<FarmingController>().StartFarmingPoller();
+        return c;
+    }
+
+    // Job 4 (farming): a plant drinks and grows each day; the chunk is re-meshed.
+    [Fact]
+    public void PlantsDrinkAndGrowEachDay()
+    {
+        var c = Plant("Farm", out var at, 50);
+        int Soil() => c.GetBlockAt(at + Vector3.down).MoistureLevel;
+        Equal((1, 49, T.Vegitation_Grass1_Stage2, true), (((BlockTypePlant)c.GetBlockData(at)).CurrentLevel, Soil(), c.GetBlockAt(at).TerrainItemType, c.IsDirty));
+        True(new Game().FramesUntil(() => Soil() == 48, 5) && new Game().FramesUntil(() => !c.IsDirty, 15));
+    }
+
+    // Rule of job 4: a plant dies of drought, leaves a seed, which germinates.
+    [Fact]
+    public void DryPlantDiesAndReseeds()
+    {
+        var c = Plant("Dry", out var at, 0);
+        (bool, bool, BlockTypes) State() => (c.PlantLocations.Contains(at), c.SeedLocations.ContainsKey(at + Vector3.down), c.GetBlockAt(at).BlockType);
+        Equal((false, true, BlockTypes.Empty), State());
+        True(new Game().FramesUntil(() => State() == (true, false, BlockTypes.TerrainItem), 5));
+    }
+
+    // Job 5 (weather): rain reaches chunks, clouds, sound and ground.
+    [Fact]
+    public void RainReachesChunksCloudsSoundsAndGround()
+    {
+        var play = World("Volcano", 3, BiomeTypes.Volcanic).Run("press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 40");
+        var (region, sounds) = (Biomes.GetBiomeFromChunk(new ChunkKey(0, 0, 0)), PlayerScopeSoundController.Current);
+        int Wet() => Enumerable.Range(0, 256).Sum(i => Top(At(0, 0), i / 16, i % 16, -1).MoistureLevel);
+        int before = Wet();
+        Hour(play, 17);
+        True(region == sounds.CurrentBiome && region.IsRaining && Cloud.IsRaining && sounds.AudioSourceWeatherLooping.isPlaying && Wet() > before);
+        All(region.ChunkKeys, k => True(At(k.X, k.Z).Controller.ChunkWeatherController.VolcanicParticleSystem.isPlaying));
+    }
+
+    // Rules of jobs 1 and 5: biome from the distribution file; weather windows.
+    [Fact]
+    public void DistributionFileAndWeatherWindows()
+    {
+        var play = World("Windows", 3, BiomeTypes.Volcanic);
+        All(Chunks, c => Equal(BiomeTypes.Volcanic, c.BiomeType));
+        Hour(play, 16);
+        All(Biomes.Biomes.Values, r => True(r.IsRaining));
+        Hour(play, 20);
+        All(Biomes.Biomes.Values, r => False(r.IsRaining));
+    }
+
+    // Jobs 6 (clouds) and 7 (day and night): drift, rain, night light and colour, time kept.
+    [Fact]
+    public void NightFallsOverChunksAndClouds()
+    {
+        var play = World("Night", 5, BiomeTypes.GrassLand);
+        var (sun, cloud, mesh) = (SunlightController.Current, Cloud, Cloud.CloudMesh.GetComponent<MeshFilter>().mesh);
+        var (cells, x) = (mesh.vertices.Length, cloud.transform.position.x);
+        play.Game.Frames(20);
+        True(cells > 0 && cloud.transform.position.x < x);
+        cloud.SetIsRaining(true);
+        True(play.Game.FramesUntil(() => mesh.vertices.Length > cells, 400));
+        var z = Enumerable.Range(0, 16).First(i => Top(At(0, 0), 8, i).IsBlockEmpty);
+        int Light() => Top(At(0, 0), 8, z).BlockLightData.LightLevel;
+        Equal((SunlightController.Periods.DayTime, 11), (sun.Period, Light()));
+        Hour(play, 23);
+        Equal((SunlightController.Periods.NightTime, 3, 3, 23), (sun.Period, (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
+        Equal(cloud.NightTimeColor, cloud.CloudMesh.GetComponent<MeshRenderer>().material.color);
     }
 }

@@ -59,7 +59,7 @@ namespace JalleNor.PixCraft.World.Weather
             ////
             //// find all weather patterns at this current time of day
             ////
-            var weatherPatterns = WeatherPatterns.Where(p => currentTime.Hour >= p.StartingHour && currentTime.Hour <= p.FinishingHour).ToList();
+            var weatherPatterns = WeatherPatterns.Where(p => currentTime.Hour >= p.StartingHour && (currentTime.Hour <= p.FinishingHour || p.FinishingHour == 0)).ToList();
 
             if (weatherPatterns.Count <= 0)
             {
@@ -82,6 +82,7 @@ namespace JalleNor.PixCraft.World.Weather
                     //// apply weather
                     ////
                     ApplyWeatherPattern(pattern);
+                    break;
                 }
             }
         }
@@ -196,6 +197,7 @@ namespace JalleNor.PixCraft.World.Weather
 
                         //// this would allow for puddles and ground more for real life effect
                         block.MoistureLevel = (byte)System.Math.Min(block.MoistureLevel + 1, block.MaximumMoistureLevel);
+                        chunk.Blocks[x, y, z] = block;
                     }
                 }
 
