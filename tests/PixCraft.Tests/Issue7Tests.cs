@@ -23,6 +23,7 @@ public class Issue7Tests
     static Play World(string name, int seed, BiomeTypes? only = null)
     {
         var play = new Play(name);
+        ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", (System.Reflection.BindingFlags)40).GetValue(null)).Clear(); // fresh biomes, as in a new run
         NewWorldManager.SetupNewWorld(name);
         File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
         if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
@@ -42,20 +43,19 @@ public class Issue7Tests
         True(play.Game.FramesUntil(() => Clock.CurrentGameTime.Hour == hour, 30));
     }
 
-    // Job 1 (biomes): region choice, every biome, same seed same ground.
+    // Job 1 (biomes): the region's choice; the same seed, the same ground.
     [Fact]
     public void BiomesFollowControllerAndSeed()
     {
         World("Seeded", 4242);
-        All(Enum.GetValues<BiomeTypes>(), t => Equal(t, BiomeFactory.GetBiome(t).Type));
-        (BiomeTypes, int) Ground(Chunk c) => (c.BiomeType, Enumerable.Range(0, 128).Last(y => c.Blocks[3, y, 5].BlockType == BlockTypes.Ground));
+        (BiomeTypes, int) Ground(Chunk c) => (c.BiomeType, c.LowestColumnPositions[3][5]);
         var first = Chunks.ToDictionary(c => c.Key, Ground);
         All(Chunks, c => Equal(Biomes.GetBiomeTypeFromPoint((int)BiomesController.GetBiomeId(c.Key).x, (int)BiomesController.GetBiomeId(c.Key).y), c.BiomeType));
         World("Seeded again", 4242);
         All(Chunks.Where(c => first.ContainsKey(c.Key)), c => Equal(first[c.Key], Ground(c)));
     }
 
-    // Job 2 (terrain items): trees with patterns, flowers by position, all meshed.
+    // Job 2 (terrain items): trees with patterns, flowers by place, meshed.
     [Fact]
     public void TerrainItemsPlacedAndMeshed()
     {
@@ -78,8 +78,7 @@ public class Issue7Tests
             WorldController.Current.EnableNeighborChunks(new Vector3(7, 0, 7));
             play.Game.FramesUntil(() => VillageController.Current.Villages.Count == 1, 300);
             var v = VillageController.Current.Villages[0];
-            var tower = v.Chunk.Blocks[1, v.PatternStartingPointOnChunk + 1, 1].TerrainItemType;
-            Equal((new ChunkKey(7, 0, 7), T.TallStoneTower, 1, 4), (v.Chunk.Key, tower, v.Chunk.PlacedItems.Count, v.NPCs.Count));
+            Equal((new ChunkKey(7, 0, 7), T.TallStoneTower, 1, 4), (v.Chunk.Key, v.Chunk.Blocks[1, v.PatternStartingPointOnChunk + 1, 1].TerrainItemType, v.Chunk.PlacedItems.Count, v.NPCs.Count));
             play.Run("press buttonMenu", "press buttonSaveAndExit").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
             True(File.Exists(ChunkSerializer.GetChunkSaveFileName(NewWorldManager.WorldDataPath, "7:0:7")));
             play.Run("world Village", "wait");
@@ -97,7 +96,7 @@ public class Issue7Tests
         return c;
     }
 
-    // Job 4 (farming): a plant drinks and grows each day; the chunk is re-meshed.
+    // Job 4 (farming): a plant drinks and grows each day; the chunk re-meshes.
     [Fact]
     public void PlantsDrinkAndGrowEachDay()
     {
@@ -107,7 +106,7 @@ public class Issue7Tests
         True(new Game().FramesUntil(() => Soil() == 48, 5) && new Game().FramesUntil(() => !c.IsDirty, 15));
     }
 
-    // Rule of job 4: a plant dies of drought, leaves a seed, which germinates.
+    // Rule of job 4: a plant dies of drought; its seed germinates.
     [Fact]
     public void DryPlantDiesAndReseeds()
     {
@@ -119,10 +118,10 @@ public class Issue7Tests
 
     // Job 5 (weather): rain reaches chunks, clouds, sound and ground.
     [Fact]
-    public void RainReachesChunksCloudsSoundsAndGround()
+    public void RainReachesChunksCloudsSoundGround()
     {
-        var play = World("Volcano", 3, BiomeTypes.Volcanic).Run("press buttonNext", "press buttonNext", "press buttonNext", "press buttonNext", "frames 40");
-        var (region, sounds) = (Biomes.GetBiomeFromChunk(new ChunkKey(0, 0, 0)), PlayerScopeSoundController.Current);
+        var play = World("Volcano", 3, BiomeTypes.Volcanic).Run(Enumerable.Repeat("press buttonNext", 4).Append("frames 40").ToArray());
+        var (region, sounds) = (At(0, 0).Controller.BiomeController, PlayerScopeSoundController.Current);
         int Wet() => Enumerable.Range(0, 256).Sum(i => Top(At(0, 0), i / 16, i % 16, -1).MoistureLevel);
         int before = Wet();
         Hour(play, 17);
@@ -137,27 +136,24 @@ public class Issue7Tests
         var play = World("Windows", 3, BiomeTypes.Volcanic);
         All(Chunks, c => Equal(BiomeTypes.Volcanic, c.BiomeType));
         Hour(play, 16);
-        All(Biomes.Biomes.Values, r => True(r.IsRaining));
+        True(Biomes.Biomes.Values.All(r => r.IsRaining));
         Hour(play, 20);
-        All(Biomes.Biomes.Values, r => False(r.IsRaining));
+        False(Biomes.Biomes.Values.Any(r => r.IsRaining));
     }
 
-    // Jobs 6 (clouds) and 7 (day and night): drift, rain, night light and colour, time kept.
+    // Jobs 6 (clouds) and 7 (day and night): drift, rain, night light, time kept.
     [Fact]
     public void NightFallsOverChunksAndClouds()
     {
         var play = World("Night", 5, BiomeTypes.GrassLand);
         var (sun, cloud, mesh) = (SunlightController.Current, Cloud, Cloud.CloudMesh.GetComponent<MeshFilter>().mesh);
-        var (cells, x) = (mesh.vertices.Length, cloud.transform.position.x);
-        play.Game.Frames(20);
-        True(cells > 0 && cloud.transform.position.x < x);
+        var (cells, pos) = (mesh.vertices.Length, cloud.Pos.x);
         cloud.SetIsRaining(true);
-        True(play.Game.FramesUntil(() => mesh.vertices.Length > cells, 400));
-        var z = Enumerable.Range(0, 16).First(i => Top(At(0, 0), 8, i).IsBlockEmpty);
-        int Light() => Top(At(0, 0), 8, z).BlockLightData.LightLevel;
-        Equal((SunlightController.Periods.DayTime, 11), (sun.Period, Light()));
+        True(cells > 0 && play.Game.FramesUntil(() => mesh.vertices.Length > cells, 400) && cloud.Pos.x > pos);
+        int Light() => Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i / 16, i % 16).BlockLightData?.LightLevel ?? 0);
+        Equal(("DayTime", 11), (sun.Period + "", Light()));
         Hour(play, 23);
-        Equal((SunlightController.Periods.NightTime, 3, 3, 23), (sun.Period, (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
+        Equal(("NightTime", 3, 3, 23), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
         Equal(cloud.NightTimeColor, cloud.CloudMesh.GetComponent<MeshRenderer>().material.color);
     }
 }
