@@ -252,6 +252,7 @@ namespace PixCraft.Host
                 }
                 sb.AppendLine($"world: {NewWorldManager.CurrentWorldName}  loaded chunks: {WorldController.Current.Chunks.Values.Count(c => c != null && c.IsGenerated)}  loading: {WorldController.Current.IsLoading}");
                 sb.AppendLine($"player: {WorldController.Current.CurrentPlayerState}  mode: {GameController.Current?.GameMode}  coins: {PlayerController.Current?.PersistentPlayerProperties.Coins}");
+                sb.AppendLine(EnvironmentScene.Describe());
                 var highlighter = WorldController.Current.BlockHighlighter;
                 if (highlighter != null && highlighter.activeSelf)
                 {

@@ -5,6 +5,8 @@ using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Farming;
 using JalleNor.PixCraft.NPCs;
 using JalleNor.PixCraft.NPCs.States.PixBot;
+using JalleNor.PixCraft.Player;
+using JalleNor.PixCraft.World.Villages;
 using UnityEngine;
 
 namespace PixCraft.Host
@@ -49,6 +51,15 @@ namespace PixCraft.Host
             pixBot.LaserStartingPoint = Inspector.Child(pixBot.transform, "LaserStartingPoint");
             pixBot.LensFlare = Inspector.Child(pixBot.transform, "LensFlare");
             Engine.BuildingAssets = false;
+        }
+
+        /// <summary>The time, the light and the weather where the player stands, for "show".</summary>
+        public static string Describe()
+        {
+            var sun = SunlightController.Current;
+            var biome = PlayerScopeSoundController.Current.CurrentBiome;
+            return $"game time: {GameTimeController.Current.CurrentGameTime:HH:mm} {sun.Period}  sunlight: {sun.CurrentSunlightLevel}  biome here: "
+                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  villages: {VillageController.Current.Villages.Count}";
         }
     }
 }
