@@ -14,7 +14,8 @@ namespace PixCraft.Host
     /// <summary>
     /// The Main scene's environment data in its plainest working form: the sun's pivot and the light and cloud colours of
     /// each period, a seed for each plant (what a plant that dies of drought leaves behind; it germinates after a day),
-    /// and the village PixBot's laser parts.
+    /// a model of two crossed quads for the terrain items without a pattern (grass, flowers, plants, village items), and
+    /// the village PixBot's laser parts.
     /// </summary>
     public static class EnvironmentScene
     {
@@ -34,7 +35,6 @@ namespace PixCraft.Host
                 seed.SeedOptions = new List<SeedOption> { new SeedOption { PlantType = p.Type, Possibility = 1 } };
                 return seed;
             }));
-            var pixBot = (PixBotController)prefabs.NPCClasses.First(c => c.NPCClassType == NPCClassTypes.PixBot).Prefab;
             Engine.BuildingAssets = true;
             var cross = new Mesh
             {
@@ -48,6 +48,7 @@ namespace PixCraft.Host
                 item.Model.GetComponent<MeshFilter>().sharedMesh = cross;
                 item.HasModel = true;
             }
+            var pixBot = (PixBotController)prefabs.NPCClasses.First(c => c.NPCClassType == NPCClassTypes.PixBot).Prefab;
             pixBot.LaserStartingPoint = Inspector.Child(pixBot.transform, "LaserStartingPoint");
             pixBot.LensFlare = Inspector.Child(pixBot.transform, "LensFlare");
             Engine.BuildingAssets = false;
