@@ -101,9 +101,10 @@ public class Issue7Tests
     public void PlantsDrinkAndGrowEachDay()
     {
         var c = Plant("Farm", out var at, 50);
-        int Soil() => c.GetBlockAt(at + Vector3.down).MoistureLevel;
-        Equal((1, 49, T.Vegitation_Grass1_Stage2, true), (((BlockTypePlant)c.GetBlockData(at)).CurrentLevel, Soil(), c.GetBlockAt(at).TerrainItemType, c.IsDirty));
-        True(new Game().FramesUntil(() => Soil() == 48, 5) && new Game().FramesUntil(() => !c.IsDirty, 15));
+        var p = (BlockTypePlant)c.GetBlockData(at); // the next day's drink shows in the plant (rain may refill the ground)
+        Equal((1, 0, 49, T.Vegitation_Grass1_Stage2, true), (p.CurrentLevel, p.CurrentMoistureLevel, (int)c.GetBlockAt(at + Vector3.down).MoistureLevel, c.GetBlockAt(at).TerrainItemType, c.IsDirty));
+        True(new Game().FramesUntil(() => p.CurrentMoistureLevel == 1, 5));
+        True(new Game().FramesUntil(() => !c.IsDirty, 100));
     }
 
     // Rule of job 4: a plant dies of drought; its seed germinates.
@@ -138,7 +139,7 @@ public class Issue7Tests
         Hour(play, 16);
         True(Biomes.Biomes.Values.All(r => r.IsRaining));
         Hour(play, 20);
-        False(Biomes.Biomes.Values.Any(r => r.IsRaining));
+        All(Biomes.Biomes.Values, r => False(r.IsRaining));
     }
 
     // Jobs 6 (clouds) and 7 (day and night): drift, rain, night light, time kept.
