@@ -23,7 +23,7 @@ public class Issue7Tests
     static Play World(string name, int seed, BiomeTypes? only = null)
     {
         var play = new Play(name);
-        ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", (System.Reflection.BindingFlags)40).GetValue(null)).Clear(); // fresh biomes, as in a new run
+        ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", (System.Reflection.BindingFlags)40).GetValue(null)).Clear(); // fresh biomes per world
         NewWorldManager.SetupNewWorld(name);
         File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
         if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
@@ -32,7 +32,7 @@ public class Issue7Tests
 
     static IEnumerable<Chunk> Chunks => WorldController.Current.Chunks.Values.Where(c => c != null && c.IsGenerated);
     static Chunk At(int x, int z) => WorldController.Current.Chunks[x + ":0:" + z];
-    static Block Top(Chunk c, int x, int z, int dy = 0) => c.Blocks[x, c.HighestColumnPositions[x][z] + dy, z];
+    static Block Top(Chunk c, int i, int dy = 0) => c.Blocks[i / 16, c.HighestColumnPositions[i / 16][i % 16] + dy, i % 16];
     static BiomesController Biomes => BiomesController.Current;
     static GameTimeController Clock => GameTimeController.Current;
     static CloudController Cloud => UnityEngine.Object.FindObjectOfType<CloudController>();
@@ -64,7 +64,7 @@ public class Issue7Tests
             .OfType<BlockTypeTerrainItem>().Where(t => t.PatternItemIndex >= 0).ToList();
         NotEmpty(trees);
         All(trees, t => StartsWith("Tree", t.TerrainItem.Name));
-        True(Enumerable.Range(0, 256).Count(i => Top(At(0, 0), i / 16, i % 16).TerrainItemType == Top(At(0, 1), i / 16, i % 16).TerrainItemType) < 128);
+        True(Enumerable.Range(0, 256).Count(i => Top(At(0, 0), i).TerrainItemType == Top(At(0, 1), i).TerrainItemType) < 128);
         All(Chunks, c => NotEmpty(c.FlowersMesh.Mesh.GetComponent<MeshFilter>().mesh.vertices));
     }
 
@@ -101,7 +101,7 @@ public class Issue7Tests
     public void PlantsDrinkAndGrowEachDay()
     {
         var c = Plant("Farm", out var at, 50);
-        var p = (BlockTypePlant)c.GetBlockData(at); // the next day's drink shows in the plant (rain may refill the ground)
+        var p = (BlockTypePlant)c.GetBlockData(at); // rain may refill the ground
         Equal((1, 0, 49, T.Vegitation_Grass1_Stage2, true), (p.CurrentLevel, p.CurrentMoistureLevel, (int)c.GetBlockAt(at + Vector3.down).MoistureLevel, c.GetBlockAt(at).TerrainItemType, c.IsDirty));
         True(new Game().FramesUntil(() => p.CurrentMoistureLevel == 1, 5));
         True(new Game().FramesUntil(() => !c.IsDirty, 100));
@@ -123,7 +123,7 @@ public class Issue7Tests
     {
         var play = World("Volcano", 3, BiomeTypes.Volcanic).Run(Enumerable.Repeat("press buttonNext", 4).Append("frames 40").ToArray());
         var (region, sounds) = (At(0, 0).Controller.BiomeController, PlayerScopeSoundController.Current);
-        int Wet() => Enumerable.Range(0, 256).Sum(i => Top(At(0, 0), i / 16, i % 16, -1).MoistureLevel);
+        int Wet() => Enumerable.Range(0, 256).Sum(i => Top(At(0, 0), i, -1).MoistureLevel);
         int before = Wet();
         Hour(play, 17);
         True(region == sounds.CurrentBiome && region.IsRaining && Cloud.IsRaining && sounds.AudioSourceWeatherLooping.isPlaying && Wet() > before);
@@ -151,7 +151,7 @@ public class Issue7Tests
         var (cells, pos) = (mesh.vertices.Length, cloud.Pos.x);
         cloud.SetIsRaining(true);
         True(cells > 0 && play.Game.FramesUntil(() => mesh.vertices.Length > cells, 400) && cloud.Pos.x > pos);
-        int Light() => Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i / 16, i % 16).BlockLightData?.LightLevel ?? 0);
+        int Light() => Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i).BlockLightData?.LightLevel ?? 0);
         Equal(("DayTime", 11), (sun.Period + "", Light()));
         Hour(play, 23);
         Equal(("NightTime", 3, 3, 23), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
