@@ -109,7 +109,6 @@ namespace PixCraft.Host
             pooler.DefaultPoolSize = 4;
 
             var sunlight = Controller<SunlightController>();
-            sunlight.SunPivot = Inspector.Child(sunlight.transform, "SunPivot");
             var cloud = Inspector.Add<CloudController>(null, "CloudController", "CloudMesh");
             cloud.CloudMesh = Inspector.Child(cloud.transform, "CloudMesh", typeof(MeshFilter), typeof(MeshRenderer));
             cloud.Width = cloud.Height = 32;

@@ -69,10 +69,6 @@ namespace PixCraft.Host
             {
                 Bind(picker.transform.Find(name).GetComponent<Button>(), () => level.SetShowColorPicker(false));
             }
-            if (level.buttonUseItem.GetComponentInChildren<Text>() == null)
-            {
-                Inspector.Child(level.buttonUseItem.transform, "Text", typeof(Text));
-            }
         }
 
         /// <summary>Unity's ScrollRect: a drag moves the content with the pointer; a moved content raises onValueChanged.</summary>

@@ -27,7 +27,7 @@ namespace PixCraft.Host
             level.panelSavingGame = Inspector.Add<PanelSavingGame>(canvas.transform, "panelSavingGame");
             level.panelText = Inspector.Add<PanelText>(canvas.transform, "panelText");
             level.panelCompass = Inspector.Add<CompassController>(canvas.transform, "panelCompass");
-            level.CollectedMaterialPrefab = Prefab("CollectedMaterial", typeof(Image), typeof(AnimatedSpriteBezier));
+            level.CollectedMaterialPrefab = Prefab("CollectedMaterial", typeof(Image));
             level.MobileSingleStickControl = Inspector.Child(canvas.transform, "MobileSingleStickControl", typeof(TouchInputController));
 
             level.panelInviteToUseAmazonUnderground.SetActive(false);
@@ -79,7 +79,6 @@ namespace PixCraft.Host
             Bind(level.buttonUseItem, () => World().UseCurrentlyTargetedItem(false));
             Bind(level.buttonUseItemSecondary, () => World().UseCurrentlyTargetedItem(true));
             Bind(level.buttonRecallItem, () => World().RecallCurrentlyTargetedItem());
-            foreach (var b in new[] { level.buttonUseItem, level.buttonUseItemSecondary }) Inspector.Child(b.transform, "Text", typeof(Text));
             level.buttonJump.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "Jump";
             Bind(level.buttonStopFlying, () => { CameraController.Current.SetIsFlying(false); level.UpdateFlyingMode(); });
             level.buttonFlyStraight.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "FlyStraight";

@@ -10,14 +10,21 @@ namespace JalleNor.PixCraft.World.Biomes
     {
         private static readonly object BiomesLock = new object();
         private static readonly Dictionary<BiomeTypes, IBiome> Biomes = new Dictionary<BiomeTypes, IBiome>();
+        private static int _seed;
 
         /// <summary>
-        /// The biome of the type, made and initialised on first use; null for an unknown type
+        /// The biome of the type, made and initialised on first use in a world (its seed); null for an unknown type
         /// </summary>
         public static IBiome GetBiome(BiomeTypes type)
         {
             lock (BiomesLock)
             {
+                if (_seed != WorldController.RandomSeed)
+                {
+                    Biomes.Clear();
+                    _seed = WorldController.RandomSeed;
+                }
+
                 IBiome biome;
                 if (!Biomes.TryGetValue(type, out biome))
                 {
