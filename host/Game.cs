@@ -139,6 +139,7 @@ namespace PixCraft.Host
                     var slid = rest.Split(' ');
                     Find<Slider>(slid[0]).value = float.Parse(slid[1], CultureInfo.InvariantCulture);
                     break;
+                case "look": GameLook.Look(this, rest); break;
                 case "show":
                     Output(Show());
                     break;
@@ -258,6 +259,7 @@ namespace PixCraft.Host
                 }
                 sb.AppendLine($"world: {NewWorldManager.CurrentWorldName}  loaded chunks: {WorldController.Current.Chunks.Values.Count(c => c != null && c.IsGenerated)}  loading: {WorldController.Current.IsLoading}");
                 sb.AppendLine($"player: {WorldController.Current.CurrentPlayerState}  mode: {GameController.Current?.GameMode}  coins: {PlayerController.Current?.PersistentPlayerProperties.Coins}");
+                sb.AppendLine(EnvironmentScene.Describe());
                 var highlighter = WorldController.Current.BlockHighlighter;
                 if (highlighter != null && highlighter.activeSelf)
                 {
