@@ -1,11 +1,10 @@
-using JalleNor.PixCraft.NPCs;
-using JalleNor.PixCraft.NPCs.States.PixBot;
 using UnityEngine;
 
 namespace PixCraft.Host
 {
     /// <summary>
-    /// The NPCs' inspector data: each avatar's model has its Animator (Wave, Idle_2, Idle_3), the PixBot its laser.
+    /// The NPCs' inspector data: each avatar's model has its Animator (Wave, Idle_2, Idle_3). The PixBot's laser parts
+    /// are set with the environment (MainScene.Environment.cs).
     /// </summary>
     public static class PrefabsNPCs
     {
@@ -15,9 +14,6 @@ namespace PixCraft.Host
             {
                 avatar.Model.AddComponent<Animator>();
             }
-            var bot = (PixBotController)p.NPCClasses.Find(c => c.NPCClassType == NPCClassTypes.PixBot).Prefab;
-            bot.LaserStartingPoint = Inspector.Child(bot.transform, "LaserStartingPoint");
-            bot.LensFlare = Inspector.Child(bot.transform, "LensFlare", typeof(LensFlare));
         }
     }
 }

@@ -132,9 +132,8 @@ public class Issue12Tests : IDisposable
 		var sheep = UnityEngine.Object.FindObjectOfType<SheepController>();
 		var t = sheep.transform;
 		// On the highest ground: no block in its way.
-		var c = World.Chunks.Values.Where(k => k.IsGenerated).OrderBy(k => -k.HighestYPos).First();
-		int i = Enumerable.Range(0, 256).First(n => !c.Blocks[n % 16, c.HighestYPos, n / 16].IsBlockEmpty);
-		t.position = c.LocalPositionToWorldPosition(new Vector3(i % 16 + 0.5f, c.HighestYPos + 2, i / 16 + 0.5f));
+		t.position = World.Chunks.Values.Where(c => c.IsGenerated).SelectMany(c => Enumerable.Range(0, 256).Select(i => c.LocalPositionToWorldPosition(
+			new Vector3(i % 16 + .5f, Enumerable.Range(0, 128).Last(y => !c.Blocks[i % 16, y, i / 16].IsBlockEmpty) + 2, i / 16 + .5f)))).MaxBy(v => v.y);
 		(sheep.State, sheep.MoveToPosition) = (SheepController.States.Idle, false);
 		Assert.True(Until(() => sheep.MoveToPosition));
 		var ahead = sheep.MoveToPositionLocation - t.position;
