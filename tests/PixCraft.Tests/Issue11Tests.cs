@@ -22,7 +22,13 @@ namespace PixCraft.Tests
         static Play Start(string world, Play play = null)
         {
             if (play != null) play.Run("press buttonMenu", "press buttonSaveAndExit").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
-            play = (play ?? new Play(world)).Run("world " + world, "wait");
+            if (play == null) // a fixed seed: the same terrain every run
+            {
+                play = new Play(world);
+                NewWorldManager.SetupNewWorld(world);
+                File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), System.BitConverter.GetBytes(12345));
+            }
+            play.Run("world " + world, "wait");
             for (int i = 0; i < 20 && play.Game.FramesUntil(() => GameObject.Find("panelText") != null, 20); i++) play.Run("press buttonNext");
             return play;
         }

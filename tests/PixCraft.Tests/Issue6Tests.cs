@@ -174,7 +174,8 @@ public class Issue6Tests : IDisposable
         var target = Look(60).Target;
         ChunkAt(target, out var l);
         int neighbour = Vertices(target + Vector3.back);
-        p.Run("press buttonDestroyBlock", F);
+        p.Run("press buttonDestroyBlock");
+        p.Game.FramesUntil(() => Vertices(target + Vector3.back) != neighbour, 400);
         Assert.Equal((0, neighbour + 4), (l.z, Vertices(target + Vector3.back)));
     }
 }
