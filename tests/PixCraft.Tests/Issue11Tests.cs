@@ -22,13 +22,7 @@ namespace PixCraft.Tests
         static Play Start(string world, Play play = null)
         {
             if (play != null) play.Run("press buttonMenu", "press buttonSaveAndExit").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
-            if (play == null) // a fixed seed: the same terrain every run
-            {
-                play = new Play(world);
-                NewWorldManager.SetupNewWorld(world);
-                File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), System.BitConverter.GetBytes(12345));
-            }
-            play.Run("world " + world, "wait");
+            play = (play ?? new Play(world, seed: 12345)).Run("world " + world, "wait");
             for (int i = 0; i < 20 && play.Game.FramesUntil(() => GameObject.Find("panelText") != null, 20); i++) play.Run("press buttonNext");
             return play;
         }

@@ -29,9 +29,7 @@ public class Issue6Tests : IDisposable
     // A world with a fixed seed, the camera off the block edges; then Look.
     (Vector3 Target, Vector3 Front) Start(string world, float down = 60)
     {
-        p = new Play(world);
-        NewWorldManager.SetupNewWorld(world);
-        File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(12345));
+        p = new Play(world, seed: 12345);
         p.Run("world " + world).Run(Welcome).Run("hold Horizontal 1 1", "frames 99");
         return Look(down);
     }

@@ -22,10 +22,8 @@ public class Issue7Tests
 {
     static Play World(string name, int seed, BiomeTypes? only = null)
     {
-        var play = new Play(name);
+        var play = new Play(name, seed: seed);
         ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", (System.Reflection.BindingFlags)40).GetValue(null)).Clear(); // fresh biomes per world
-        NewWorldManager.SetupNewWorld(name);
-        File.WriteAllBytes(Path.Combine(NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed));
         if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
         return play.Run("world " + name, "wait");
     }

@@ -19,7 +19,7 @@ namespace PixCraft.Tests
     {
         private static Play Start(int coins, string dataPath = null, SystemLanguage language = SystemLanguage.Unknown)
         {
-            var play = new Play("Shop", dataPath);
+            var play = new Play("Shop", dataPath, dataPath == null ? 42 : null); // a fixed seed: the same terrain every run
             if (dataPath == null)
             {
                 PlayerPrefs.SetInt("Coins", coins);

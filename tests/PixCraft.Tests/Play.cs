@@ -15,13 +15,19 @@ namespace PixCraft.Tests
         public string DataPath { get; }
         public StringBuilder Log { get; } = new StringBuilder();
 
-        public Play(string world = "Test World", string dataPath = null)
+        /// <param name="seed">When given, the world is set up new with this seed, so its terrain is the same every run.</param>
+        public Play(string world = "Test World", string dataPath = null, int? seed = null)
         {
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "pixcraft-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PIXCRAFT_DATA", DataPath);
             Engine.Errors.Clear();
             Game = new Game(world) { Output = line => Log.AppendLine(line) };
             Game.Start();
+            if (seed != null)
+            {
+                JalleNor.PixCraft.World.NewWorldManager.SetupNewWorld(world);
+                File.WriteAllBytes(Path.Combine(JalleNor.PixCraft.World.NewWorldManager.WorldDataPath, "pixcraft.set"), BitConverter.GetBytes(seed.Value));
+            }
         }
 
         /// <summary>Runs typed commands, one a line.</summary>
