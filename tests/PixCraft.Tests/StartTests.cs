@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Job: create or continue a world; the terrain around the player is generated (issue "The start").</summary>
+    /// <summary>Job: create or continue a world; the terrain around the player is generated.</summary>
     public class StartTests
     {
         [Fact]

@@ -14,8 +14,8 @@ using Xunit;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Issue 9: shop, coins and library jobs.</summary>
-    public class Issue9Tests
+    /// <summary>Shop, coins and library jobs.</summary>
+    public class ShopAndLibraryTests
     {
         private static Play Start(int coins, string dataPath = null, SystemLanguage language = SystemLanguage.Unknown)
         {
@@ -53,7 +53,7 @@ namespace PixCraft.Tests
             if (npc == null)
             {
                 npc = (StandardPersonController)NPCController.Current.CreateNPC(System.Enum.Parse<AvatarTypes>(type.ToString()), type);
-                npc.Animator ??= npc.Mesh.AddComponent<Animator>(); // avatar art may lack it (NPC issue)
+                npc.Animator ??= npc.Mesh.AddComponent<Animator>(); // avatar art may lack it (see NPCTests)
                 npc.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 2;
             }
             Assert.True(play.Game.FramesUntil(() => WorldController.Current.CurrentlyTargetedNPC == npc, 20));

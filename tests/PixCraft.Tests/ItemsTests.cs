@@ -16,8 +16,8 @@ using Xunit;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Issue 11: the item jobs.</summary>
-    public class Issue11Tests
+    /// <summary>The item jobs.</summary>
+    public class ItemsTests
     {
         static Play Start(string world, Play play = null)
         {

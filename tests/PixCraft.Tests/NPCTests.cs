@@ -18,8 +18,8 @@ using A = JalleNor.PixCraft.NPCs.AvatarTypes;
 
 namespace PixCraft.Tests;
 
-// Issue 12 jobs; each ends with no errors from their scripts (streaming: another issue).
-public class Issue12Tests : IDisposable
+// NPC, animal, scripting and sound jobs; each ends with no errors from their scripts (streaming: WorldTests).
+public class NPCTests : IDisposable
 {
 	Play _play;
 	static PanelText Panel => LevelCanvasController.Current.panelText;

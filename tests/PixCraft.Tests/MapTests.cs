@@ -14,7 +14,7 @@ using Xunit;
 
 namespace PixCraft.Tests;
 
-public class Issue10Tests
+public class MapTests
 {
     private static readonly Color Magenta = new(1, 0, 1, 1);
     private static readonly Vector2 Centre = new(640, 360);

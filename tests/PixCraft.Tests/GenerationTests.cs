@@ -17,8 +17,8 @@ using T = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes;
 
 namespace PixCraft.Tests;
 
-/// <summary>Issue 7 jobs.</summary>
-public class Issue7Tests
+/// <summary>Generation and environment jobs.</summary>
+public class GenerationTests
 {
     static Play World(string name, int seed, BiomeTypes? only = null)
     {

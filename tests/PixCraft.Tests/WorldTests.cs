@@ -15,8 +15,8 @@ using Xunit;
 
 namespace PixCraft.Tests;
 
-/// <summary>Issue 6, world jobs.</summary>
-public class Issue6Tests : IDisposable
+/// <summary>World jobs.</summary>
+public class WorldTests : IDisposable
 {
     static readonly string[] Welcome = new[] { "wait" }.Concat(Enumerable.Repeat("press buttonNext", 4)).ToArray();
     static WorldController W => WorldController.Current;

@@ -15,8 +15,8 @@ using Analytics = UnityEngine.Analytics.Analytics;
 
 namespace PixCraft.Tests
 {
-    /// <summary>Issue 8: player and UI jobs, through the host with typed input.</summary>
-    public class Issue8Tests
+    /// <summary>Player and UI jobs, through the host with typed input.</summary>
+    public class PlayerAndUITests
     {
         static LevelCanvasController UI => LevelCanvasController.Current;
         static List<ToolbarSlot> Bar => ToolbarController.Current.Slots;
