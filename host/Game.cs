@@ -175,7 +175,7 @@ namespace PixCraft.Host
 
         private static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
 
-        /// <summary>A press of a named button: its onClick, or the virtual button it holds down for a frame.</summary>
+        /// <summary>A press of a named button: its onClick (for a virtual button after holding it down for a frame, as the click comes at release).</summary>
         public void Press(string name)
         {
             var target = FindObject(name);
@@ -186,6 +186,7 @@ namespace PixCraft.Host
                 virtualButton.UpdatVirtualButton(true);
                 Frames(1);
                 virtualButton.UpdatVirtualButton(false);
+                button.OnPointerClick(new PointerEventData());
             }
             else if (button != null)
             {
@@ -201,7 +202,7 @@ namespace PixCraft.Host
             Frames(1);
         }
 
-        /// <summary>Holds an on-screen virtual button, a named input button, or an axis at a value, for N frames.</summary>
+        /// <summary>Holds an on-screen virtual button (its onClick at release), a named input button, or an axis at a value, for N frames.</summary>
         public void Hold(string[] args)
         {
             string name = args[0];
@@ -219,6 +220,7 @@ namespace PixCraft.Host
                 virtualButton.UpdatVirtualButton(true);
                 Frames(frames);
                 virtualButton.UpdatVirtualButton(false);
+                virtualButton.GetComponent<Button>().OnPointerClick(new PointerEventData());
             }
             else
             {

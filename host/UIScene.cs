@@ -85,7 +85,7 @@ namespace PixCraft.Host
             level.buttonFlyFree.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "FlyStraight";
             foreach (var name in new[] { "FlyUp", "FlyDown" })
             {
-                Button(level.panelBuildModeUI.transform, "button" + name, () => { }).gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = name;
+                Button(level.panelBuildModeUI.transform, "button" + name, level.UpdateFlyingMode).gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = name;
             }
             Button(level.panelMainUI.transform, "buttonToolBag", () => World().SetShowToolBag(true));
             Button(level.panelMainUI.transform, "buttonMenu", () => World().ShowGameMenu(true));

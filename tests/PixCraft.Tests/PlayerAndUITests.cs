@@ -44,6 +44,16 @@ namespace PixCraft.Tests
             Assert.Equal(cam.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
         }
 
+        // Job 1: the flying controls follow flight; Stop flying ends it.
+        [Fact]
+        public void StopFlyingEndsFlight()
+        {
+            var p = Start("Fly").Run("hold FlyUp 20");
+            Assert.True(On("buttonStopFlying") && On("buttonFlyStraight") && !On("buttonJump"));
+            p.Run("press buttonStopFlying");
+            Assert.True(!CameraController.Current.IsFlying && On("buttonJump") && !On("buttonStopFlying"));
+        }
+
         // Job 2: toolbar and tool bag.
         [Fact]
         public void BagItemDraggedToToolbarIsBuiltWith()
