@@ -39,7 +39,6 @@ namespace PixCraft.Host
             Button(contact.transform, "buttonClose", contact.Close);
 
             Button(level.panelText.transform, "buttonNext", level.panelText.ProgressText);
-            Button(level.panelText.transform, "buttonClose", level.panelText.Close);
         }
     }
 }
