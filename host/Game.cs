@@ -21,6 +21,7 @@ namespace PixCraft.Host
     public partial class Game
     {
         private readonly string _defaultWorld;
+        private bool _worldChosen;
 
         /// <summary>Text written by the game and the commands (Debug.Log lines and "show").</summary>
         public Action<string> Output { get; set; } = Console.WriteLine;
@@ -43,6 +44,13 @@ namespace PixCraft.Host
         /// <summary>True once the Main scene has loaded the chunks around the player.</summary>
         public bool IsWorldLoaded =>
             Engine.ActiveScene == Scenes.Main && WorldController.Current != null && Engine.FrameCount > 2 && !WorldController.Current.IsLoading;
+
+        /// <summary>True while a save runs (preparing, saving the chunks, and a Save &amp; Exit's way back to the world choice).</summary>
+        private static bool IsSaving => Engine.ActiveScene == Scenes.Main && LevelCanvasController.Current != null && (LevelCanvasController.Current.panelPreparingToSave.activeSelf
+            || LevelCanvasController.Current.panelSavingGame.gameObject.activeSelf || LevelCanvasController.Current.panelLoading.activeSelf);
+
+        /// <summary>The saved worlds, one "index=name" a line.</summary>
+        private static string SavedWorlds => string.Join(Environment.NewLine, NewWorldManager.GetWorldNames().Select(w => $"{w.Index}={w.Name}"));
 
         /// <summary>Runs frames, giving the worker threads time between them.</summary>
         public void Frames(int count)
@@ -91,16 +99,17 @@ namespace PixCraft.Host
                 return true;
             }
             string command = parts[0].ToLowerInvariant(), rest = parts.Length > 1 ? parts[1].Trim() : "";
-            if (command != "world" && command != "worlds" && command != "quit" && Engine.ActiveScene == Scenes.WorldManager)
+            if (!_worldChosen && command != "world" && command != "worlds" && command != "quit" && command != "show" && command != "frames" && Engine.ActiveScene == Scenes.WorldManager)
             {
                 ChooseWorld(_defaultWorld);
             }
             switch (command)
             {
                 case "quit":
+                    FramesUntil(() => !IsSaving);
                     return false;
                 case "worlds":
-                    Output(string.Join(Environment.NewLine, NewWorldManager.GetWorldNames().Select(w => $"{w.Index}={w.Name}")));
+                    Output(SavedWorlds);
                     break;
                 case "world":
                     ChooseWorld(rest);
@@ -109,7 +118,7 @@ namespace PixCraft.Host
                     Frames(int.Parse(rest, CultureInfo.InvariantCulture));
                     break;
                 case "wait":
-                    if (!FramesUntil(() => IsWorldLoaded))
+                    if (!FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager || IsWorldLoaded && !IsSaving))
                     {
                         Output("The world did not load.");
                     }
@@ -158,6 +167,7 @@ namespace PixCraft.Host
                 Output("Choose a world from the main menu.");
                 return;
             }
+            _worldChosen = true;
             Scenes.ChooseWorld(name);
             FramesUntil(() => Engine.ActiveScene == Scenes.Main, 20);
         }
@@ -250,6 +260,10 @@ namespace PixCraft.Host
         {
             var sb = new StringBuilder();
             sb.AppendLine($"scene: {Engine.ActiveScene}  frame: {Engine.FrameCount}  time: {Time.time:F1}s");
+            if (Engine.ActiveScene == Scenes.WorldManager)
+            {
+                sb.AppendLine("saved worlds (world NAME chooses one, or a new world):").AppendLine(SavedWorlds);
+            }
             if (Engine.ActiveScene == Scenes.Main && WorldController.Current != null)
             {
                 var camera = Camera.main != null ? Camera.main.transform : null;

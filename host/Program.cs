@@ -31,6 +31,7 @@ namespace PixCraft.Host
                 game.Run("wait");
                 game.Run("show");
             }
+            game.Run("quit");
             return 0;
         }
     }
