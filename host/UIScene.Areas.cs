@@ -49,17 +49,26 @@ namespace PixCraft.Host
             shop.panelSell = Inspector.Child(shop.transform, "panelSell");
             shop.panelBuyItem = Inspector.Add<BuyItemPanel>(shop.transform, "panelBuyItem");
             shop.panelSellItem = Inspector.Add<SellItemPanel>(shop.transform, "panelSellItem");
+            shop.textNothingToSell.text = "You have nothing to sell.";
             shop.ShopItemSlotPrefab = Prefab("ShopItemSlot", typeof(Image), typeof(Button));
             Inspector.Fill(shop.ShopItemSlotPrefab.AddComponent<ShopItemSlot>());
         }
 
-        /// <summary>The library with its book list and book panel.</summary>
+        /// <summary>The library with its book list, and each book's panel with its text.</summary>
         private static void Library(GameObject canvas)
         {
             var library = Inspector.Add<LibraryController>(canvas.transform, "panelLibraryRoot", "panelLibrary");
-            var book = Inspector.Add<PanelLibraryBook>(library.transform, "panelLibraryBook");
-            book.gameObject.SetActive(false);
-            library.Books = new[] { "book.History", "book.Building" }.Select(key => new Book { Name = key, NameKey = key, panelLibraryBook = book, Thumbnail = Inspector.Sprite(key) }).ToList();
+            library.Books = new[]
+            {
+                ("book.History", "Long ago, travellers settled where the land was flat enough to build.\nEvery village has a mayor, a shopkeeper, a librarian and a PixBot that keeps its stones in place.\nFour stone towers mark its corners, and paths lead out to the next village."),
+                ("book.Building", "Choose a block in the toolbar and place it where you look.\nDig a block out to take it away.\nTurn a block and change its shape to build stairs, slopes and walls."),
+            }.Select(b =>
+            {
+                var book = Inspector.Add<PanelLibraryBook>(library.transform, "panelLibraryBook");
+                book.textBookContent.text = b.Item2;
+                book.gameObject.SetActive(false);
+                return new Book { Name = b.Item1, NameKey = b.Item1, panelLibraryBook = book, Thumbnail = Inspector.Sprite(b.Item1) };
+            }).ToList();
             library.panelLibrary = Inspector.Add<PanelLibrary>(library.transform, "panelLibrary", "LibraryItemSlotPrefab");
             var slot = Prefab("LibraryItemSlot", typeof(Image), typeof(Button));
             library.panelLibrary.LibraryItemSlotPrefab = Inspector.Fill(slot.AddComponent<LibraryItemSlot>());

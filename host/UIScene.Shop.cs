@@ -31,7 +31,7 @@ namespace PixCraft.Host
 
             var library = canvas.GetComponentInChildren<LibraryController>(true);
             Button(library.panelLibrary.transform, "buttonClose", () => World().SetShowLibrary(false));
-            Button(library.Books[0].panelLibraryBook.transform, "buttonClose", library.CloseLibraryBookPanel);
+            library.Books.ForEach(b => Button(b.panelLibraryBook.transform, "buttonClose", library.CloseLibraryBookPanel));
             library.panelLibrary.LibraryItemSlotPrefab.gameObject.AddComponent<SlotButton>().Click = g => g.GetComponent<LibraryItemSlot>().OnClick();
         }
     }

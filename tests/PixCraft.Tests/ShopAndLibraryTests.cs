@@ -120,16 +120,20 @@ namespace PixCraft.Tests
 
         // Job 4: Library
         [Fact]
-        public void LibrarianOpensTheLibraryAndABookShowsItsTitleInThePlayersLanguage()
+        public void LibrarianOpensTheLibraryAndEachBookShowsItsTitleInThePlayersLanguageAndItsText()
         {
             var play = Start(0, null, SystemLanguage.ChineseSimplified);
             Talk(play, NPCClassTypes.Librarian, "panelLibrary");
             Assert.Equal(new[] { "村庄的历史", "用方块建造" }, Game.FindObject("panelBooks").transform.Cast<Transform>().Select(t => t.name));
-            play.Run("press panelBooks/用方块建造");
-            Assert.Equal("用方块建造", TextOf("panelLibraryBook/textTitle"));
-            play.Run("press panelLibraryBook/buttonClose");
-            Assert.False(Shown("panelLibraryBook"));
-            Assert.True(Shown("panelLibrary"));
+            foreach (var (title, text) in new[] { ("村庄的历史", "Long ago"), ("用方块建造", "Choose a block") })
+            {
+                play.Run("press panelBooks/" + title);
+                Assert.Equal(title, TextOf("panelLibraryBook/textTitle"));
+                Assert.StartsWith(text, TextOf("panelLibraryBook/textBookContent"));
+                play.Run("press panelLibraryBook/buttonClose");
+                Assert.False(Shown("panelLibraryBook"));
+                Assert.True(Shown("panelLibrary"));
+            }
             NoErrorsInTheseJobs();
         }
 
