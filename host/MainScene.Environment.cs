@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Farming;
 using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.NPCs.Animals.Implementations;
 using JalleNor.PixCraft.NPCs.States.PixBot;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.World.Villages;
@@ -54,13 +55,13 @@ namespace PixCraft.Host
             Engine.BuildingAssets = false;
         }
 
-        /// <summary>The time, the light and the weather where the player stands, for "show".</summary>
+        /// <summary>The time, the light and the weather where the player stands, the villages and where the sheep is, for "show".</summary>
         public static string Describe()
         {
             var sun = SunlightController.Current;
             var biome = PlayerScopeSoundController.Current.CurrentBiome;
             return $"game time: {GameTimeController.Current.CurrentGameTime:HH:mm} {sun.Period}  sunlight: {sun.CurrentSunlightLevel}  biome here: "
-                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  villages: {VillageController.Current.Villages.Count}";
+                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  villages: {VillageController.Current.Villages.Count}  sheep: {Object.FindObjectOfType<SheepController>()?.transform.position}";
         }
     }
 }

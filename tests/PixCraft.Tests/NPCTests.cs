@@ -124,27 +124,22 @@ public class NPCTests : IDisposable
 		Assert.True(bot.CurrentState is NPCStatePixBotIdle && !bot.LaserLine.enabled && !World.PixBotRegenerateCubeHighlighter);
 	}
 
-	// Job 4: the sheep decides, turns, walks, stops at a block in its way (or its goal).
+	// Job 4: the sheep, from where the scene stands it, decides, turns, walks, stops at a block in its way (or its goal).
 	[Fact]
 	public void SheepWalksAndStops()
 	{
-		Start("Sheep");
+		_play = new Play("Sheep", seed: 7).Run("world Sheep");
 		var sheep = UnityEngine.Object.FindObjectOfType<SheepController>();
 		var t = sheep.transform;
-		// On the highest ground: no block in its way.
-		t.position = World.Chunks.Values.Where(c => c.IsGenerated).SelectMany(c => Enumerable.Range(0, 256).Select(i => c.LocalPositionToWorldPosition(
-			new Vector3(i % 16 + .5f, Enumerable.Range(0, 128).Last(y => !c.Blocks[i % 16, y, i / 16].IsBlockEmpty) + 2, i / 16 + .5f)))).MaxBy(v => v.y);
-		(sheep.State, sheep.MoveToPosition) = (SheepController.States.Idle, false);
 		Assert.True(Until(() => sheep.MoveToPosition));
-		var ahead = sheep.MoveToPositionLocation - t.position;
+		var (from, ahead) = (t.position, sheep.MoveToPositionLocation - t.position);
 		ahead.y = 0;
-		Assert.True(Vector3.Angle(t.forward, ahead) < 3);
-		var from = t.position;
+		Assert.True(from.x == 14 && from.z == 14 && Vector3.Angle(t.forward, ahead) < 3);
 		Run("frames 10");
-		Assert.Equal(0.2f, Vector3.Distance(t.position, from), 2);
+		Assert.Equal(0.2f, new Vector2(t.position.x - from.x, t.position.z - from.z).magnitude, 2);
 		Assert.True(Until(() => !sheep.MoveToPosition));
 		var left = sheep.TravelToDestinationPoint_DestinationPoint - t.position;
-		Assert.True(new Vector2(left.x, left.z).magnitude <= 0.5f || Physics.Raycast(t.position + sheep.CapsuleCollider.center, ahead, 10, sheep.ColliderLayer));
+		Assert.True(new Vector2(left.x, left.z).magnitude <= 0.5f || Physics.Raycast(t.position + sheep.CapsuleCollider.center, ahead, 1, sheep.ColliderLayer));
 	}
 
 	// Job 5: the welcome text, in the player's language, once; rules: actions in order, one a frame; a running script is refused.

@@ -84,7 +84,7 @@ namespace JalleNor.PixCraft.NPCs.Animals.Implementations
             Vector3 raycastDirection = newPosWithCapsuleAdjust - oldPosWithCapsuleAdjust;
 
             bool collidedWithGround = false;
-            if (Physics.Raycast(oldPosWithCapsuleAdjust, raycastDirection, out RaycastHit hit,  raycastDirection.magnitude * 500, ColliderLayer))
+            if (Physics.Raycast(oldPosWithCapsuleAdjust, raycastDirection, out RaycastHit hit,  raycastDirection.magnitude * 5, ColliderLayer))
             {
                 collidedWithGround = true;
             }
