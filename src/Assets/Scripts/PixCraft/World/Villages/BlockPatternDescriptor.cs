@@ -154,7 +154,7 @@ namespace JalleNor.PixCraft.World.Villages
                             chunk.RemoveNewBlockAtQuick(x, chunkRow, z, removePlantOrSeed: true);
                         }
 
-                        chunk.SetLowestPos(x, chunkRow, z);
+                        chunk.SetLowestPos(x, chunkRow - 1, z);
                         chunk.SetHighestPos(x, chunkRow, z);
                     }
                 }
