@@ -4,10 +4,18 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.Controllers;
+using JalleNor.PixCraft.Items;
+using JalleNor.PixCraft.Items.Doors;
+using JalleNor.PixCraft.Items.StandardItems;
+using JalleNor.PixCraft.NPCs;
+using JalleNor.PixCraft.NPCs.Animals;
+using JalleNor.PixCraft.NPCs.Animals.Implementations;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.UI;
 using JalleNor.PixCraft.World;
+using JalleNor.PixCraft.World.TypesOfBlocks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -247,7 +255,7 @@ namespace PixCraft.Host
         public string Show()
         {
             var sb = new StringBuilder();
-            sb.AppendLine($"scene: {Engine.ActiveScene}  frame: {Engine.FrameCount}  time: {Time.time:F1}s");
+            sb.AppendLine($"scene: {Engine.ActiveScene}  frame: {Engine.FrameCount}  time: {Time.time:F1}s  screen: {Screen.width}x{Screen.height}{(Screen.fullScreen ? " full screen" : " windowed")}");
             if (Engine.ActiveScene == Scenes.Main && WorldController.Current != null)
             {
                 var camera = Camera.main != null ? Camera.main.transform : null;
@@ -258,13 +266,10 @@ namespace PixCraft.Host
                     sb.AppendLine(ground ? $"ground below the player: y {hit.point.y:F1}" : "no ground below the player");
                 }
                 sb.AppendLine($"world: {NewWorldManager.CurrentWorldName}  loaded chunks: {WorldController.Current.Chunks.Values.Count(c => c != null && c.IsGenerated)}  loading: {WorldController.Current.IsLoading}");
-                sb.AppendLine($"player: {WorldController.Current.CurrentPlayerState}  mode: {GameController.Current?.GameMode}  coins: {PlayerController.Current?.PersistentPlayerProperties.Coins}");
+                sb.AppendLine($"player: {WorldController.Current.CurrentPlayerState}  mode: {GameController.Current?.GameMode}  coins: {PlayerController.Current?.PersistentPlayerProperties.Coins}  tool: {PlayerController.Current?.Tool.ToolPrefab?.name}");
                 sb.AppendLine(EnvironmentScene.Describe());
-                var highlighter = WorldController.Current.BlockHighlighter;
-                if (highlighter != null && highlighter.activeSelf)
-                {
-                    sb.AppendLine($"targeted block: {highlighter.transform.position}");
-                }
+                ShowTarget(sb);
+                ShowWorld(sb);
             }
             foreach (var canvas in Engine.Objects.Where(g => g.activeInHierarchy && g.GetComponent<Canvas>() != null))
             {
@@ -275,6 +280,7 @@ namespace PixCraft.Host
 
         private static void ShowPanel(Transform t, StringBuilder sb, int depth)
         {
+            var pictures = new List<(string name, string picture)>();
             foreach (Transform child in t)
             {
                 if (!child.gameObject.activeSelf)
@@ -282,12 +288,20 @@ namespace PixCraft.Host
                     continue;
                 }
                 var text = child.GetComponent<Text>();
+                var image = child.GetComponent<Image>();
                 bool isPanel = child.name.StartsWith("panel", StringComparison.OrdinalIgnoreCase);
                 bool isButton = child.GetComponent<Button>() != null;
-                if (isPanel || isButton || (text != null && !string.IsNullOrEmpty(text.text)))
+                bool isText = text != null && !string.IsNullOrEmpty(text.text);
+                string picture = image == null || image.sprite == null ? "" : $" <{(image.sprite.name == "" ? "drawn" : image.sprite.name)}"
+                    + $"{(image.color != Color.white ? " " + image.color : "")}{(Mathf.Round(child.eulerAngles.z) % 360 is var turn && turn != 0 ? $" turned {turn}" : "")}>";
+                if (picture != "" && !isPanel && !isButton && !isText && child.childCount == 0)
+                {
+                    pictures.Add((child.name, picture));
+                }
+                else if (isPanel || isButton || isText || picture != "")
                 {
                     string what = isPanel ? "[panel]" : isButton ? (child.GetComponent<Button>().interactable ? "[button]" : "[button, off]") : "";
-                    sb.AppendLine($"{new string(' ', depth * 2)}{child.name} {what}{(text != null && !string.IsNullOrEmpty(text.text) ? " \"" + text.text + "\"" : "")}");
+                    sb.AppendLine($"{new string(' ', depth * 2)}{child.name} {what}{(isText ? " \"" + text.text + "\"" : "")}{picture}");
                     ShowPanel(child, sb, depth + 1);
                 }
                 else
@@ -295,6 +309,78 @@ namespace PixCraft.Host
                     ShowPanel(child, sb, depth);
                 }
             }
+            foreach (var same in pictures.GroupBy(p => p.picture))
+            {
+                sb.AppendLine($"{new string(' ', depth * 2)}{Counted(same.Select(p => p.name))}{same.Key}");
+            }
+        }
+
+        /// <summary>What the player aims at: an NPC, an item and its state, or a block (its kind, shape, rotation, decals, and the light on the aimed face as the mesh takes it).</summary>
+        private static void ShowTarget(StringBuilder sb)
+        {
+            var world = WorldController.Current;
+            var item = ItemsController.Current.GetActivatableObject(world.CurrentlyTargetedItem);
+            var highlighter = world.BlockHighlighter;
+            if (world.CurrentlyTargetedNPC != null)
+            {
+                sb.AppendLine($"targeted NPC: {Name(world.CurrentlyTargetedNPC)}");
+            }
+            else if (item != null)
+            {
+                sb.AppendLine($"targeted item: {item.Name}{(item is StandardDoor door ? (door.IsOpen ? " (open)" : " (closed)") : item is AnimationOnOff lamp ? (lamp.IsOn ? " (on)" : " (off)") : "")}");
+            }
+            else if (highlighter != null && highlighter.activeSelf)
+            {
+                var chunk = ChunkAt(highlighter.transform.GetChild(0).position, out var at);
+                var block = chunk.GetBlockAt(at);
+                var light = ChunkAt(2 * highlighter.transform.position - highlighter.transform.GetChild(0).position, out var front)?.GetBlockAt(front).BlockLightData ?? new BlockLightData();
+                string kind = block.BlockType == BlockTypes.Ground ? $"{BlockPackController.Current.GetBlockByKey(block.BlockKey).Name} {block.BlockShape} {block.RotationState}"
+                    : block.BlockType == BlockTypes.TerrainItem ? "terrain item " + block.TerrainItemType : block.BlockType.ToString();
+                var details = BlockPackController.Current.Packs.SelectMany(p => p.Collections).SelectMany(c => c.Details).ToList();
+                var decals = block.BlockDecalData?.FaceOverrideDetails.Select(d => $" {d.Key}: " + details.First(b => b.UVs[(int)d.Key].TileIndexX == d.Value.TileIndexX && b.UVs[(int)d.Key].TileIndexY == d.Value.TileIndexY).Name);
+                sb.AppendLine($"targeted block: {highlighter.transform.position} {kind}  light: {light.LightLevel}{(light.LightLevelFromLight > 0 ? $" +{light.LightLevelFromLight} from lights" : "")}"
+                    + (decals == null ? "" : "  decals:" + string.Join(",", decals)));
+            }
+        }
+
+        /// <summary>The NPCs and animals of the loaded chunks, the plants of the player's chunk, and the sounds started since the last show.</summary>
+        private static void ShowWorld(StringBuilder sb)
+        {
+            foreach (var npc in NPCController.Current.NPCs.Where(n => n != null && n.gameObject.activeInHierarchy))
+            {
+                sb.AppendLine($"NPC: {Name(npc)} at {npc.transform.position} facing {npc.transform.eulerAngles.y:F0}: {npc.CurrentState?.GetType().Name.Replace("NPCState", "")}");
+            }
+            foreach (var animal in UnityEngine.Object.FindObjectsOfType<SheepController>())
+            {
+                sb.AppendLine($"animal: {animal.GetComponent<AnimalController>().Type} at {animal.transform.position} facing {animal.transform.eulerAngles.y:F0}: {animal.State}");
+            }
+            var here = ChunkAt(Camera.main.transform.position, out _);
+            if (here != null)
+            {
+                sb.AppendLine($"plants here: {Counted(here.PlantLocations.Select(p => here.GetBlockData(p) as BlockTypePlant).Select(p => $"{p.PlantType} level {p.CurrentLevel}"))}  seeds: {here.SeedLocations.Count}");
+            }
+            var sources = UnityEngine.Object.FindObjectsOfType<AudioSource>();
+            sb.AppendLine($"sounds: {Counted(sources.SelectMany(s => s.Played).Select(c => c.name))}  playing: {Counted(sources.Where(s => s.isPlaying).Select(s => s.clip.name))}");
+            foreach (var source in sources)
+            {
+                source.Played.Clear();
+            }
+        }
+
+        /// <summary>Names joined, each given once with its count where it repeats; "-" for none.</summary>
+        private static string Counted(IEnumerable<string> names) =>
+            names.Any() ? string.Join(", ", names.GroupBy(n => n).Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key)) : "-";
+
+        /// <summary>An NPC's class, and its avatar where that is another.</summary>
+        private static string Name(NPC npc) => npc.NPCClass.Name + (npc.Avatar.Name == npc.NPCClass.Name ? "" : $" ({npc.Avatar.Name})");
+
+        /// <summary>The loaded chunk whose column holds a world position, and the position within it.</summary>
+        private static Chunk ChunkAt(Vector3 position, out Vector3 local)
+        {
+            var chunk = WorldController.Current.Chunks.Values.FirstOrDefault(c => c != null && position - c.LocalPositionToWorldPosition(Vector3.zero) is var d
+                && d.x >= 0 && d.x < Chunk.ChunkSizeX && d.z >= 0 && d.z < Chunk.ChunkSizeZ);
+            local = chunk == null ? Vector3.zero : position - chunk.LocalPositionToWorldPosition(Vector3.zero);
+            return chunk;
         }
     }
 }

@@ -54,13 +54,13 @@ namespace PixCraft.Host
             Engine.BuildingAssets = false;
         }
 
-        /// <summary>The time, the light and the weather where the player stands, for "show".</summary>
+        /// <summary>The time, the light and the weather where the player stands (the biome's and the clouds'), for "show".</summary>
         public static string Describe()
         {
             var sun = SunlightController.Current;
             var biome = PlayerScopeSoundController.Current.CurrentBiome;
             return $"game time: {GameTimeController.Current.CurrentGameTime:HH:mm} {sun.Period}  sunlight: {sun.CurrentSunlightLevel}  biome here: "
-                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  villages: {VillageController.Current.Villages.Count}";
+                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  clouds: {(Object.FindObjectOfType<CloudController>().IsRaining ? "raining" : "dry")}  villages: {VillageController.Current.Villages.Count}";
         }
     }
 }

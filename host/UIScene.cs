@@ -27,6 +27,7 @@ namespace PixCraft.Host
             level.panelSavingGame = Inspector.Add<PanelSavingGame>(canvas.transform, "panelSavingGame");
             level.panelText = Inspector.Add<PanelText>(canvas.transform, "panelText");
             level.panelCompass = Inspector.Add<CompassController>(canvas.transform, "panelCompass");
+            level.panelCompass.imageCompass.sprite = Inspector.Sprite("Compass");
             level.CollectedMaterialPrefab = Prefab("CollectedMaterial", typeof(Image));
             level.MobileSingleStickControl = Inspector.Child(canvas.transform, "MobileSingleStickControl", typeof(TouchInputController));
 

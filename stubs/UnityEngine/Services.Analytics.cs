@@ -1,6 +1,7 @@
 // Stand-in for the Unity Analytics and Unity Ads services (UnityEngine.Analytics, UnityEngine.Advertisements):
-// services that can't be had here. Analytics keeps the events it is sent; ads are never ready and never show.
+// services that can't be had here. Analytics keeps the events it is sent and logs each; ads are never ready and never show.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Analytics
 {
@@ -8,11 +9,12 @@ namespace UnityEngine.Analytics
 
     public static class Analytics
     {
-        /// <summary>Every event sent, in order.</summary>
+        /// <summary>Every event sent, in order (each also logged as a line: name and data).</summary>
         public static readonly List<(string name, IDictionary<string, object> data)> Events = new List<(string, IDictionary<string, object>)>();
         public static AnalyticsResult CustomEvent(string name, IDictionary<string, object> data)
         {
             Events.Add((name, data));
+            Debug.Log($"analytics: {name} {string.Join(", ", data.Select(d => $"{d.Key}={d.Value}"))}");
             return AnalyticsResult.Ok;
         }
     }
