@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Farming;
 using JalleNor.PixCraft.NPCs;
-using JalleNor.PixCraft.NPCs.Animals.Implementations;
 using JalleNor.PixCraft.NPCs.States.PixBot;
 using JalleNor.PixCraft.Player;
 using JalleNor.PixCraft.World.Villages;
@@ -55,13 +54,13 @@ namespace PixCraft.Host
             Engine.BuildingAssets = false;
         }
 
-        /// <summary>The time, the light and the weather where the player stands, the villages and where the sheep is, for "show".</summary>
+        /// <summary>The time, the light and the weather where the player stands (the biome's and the clouds'), for "show".</summary>
         public static string Describe()
         {
             var sun = SunlightController.Current;
             var biome = PlayerScopeSoundController.Current.CurrentBiome;
             return $"game time: {GameTimeController.Current.CurrentGameTime:HH:mm} {sun.Period}  sunlight: {sun.CurrentSunlightLevel}  biome here: "
-                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  villages: {VillageController.Current.Villages.Count}  sheep: {Object.FindObjectOfType<SheepController>()?.transform.position}";
+                + (biome == null ? "-" : biome.BiomeType + (biome.IsRaining ? " (raining)" : " (dry)")) + $"  clouds: {(Object.FindObjectOfType<CloudController>().IsRaining ? "raining" : "dry")}  villages: {VillageController.Current.Villages.Count}";
         }
     }
 }
