@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Player;
@@ -122,13 +123,13 @@ namespace PixCraft.Host
                     Frames(1);
                     break;
                 case "hold":
-                    Hold(rest.Split(' '));
+                    Hold(Args(rest));
                     break;
                 case "touch":
                     Touch(rest.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray());
                     break;
                 case "drag":
-                    var names = rest.Split(' ');
+                    var names = Args(rest);
                     Drag(names[0], names[1]);
                     break;
                 case "type":
@@ -144,11 +145,14 @@ namespace PixCraft.Host
                     Output(Show());
                     break;
                 default:
-                    Output($"Unknown command '{command}'. Commands: worlds, world NAME, frames N, wait, press BUTTON, key KEY, hold NAME N [AXIS VALUE], touch X Y DX DY N, drag FROM TO, type FIELD TEXT, slide SLIDER VALUE, show, quit");
+                    Output($"Unknown command '{command}'. Commands: worlds, world NAME, frames N, wait, press BUTTON, key KEY, hold NAME N [VALUE] [NAME [VALUE]]..., touch X Y DX DY N, drag FROM TO, type FIELD TEXT, slide SLIDER VALUE, show, quit");
                     break;
             }
             return true;
         }
+
+        /// <summary>A command's arguments: words, or "quoted names" with spaces.</summary>
+        private static string[] Args(string rest) => Regex.Matches(rest, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
 
         /// <summary>The WorldManager scene's choice: a new world by name, or a saved one.</summary>
         public void ChooseWorld(string name)
@@ -201,31 +205,34 @@ namespace PixCraft.Host
             Frames(1);
         }
 
-        /// <summary>Holds an on-screen virtual button, a named input button, or an axis at a value, for N frames.</summary>
+        /// <summary>Holds on-screen virtual buttons, named input buttons, or axes at a value, together for N frames: NAME N [VALUE] [NAME [VALUE]]...</summary>
         public void Hold(string[] args)
         {
-            string name = args[0];
-            int frames = int.Parse(args[1], CultureInfo.InvariantCulture);
-            if (args.Length > 2)
+            var inputs = args.Where((a, i) => i != 1).ToList();
+            var releases = new List<Action>();
+            for (int i = 0; i < inputs.Count; i++)
             {
-                CrossPlatformInputManager.Axes[name] = float.Parse(args[2], CultureInfo.InvariantCulture);
-                Frames(frames);
-                CrossPlatformInputManager.Axes.Remove(name);
-                return;
+                string name = inputs[i];
+                var virtualButton = UnityEngine.Object.FindObjectsOfType<CrossPlatformInputButtonController>().FirstOrDefault(b => b.InputName == name);
+                if (i + 1 < inputs.Count && float.TryParse(inputs[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+                {
+                    CrossPlatformInputManager.Axes[name] = value;
+                    releases.Add(() => CrossPlatformInputManager.Axes.Remove(name));
+                    i++;
+                }
+                else if (virtualButton != null)
+                {
+                    virtualButton.UpdatVirtualButton(true);
+                    releases.Add(() => virtualButton.UpdatVirtualButton(false));
+                }
+                else
+                {
+                    Input.PressButton(name);
+                    releases.Add(() => Input.ReleaseButton(name));
+                }
             }
-            var virtualButton = UnityEngine.Object.FindObjectsOfType<CrossPlatformInputButtonController>().FirstOrDefault(b => b.InputName == name);
-            if (virtualButton != null)
-            {
-                virtualButton.UpdatVirtualButton(true);
-                Frames(frames);
-                virtualButton.UpdatVirtualButton(false);
-            }
-            else
-            {
-                Input.PressButton(name);
-                Frames(frames);
-                Input.ReleaseButton(name);
-            }
+            Frames(int.Parse(args[1], CultureInfo.InvariantCulture));
+            releases.ForEach(release => release());
             Frames(1);
         }
 
