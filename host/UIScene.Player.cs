@@ -13,7 +13,7 @@ namespace PixCraft.Host
     public static partial class UIScene
     {
         /// <summary>
-        /// The toolbar slots' presses and drag images, the tool bag's pages, the build images, the collected-material
+        /// The toolbar's and the tool bag's slot presses and drag images, the tool bag's pages, the build images, the collected-material
         /// animation, the contact server's URL on this machine (setting PIXCRAFT_CONTACT_URL) and the language choice.
         /// </summary>
         private static void Player(LevelCanvasController level)
@@ -22,6 +22,7 @@ namespace PixCraft.Host
             slots.ForEach(s => Bind(s.GetComponent<Button>(), s.ActivateCurrentItem));
             var bag = level.panelToolBag.GetComponent<ToolBagController>();
             slots.Add(bag.ToolBarSlotItemPrefab.GetComponent<ToolbarSlot>());
+            bag.ToolBarSlotItemPrefab.AddComponent<SlotButton>().Click = g => g.GetComponent<ToolbarSlot>().ActivateCurrentItem();
             Bind(bag.buttonBlockType, () => bag.SetPage(InventoryItemTypes.Block));
             Bind(bag.buttonTerrainItemType, () => bag.SetPage(InventoryItemTypes.TerrainItem));
             Bind(bag.buttonToolType, () => bag.SetPage(InventoryItemTypes.Tool));

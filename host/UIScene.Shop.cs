@@ -38,7 +38,7 @@ namespace PixCraft.Host
 
     /// <summary>
     /// A slot prefab's button, as a persistent listener: each copy's press calls Click with that copy, and the copy
-    /// is named after its first text (the item or book) so that "press panelBuy/Map Paper" finds it.
+    /// is named after its first text (the item or book it shows) so that "press panelBuy/Map Paper" finds it.
     /// </summary>
     public class SlotButton : MonoBehaviour
     {
@@ -51,7 +51,7 @@ namespace PixCraft.Host
             button.onClick.AddListener(() => Click(gameObject));
         }
 
-        private void Start()
+        private void Update()
         {
             var text = GetComponentInChildren<Text>();
             if (text != null && !string.IsNullOrEmpty(text.text))

@@ -21,7 +21,6 @@ namespace PixCraft.Tests
         static LevelCanvasController UI => LevelCanvasController.Current;
         static List<ToolbarSlot> Bar => ToolbarController.Current.Slots;
         static List<ToolbarSlot> Bag => ToolBagController.Current.Slots;
-        const string Slot = "panelItemsContainer/ToolbarSlot(Clone)";
         static bool On(string name) => Engine.Objects.Any(g => g.name == name && g.activeInHierarchy);
 
         static Play Start(string world) => Close(new Play(world).Run("world " + world, "wait"));
@@ -51,7 +50,7 @@ namespace PixCraft.Tests
             var p = Start("Bag").Run("press buttonToolBag", "press buttonTerrainItemType");
             var first = Bag[0].CurrentItem;
             Assert.True(GameController.Current.GameMode == GameController.GameModes.MenuOpen && first.InventoryItemType == InventoryItemTypes.TerrainItem);
-            p.Run("drag " + Slot + " slot3", "press panelToolBag/buttonClose", "press slot3");
+            p.Run("drag panelItemsContainer/Flower1 slot3", "press panelToolBag/buttonClose", "press slot3");
             Assert.True(first == Bar[3].CurrentItem && first.Name == UI.textCurrentItemName.text);
         }
 
@@ -59,10 +58,21 @@ namespace PixCraft.Tests
         [Fact]
         public void DropOfAnotherTypeIsRefused()
         {
-            var p = Start("Refuse").Run("press buttonToolBag", "drag " + Slot + " slot0", "press buttonTerrainItemType");
+            var p = Start("Refuse").Run("press buttonToolBag", "drag \"panelItemsContainer/Grass 1\" slot0", "press buttonTerrainItemType");
             var (a, b) = (Bar[0].CurrentItem, Bag[0].CurrentItem);
-            p.Run("drag slot0 " + Slot);
+            p.Run("drag slot0 panelItemsContainer/Flower1");
             Assert.True(a == Bar[0].CurrentItem && b == Bag[0].CurrentItem);
+        }
+
+        // Job 2: a press of a bag slot chooses its item to build or use, on every page.
+        [Fact]
+        public void BagSlotPressChoosesItsItem()
+        {
+            var p = Start("Press").Run("press buttonToolBag", "press panelItemsContainer/Sand 3");
+            Assert.Equal(JalleNor.PixCraft.BlockPack.BlockPackController.Current.GetBlockKeyByName("Sand 3"), WorldController.Current.CurrentBlockToBuildWithKey);
+            Inventory.Current.IncreaseItemAmount(InventoryItemTypes.Item, "Lamp", 1);
+            p.Run("press buttonItemType", "press panelItemsContainer/Lamp");
+            Assert.Equal("Lamp", JalleNor.PixCraft.Items.ItemsController.Current.Items[WorldController.Current.CurrentItemToBuildWithIndex].Name);
         }
 
         // Job 3: options.
