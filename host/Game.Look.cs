@@ -19,6 +19,7 @@ namespace PixCraft.Host
             TouchInputController.Current.OnPointerDown(drag);
             TouchInputController.Current.OnDrag(drag);
             game.Frames(2);
+            TouchInputController.Current.OnPointerUp(drag);
         }
     }
 }

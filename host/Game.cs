@@ -228,6 +228,7 @@ namespace PixCraft.Host
         public void Hold(string[] args)
         {
             var inputs = args.Where((a, i) => i != 1).ToList();
+            int frames = int.Parse(args[1], CultureInfo.InvariantCulture);
             var releases = new List<Action>();
             for (int i = 0; i < inputs.Count; i++)
             {
@@ -250,7 +251,7 @@ namespace PixCraft.Host
                     releases.Add(() => Input.ReleaseButton(name));
                 }
             }
-            Frames(int.Parse(args[1], CultureInfo.InvariantCulture));
+            Frames(frames);
             releases.ForEach(release => release());
             Frames(1);
         }

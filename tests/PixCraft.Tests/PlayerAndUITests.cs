@@ -41,6 +41,13 @@ namespace PixCraft.Tests
             Assert.True(CameraController.Current.IsFlying && cam.position.y > at.y + 2);
             Assert.InRange(cam.eulerAngles.y, 10, 90);
             Assert.Equal(cam.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
+            at = cam.position;
+            p.Run("hold Vertical 1.5 1", "frames 10");
+            Assert.Equal(at, cam.position);
+            float yaw = cam.eulerAngles.y;
+            p.Run("look 0 30");
+            Assert.Equal(yaw + 30, cam.eulerAngles.y, 1);
+            Assert.Equal(TouchInputController.EmptyCameraRotateTouchId, TouchInputController.Current.CameraRotateTouchId);
         }
 
         // Job 1: the flying controls follow flight; Stop flying ends it.
