@@ -261,7 +261,7 @@ namespace PixCraft.Host
         {
             var source = FindObject(from);
             var target = FindObject(to);
-            var data = new PointerEventData { pointerDrag = source, position = target.transform.position };
+            var data = new PointerEventData { pointerDrag = source, position = target.transform.position, delta = target.transform.position - source.transform.position };
             foreach (var h in source.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
             Input.mousePosition = target.transform.position;
             foreach (var h in source.GetComponents<IDragHandler>()) h.OnDrag(data);

@@ -78,7 +78,7 @@ namespace PixCraft.Host
 
             public void OnDrag(PointerEventData data)
             {
-                GetComponent<ScrollRect>().content.position += (Vector3)data.position - transform.position;
+                GetComponent<ScrollRect>().content.position += (Vector3)data.delta;
             }
 
             public void LateUpdate()

@@ -81,6 +81,10 @@ public class MapTests
         play.Run("press buttonCenter", "frames 1");
         Assert.Equal(Centre, (Vector2)Arrow);
         Assert.False(Map.PlayerBorderMarker.gameObject.activeSelf);
+        foreach (var at in new[] { Centre + new Vector2(64, 0), Centre + new Vector2(128, 0) })
+            Map.panelContent.GetComponent<UnityEngine.EventSystems.IDragHandler>().OnDrag(new() { position = at, delta = new Vector2(64, 0) });
+        play.Run("frames 1");
+        Assert.Equal(Centre + new Vector2(128, 0), (Vector2)Arrow);
 
         play.Run("press buttonMapModeGround");
         Assert.Equal(PanelMap.MapModes.Ground, Map.MapMode);
