@@ -83,7 +83,7 @@ namespace PixCraft.Host
             level.buttonJump.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "Jump";
             Bind(level.buttonStopFlying, () => { CameraController.Current.SetIsFlying(false); level.UpdateFlyingMode(); });
             level.buttonFlyStraight.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "FlyStraight";
-            level.buttonFlyFree.gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = "FlyStraight";
+            Bind(level.buttonFlyFree, level.UpdateFlyingMode);
             foreach (var name in new[] { "FlyUp", "FlyDown" })
             {
                 Button(level.panelBuildModeUI.transform, "button" + name, level.UpdateFlyingMode).gameObject.AddComponent<CrossPlatformInputButtonController>().InputName = name;

@@ -56,6 +56,13 @@ namespace PixCraft.Tests
         {
             var p = Start("Fly").Run("hold FlyUp 20");
             Assert.True(On("buttonStopFlying") && On("buttonFlyStraight") && !On("buttonJump"));
+            p.Run("look 10", "hold FlyUp 5 FlyStraight");
+            Assert.True(On("buttonFlyFree") && !On("buttonFlyStraight"));
+            p.Run("press buttonFlyFree");
+            float y = Camera.main.transform.position.y;
+            p.Run("hold FlyStraight 10 Vertical 1");
+            Assert.True(On("buttonFlyStraight") && !On("buttonFlyFree"));
+            Assert.Equal(y, Camera.main.transform.position.y, 2);
             p.Run("press buttonStopFlying");
             Assert.True(!CameraController.Current.IsFlying && On("buttonJump") && !On("buttonStopFlying"));
         }
