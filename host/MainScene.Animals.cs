@@ -39,15 +39,18 @@ namespace PixCraft.Host
     {
         public LayerMask GroundLayer;
 
+        private bool _landed;
+
         private void Update()
         {
             if (Physics.Raycast(new Ray(transform.position + Vector3.up, Vector3.down), out RaycastHit hit, 200, GroundLayer))
             {
                 transform.position = new Vector3(transform.position.x, hit.point.y, transform.position.z);
-                foreach (var b in GetComponents<MonoBehaviour>())
+                foreach (var b in _landed ? new MonoBehaviour[0] : GetComponents<MonoBehaviour>())
                 {
                     b.enabled = true;
                 }
+                _landed = true;
             }
         }
     }

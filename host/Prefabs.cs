@@ -54,7 +54,7 @@ namespace PixCraft.Host
                 {
                     Name = "Default",
                     WidthInTiles = 16,
-                    HeightInTiles = 16,
+                    HeightInTiles = 20,
                     MaterialLowGraphicsMode = Inspector.SetName(new Material(), "BlocksLow"),
                     MaterialHighGraphicsMode = Inspector.SetName(new Material(), "BlocksHigh"),
                     Collections = MainScene.BlockFamilies.Select((family, c) => new BlockCollection
