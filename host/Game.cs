@@ -228,6 +228,7 @@ namespace PixCraft.Host
         public void Hold(string[] args)
         {
             var inputs = args.Where((a, i) => i != 1).ToList();
+            int frames = int.Parse(args[1], CultureInfo.InvariantCulture);
             var releases = new List<Action>();
             for (int i = 0; i < inputs.Count; i++)
             {
@@ -250,7 +251,7 @@ namespace PixCraft.Host
                     releases.Add(() => Input.ReleaseButton(name));
                 }
             }
-            Frames(int.Parse(args[1], CultureInfo.InvariantCulture));
+            Frames(frames);
             releases.ForEach(release => release());
             Frames(1);
         }
@@ -260,7 +261,7 @@ namespace PixCraft.Host
         {
             var source = FindObject(from);
             var target = FindObject(to);
-            var data = new PointerEventData { pointerDrag = source, position = target.transform.position };
+            var data = new PointerEventData { pointerDrag = source, position = target.transform.position, delta = target.transform.position - source.transform.position };
             foreach (var h in source.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
             Input.mousePosition = target.transform.position;
             foreach (var h in source.GetComponents<IDragHandler>()) h.OnDrag(data);

@@ -41,6 +41,13 @@ namespace PixCraft.Tests
             Assert.True(CameraController.Current.IsFlying && cam.position.y > at.y + 2);
             Assert.InRange(cam.eulerAngles.y, 10, 90);
             Assert.Equal(cam.eulerAngles.y, UI.panelCompass.imageCompass.transform.eulerAngles.z, 1);
+            at = cam.position;
+            p.Run("hold Vertical 1.5 1", "frames 10");
+            Assert.Equal(at, cam.position);
+            float yaw = cam.eulerAngles.y;
+            p.Run("look 0 30");
+            Assert.Equal(yaw + 30, cam.eulerAngles.y, 1);
+            Assert.Equal(TouchInputController.EmptyCameraRotateTouchId, TouchInputController.Current.CameraRotateTouchId);
         }
 
         // Job 1: the flying controls follow flight; Stop flying ends it.
@@ -49,6 +56,13 @@ namespace PixCraft.Tests
         {
             var p = Start("Fly").Run("hold FlyUp 20");
             Assert.True(On("buttonStopFlying") && On("buttonFlyStraight") && !On("buttonJump"));
+            p.Run("look 10", "hold FlyUp 5 FlyStraight");
+            Assert.True(On("buttonFlyFree") && !On("buttonFlyStraight"));
+            p.Run("press buttonFlyFree");
+            float y = Camera.main.transform.position.y;
+            p.Run("hold FlyStraight 10 Vertical 1");
+            Assert.True(On("buttonFlyStraight") && !On("buttonFlyFree"));
+            Assert.Equal(y, Camera.main.transform.position.y, 2);
             p.Run("press buttonStopFlying");
             Assert.True(!CameraController.Current.IsFlying && On("buttonJump") && !On("buttonStopFlying"));
         }
