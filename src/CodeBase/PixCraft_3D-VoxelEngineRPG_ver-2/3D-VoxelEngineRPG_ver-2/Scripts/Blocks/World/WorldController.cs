@@ -43,6 +43,7 @@ namespace JalleNor.PixCraft.World
         private struct CheckForAllSavedChunksData
         {
             public int SavedChunkCount;
+            public List<string> SavedChunkKeys;
             public bool ReturnToMainMenu;
         }
 
@@ -915,6 +916,7 @@ namespace JalleNor.PixCraft.World
             LevelCanvasController.Current.SetPreparingToSave(false);
 
             var savedChunkCount = 0;
+            var savedChunkKeys = new List<string>();
             foreach (var key in this.Chunks.Keys)
             {
                 if (this.Chunks[key] == null || !this.Chunks[key].IsGenerated)
@@ -925,10 +927,11 @@ namespace JalleNor.PixCraft.World
     
                 var threadInData = new SaveChunkJobQueueController.SaveChunkInData(NewWorldManager.WorldDataPath, new ChunkKey(key), this.Chunks[key], village);
                 SaveChunkJobQueueController.Current.QueueData(threadInData);
+                savedChunkKeys.Add(key);
                 savedChunkCount++;
             }
 
-            var data = new CheckForAllSavedChunksData { SavedChunkCount = savedChunkCount, ReturnToMainMenu = returnToMainMenu };
+            var data = new CheckForAllSavedChunksData { SavedChunkCount = savedChunkCount, SavedChunkKeys = savedChunkKeys, ReturnToMainMenu = returnToMainMenu };
 
             StartCoroutine("CheckForAllSavedChunks", data);
         }
@@ -939,11 +942,13 @@ namespace JalleNor.PixCraft.World
             {
                 lock (SaveChunkJobQueueController.Current.FinishedChunkLocker)
                 {
-                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkCount, SaveChunkJobQueueController.Current.FinishedChunks.Count);
-                    if (SaveChunkJobQueueController.Current.FinishedChunks.Count >= data.SavedChunkCount)
+                    // Only this save's chunks: chunks disabled by movement wait for their own entries (CheckForSavedChunk)
+                    var finishedChunkCount = data.SavedChunkKeys.Count(SaveChunkJobQueueController.Current.FinishedChunks.ContainsKey);
+                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkCount, finishedChunkCount);
+                    if (finishedChunkCount >= data.SavedChunkCount)
                     {
                         LevelCanvasController.Current.SetShowSavingGame(false);
-                        SaveChunkJobQueueController.Current.FinishedChunks.Clear();
+                        data.SavedChunkKeys.ForEach(key => SaveChunkJobQueueController.Current.FinishedChunks.Remove(key));
                         break;
                     }
                 }
