@@ -1249,13 +1249,10 @@ namespace JalleNor.PixCraft.World
                 id.z++;
             }
 
-            var go = ObjectPoolerController.Current.GetObjectOfType("cube");
-            go.transform.position = newPos;
-
-            PlacedBlocksToDestroy.Add(blockKey.Key, go);
-
             var chunkKey = new ChunkKey(id);
-            var c = this.Chunks[chunkKey.Key];
+            var c = this.GetChunkSafe(chunkKey);
+            if (c == null)
+                return;
 
             var isGenerated = false;
             lock (c.IsGeneratedLocker)
@@ -1265,6 +1262,11 @@ namespace JalleNor.PixCraft.World
 
             if (!isGenerated)
                 return;
+
+            var go = ObjectPoolerController.Current.GetObjectOfType("cube");
+            go.transform.position = newPos;
+
+            PlacedBlocksToDestroy.Add(blockKey.Key, go);
 
             Chunk left, right, near, far, farLeft, farRight, nearLeft, nearRight;
             this.GetSurroundingChunks(c, out left, out right, out near, out far, out farLeft, out farRight, out nearLeft, out nearRight);
