@@ -828,10 +828,10 @@ namespace JalleNor.PixCraft.World
             {
                 var fc = this.Chunks[chunkKey.Key].Controller.GetComponent<FarmingController>();
                 fc.StartFarmingPoller();
-            }
 
-            this.Chunks[chunkKey.Key].Controller.BiomeController = biome;
-            this.Chunks[chunkKey.Key].Controller.ChunkWeatherController.SetIsRaining(biome.IsRaining, biome.BiomeType);
+                this.Chunks[chunkKey.Key].Controller.BiomeController = biome;
+                this.Chunks[chunkKey.Key].Controller.ChunkWeatherController.SetIsRaining(biome.IsRaining, biome.BiomeType);
+            }
         }
 
         /// <summary>
