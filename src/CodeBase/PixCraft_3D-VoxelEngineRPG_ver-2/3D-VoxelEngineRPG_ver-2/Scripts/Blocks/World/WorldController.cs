@@ -1497,6 +1497,9 @@ namespace JalleNor.PixCraft.World
                 // Setup chunk materials
                 foreach (KeyValuePair<string, Chunk> chunk in this.Chunks)
                 {
+                    if (chunk.Value == null)
+                        continue;
+
                     chunk.Value.UpdateGraphicsLevelMaterials();
                 }
             }
