@@ -43,6 +43,7 @@ namespace JalleNor.PixCraft.World
         private struct CheckForAllSavedChunksData
         {
             public int SavedChunkCount;
+            public List<string> SavedChunkKeys;
             public bool ReturnToMainMenu;
         }
 
@@ -827,10 +828,10 @@ namespace JalleNor.PixCraft.World
             {
                 var fc = this.Chunks[chunkKey.Key].Controller.GetComponent<FarmingController>();
                 fc.StartFarmingPoller();
-            }
 
-            this.Chunks[chunkKey.Key].Controller.BiomeController = biome;
-            this.Chunks[chunkKey.Key].Controller.ChunkWeatherController.SetIsRaining(biome.IsRaining, biome.BiomeType);
+                this.Chunks[chunkKey.Key].Controller.BiomeController = biome;
+                this.Chunks[chunkKey.Key].Controller.ChunkWeatherController.SetIsRaining(biome.IsRaining, biome.BiomeType);
+            }
         }
 
         /// <summary>
@@ -915,6 +916,7 @@ namespace JalleNor.PixCraft.World
             LevelCanvasController.Current.SetPreparingToSave(false);
 
             var savedChunkCount = 0;
+            var savedChunkKeys = new List<string>();
             foreach (var key in this.Chunks.Keys)
             {
                 if (this.Chunks[key] == null || !this.Chunks[key].IsGenerated)
@@ -925,10 +927,11 @@ namespace JalleNor.PixCraft.World
     
                 var threadInData = new SaveChunkJobQueueController.SaveChunkInData(NewWorldManager.WorldDataPath, new ChunkKey(key), this.Chunks[key], village);
                 SaveChunkJobQueueController.Current.QueueData(threadInData);
+                savedChunkKeys.Add(key);
                 savedChunkCount++;
             }
 
-            var data = new CheckForAllSavedChunksData { SavedChunkCount = savedChunkCount, ReturnToMainMenu = returnToMainMenu };
+            var data = new CheckForAllSavedChunksData { SavedChunkCount = savedChunkCount, SavedChunkKeys = savedChunkKeys, ReturnToMainMenu = returnToMainMenu };
 
             StartCoroutine("CheckForAllSavedChunks", data);
         }
@@ -939,11 +942,13 @@ namespace JalleNor.PixCraft.World
             {
                 lock (SaveChunkJobQueueController.Current.FinishedChunkLocker)
                 {
-                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkCount, SaveChunkJobQueueController.Current.FinishedChunks.Count);
-                    if (SaveChunkJobQueueController.Current.FinishedChunks.Count >= data.SavedChunkCount)
+                    // Only this save's chunks: chunks disabled by movement wait for their own entries (CheckForSavedChunk)
+                    var finishedChunkCount = data.SavedChunkKeys.Count(SaveChunkJobQueueController.Current.FinishedChunks.ContainsKey);
+                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkCount, finishedChunkCount);
+                    if (finishedChunkCount >= data.SavedChunkCount)
                     {
                         LevelCanvasController.Current.SetShowSavingGame(false);
-                        SaveChunkJobQueueController.Current.FinishedChunks.Clear();
+                        data.SavedChunkKeys.ForEach(key => SaveChunkJobQueueController.Current.FinishedChunks.Remove(key));
                         break;
                     }
                 }
@@ -1244,13 +1249,10 @@ namespace JalleNor.PixCraft.World
                 id.z++;
             }
 
-            var go = ObjectPoolerController.Current.GetObjectOfType("cube");
-            go.transform.position = newPos;
-
-            PlacedBlocksToDestroy.Add(blockKey.Key, go);
-
             var chunkKey = new ChunkKey(id);
-            var c = this.Chunks[chunkKey.Key];
+            var c = this.GetChunkSafe(chunkKey);
+            if (c == null)
+                return;
 
             var isGenerated = false;
             lock (c.IsGeneratedLocker)
@@ -1260,6 +1262,11 @@ namespace JalleNor.PixCraft.World
 
             if (!isGenerated)
                 return;
+
+            var go = ObjectPoolerController.Current.GetObjectOfType("cube");
+            go.transform.position = newPos;
+
+            PlacedBlocksToDestroy.Add(blockKey.Key, go);
 
             Chunk left, right, near, far, farLeft, farRight, nearLeft, nearRight;
             this.GetSurroundingChunks(c, out left, out right, out near, out far, out farLeft, out farRight, out nearLeft, out nearRight);
@@ -1490,6 +1497,9 @@ namespace JalleNor.PixCraft.World
                 // Setup chunk materials
                 foreach (KeyValuePair<string, Chunk> chunk in this.Chunks)
                 {
+                    if (chunk.Value == null)
+                        continue;
+
                     chunk.Value.UpdateGraphicsLevelMaterials();
                 }
             }
