@@ -46,9 +46,12 @@ namespace PixCraft.Host
             if (Physics.Raycast(new Ray(transform.position + Vector3.up, Vector3.down), out RaycastHit hit, 200, GroundLayer))
             {
                 transform.position = new Vector3(transform.position.x, hit.point.y, transform.position.z);
-                foreach (var b in _landed ? new MonoBehaviour[0] : GetComponents<MonoBehaviour>())
+                if (!_landed)
                 {
-                    b.enabled = true;
+                    foreach (var b in GetComponents<MonoBehaviour>())
+                    {
+                        b.enabled = true;
+                    }
                 }
                 _landed = true;
             }
