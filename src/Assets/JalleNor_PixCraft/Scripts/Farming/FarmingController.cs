@@ -158,7 +158,10 @@ namespace JalleNor.PixCraft.Farming
 
                         var seed = PlantController.Current.GetRandomSeedForPlant(plant);
 
-                        chunk.PlantSeed(locationUnderPlant, seed);
+                        if (seed != null)
+                        {
+                            chunk.PlantSeed(locationUnderPlant, seed);
+                        }
                         continue;
                     }
 

@@ -29,6 +29,11 @@ namespace JalleNor.PixCraft.Farming
                             .ToList()
                             select a;
             var filteredSeeds = result.ToList(); 
+            if (filteredSeeds.Count == 0)
+            {
+                return null;
+            }
+
             var index = WorldController.RandomNext(0, filteredSeeds.Count);
             if (index == filteredSeeds.Count)
             {
