@@ -63,8 +63,11 @@ namespace PixCraft.Tests
             Assert.True(!door.IsOpen && door.Animator.GetBool("Close") && Use == "Open");
             play.Run("press buttonUseItemSecondary", "frames 2");
             Assert.Equal(90, door.transform.eulerAngles.y, 1);
-            Start("Doors", play);
-            Assert.Equal(90, Object.FindObjectsOfType<StandardDoor>().Single().transform.eulerAngles.y, 1);
+            for (int i = 0; i < 2; i++) // and a save of the loaded door, not turned again
+            {
+                Start("Doors", play);
+                Assert.Equal(90, Object.FindObjectsOfType<StandardDoor>().Single().transform.eulerAngles.y, 1);
+            }
         }
 
         // Job 1 rule: a door pressed mid-script keeps state and animation in step.

@@ -124,7 +124,8 @@ namespace JalleNor.PixCraft.Items.Doors
 		public void SetLoadedData(double[] data)
 		{
 			//Rotate correctly
-			transform.localRotation = Quaternion.AngleAxis((float)data[0], Vector3.up);
+			CurrentAngle = (float)data[0];
+			transform.localRotation = Quaternion.AngleAxis(CurrentAngle, Vector3.up);
 		}
 
 		#endregion
