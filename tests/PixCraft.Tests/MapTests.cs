@@ -165,6 +165,15 @@ public class MapTests
         Assert.Equal(Color.green, second.Color);
         Assert.Equal(Magenta, first.Color);
         Assert.Equal(new[] { Color.green, Magenta }, Map.MapMarkerPositions.Select(m => m.color).OrderBy(c => c.r));
+
+        // Two markers on one line at z 1 and 10 keep their own colours across a reload.
+        foreach (int z in new[] { 10, 1 })
+            WorldController.Current.Chunks[PlayerChunk()].AddActivatableObjectAt(ItemsController.Current.GetItem("Map Marker"), new Vector3(4, Chunk.ChunkSizeY - 2, z));
+        Aim(play.Run("press panelMap/buttonClose"), Object.FindObjectsOfType<MapMarker>().Single(m => m.PositionInChunk.z == 1));
+        play.Run("press buttonUseItem", "slide sliderRed 255", "slide sliderGreen 0", "slide sliderBlue 0", "press buttonOK", "press buttonMenu", "press buttonSaveAndExit");
+        play.Game.FramesUntil(() => Engine.ActiveScene == "WorldManager");
+        Start("Pair", play.DataPath);
+        Assert.Equal(new[] { Color.red, Magenta }, new[] { 1, 10 }.Select(z => Object.FindObjectsOfType<MapMarker>().Single(m => m.PositionInChunk.z == z).Color));
         Assert.Empty(Engine.Errors);
     }
 }

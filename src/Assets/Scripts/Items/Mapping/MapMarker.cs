@@ -121,7 +121,7 @@ namespace JalleNor.PixCraft.Items.Mapping
 
 				var contents = File.ReadAllLines(mapMarkersFileName);
 				var key = BuildKey(pos);
-				var line = contents.SingleOrDefault(c => c.StartsWith(key));
+				var line = contents.SingleOrDefault(c => c.StartsWith(key + ";"));
 				if (string.IsNullOrEmpty(line))
 				{
 					return Color.white;
