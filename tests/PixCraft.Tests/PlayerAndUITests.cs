@@ -135,11 +135,15 @@ namespace PixCraft.Tests
         {
             var got = new List<string>();
             System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", "http://localhost:53977/c");
-            using var s = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
             var p = Start("Contact").Run("press buttonMenu", "press buttonSubmit");
             System.Environment.SetEnvironmentVariable("PIXCRAFT_CONTACT_URL", null);
             Assert.True(On("panelContactPleaseEnterText"));
-            p.Run("type inputText Hi", "press buttonSubmit");
+            var contact = Object.FindObjectOfType<PanelContactUs>();
+            p.Run("type inputText Hi", "press buttonSubmit"); // no server yet: not sent, the text is kept
+            Assert.True(p.Game.FramesUntil(() => contact.buttonSubmit.interactable, 200) && !On("panelContactUsThankYou") && contact.inputText.text == "Hi");
+            Assert.Equal(PlayerScopeSoundController.Current.UIMessageNotSent, PlayerScopeSoundController.Current.AudioSourceSfx.Played.Last());
+            using var s = PixCraft.Stubs.ContactServer.Start("http://localhost:53977/", got.Add);
+            p.Run("press buttonSubmit");
             Assert.True(p.Game.FramesUntil(() => On("panelContactUsThankYou"), 200));
             Assert.Contains("Hi\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
         }

@@ -73,7 +73,16 @@ namespace JalleNor.PixCraft.UI
             yield return connection;
             Debug.Log("Sent - " + connection.error);
             
+            string message = inputText.text;
             SetIsSending(false);
+
+            //Not delivered: keep the message to send again
+            if (!string.IsNullOrEmpty(connection.error))
+            {
+                inputText.text = message;
+                PlayerScopeSoundController.Current.PlayUIMessageNotSentSound();
+                yield break;
+            }
 
             panelContactUsThankYou.gameObject.SetActive(true);
             PlayerScopeSoundController.Current.PlayUIMessageSentSound();
