@@ -176,8 +176,15 @@ public class NPCTests : IDisposable
 		Assert.True(music.isPlaying && sound.Music.Contains(music.clip));
 		Run("press buttonJump");
 		Assert.Contains(sound.JumpSound, sound.AudioSourceSfx.Played);
+		var above = Eye.position; // under water, rain starting keeps the water loop; back above it, the rain plays
+		JalleNor.PixCraft.Controllers.CameraController.Current.SetIsFlying(true);
+		Eye.position = new Vector3(above.x, World.WaterLevelYPos - World.ChunkYPos, above.z);
+		Run("frames 1");
 		sound.CurrentBiome.SetIsRaining(true);
 		sound.UpdateBiomeLoopingSounds();
+		Assert.True(rain.isPlaying && rain.clip == sound.UnderWaterSound);
+		Eye.position = above;
+		Run("frames 1");
 		Assert.True(rain.isPlaying && rain.clip == sound.WeatherRainSound);
 		Run("press buttonMenu", "press buttonSFXOff", "press buttonBGMOff");
 		Assert.True(sound.AudioSourceSfx.mute && rain.mute && music.mute);

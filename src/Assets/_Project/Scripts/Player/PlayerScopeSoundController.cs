@@ -264,8 +264,8 @@ namespace JalleNor.PixCraft.Player
         //Looping sounds
         public void UpdateBiomeLoopingSounds()
         {
-            //Exit if no biome
-            if (CurrentBiome == null)
+            //Exit if no biome, or under water (its loop plays until StopUnderWaterSound)
+            if (CurrentBiome == null || AudioSourceWeatherLooping.clip == UnderWaterSound)
                 return;
 
             //Check if it's raining
