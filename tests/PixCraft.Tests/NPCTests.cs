@@ -122,6 +122,7 @@ public class NPCTests : IDisposable
 		Assert.True(Until(() => chunk.Blocks[x, y, z].BlockKey == key));
 		Run("frames 2");
 		Assert.True(bot.CurrentState is NPCStatePixBotIdle && !bot.LaserLine.enabled && !World.PixBotRegenerateCubeHighlighter);
+		Assert.Single(bot.AudioSource.Played, c => c == bot.LaserSound); // fired once, not each frame
 	}
 
 	// Job 4: the sheep, from where the scene stands it, decides, turns, walks, stops at a block in its way (or its goal).

@@ -107,6 +107,7 @@ namespace JalleNor.PixCraft.NPCs.States.PixBot
                         {
                             var pixBotController = (PixBotController)npc;
                             pixBotController.StopLaser();
+                            pixBotController.AudioSource.PlayOneShot(Player.PlayerScopeSoundController.Current.PlaceBlockSound);
                         }
 
                         World.WorldController.Current.DisablePixBotRegenerateCubeHighlighter();

@@ -17,6 +17,12 @@ namespace JalleNor.PixCraft.NPCs.States.PixBot
             LaserLine.SetPosition(0, LaserStartingPoint.transform.position);
             LaserLine.SetPosition(1, destinationPosition);
 
+            //Already firing: the line follows, the sound and the laser go on
+            if (LaserLine.enabled)
+            {
+                return;
+            }
+
             AudioSource.PlayOneShot(LaserSound);
 
             StopCoroutine("UpdateLaser");
@@ -29,8 +35,6 @@ namespace JalleNor.PixCraft.NPCs.States.PixBot
             LaserLine.enabled = false;
             LensFlare.SetActive(false);
             AudioSource.Stop();
-
-            AudioSource.PlayOneShot(Player.PlayerScopeSoundController.Current.PlaceBlockSound);
         }
 
         public override void Setup()
