@@ -54,14 +54,14 @@ namespace JalleNor.PixCraft.Controllers
         {
             if (eventData.pointerId == CameraRotateTouchId)
             {
-                CameraRotateTouchId = 0;
+                CameraRotateTouchId = EmptyCameraRotateTouchId;
                 TouchDelta = Vector2.zero;
             }
         }
 
         public void OnDrag(PointerEventData eventData)
         {
-            if (CameraRotateTouchId != EmptyCameraRotateTouchId && eventData.pointerId != CameraRotateTouchId)
+            if (CameraRotateTouchId == EmptyCameraRotateTouchId || eventData.pointerId != CameraRotateTouchId)
             {
                 return;
             }
