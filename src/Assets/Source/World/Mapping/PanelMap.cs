@@ -308,7 +308,7 @@ namespace JalleNor.PixCraft.Mapping
                         Sprite sprite = UnknownMapSegment.sprite;
                         if (segment != null)
                         {
-                            sprite = Sprite.Create(segment, new Rect(0, 0, SegmentDimentions.x, SegmentDimentions.y), Map[x][y].sprite.pivot);
+                            sprite = Sprite.Create(segment, new Rect(0, 0, SegmentDimentions.x, SegmentDimentions.y), new Vector2(Map[x][y].sprite.pivot.x / Map[x][y].sprite.rect.width, Map[x][y].sprite.pivot.y / Map[x][y].sprite.rect.height));
                         }
 
                         SegmentCache.Add(chunkKey.Key, sprite);

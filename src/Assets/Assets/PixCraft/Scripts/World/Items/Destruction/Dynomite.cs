@@ -102,7 +102,8 @@ namespace JalleNor.PixCraft.Items.Destruction
 
             // Enable Fuse Sound -- Hiss independent from explosion sound as decision token for player.
             AudioSource.loop = true;
-            AudioSource.PlayOneShot(FuseSound);
+            AudioSource.clip = FuseSound;
+            AudioSource.Play();
 
             this.StartCoroutine("Detonate");
         }
