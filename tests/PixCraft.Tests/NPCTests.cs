@@ -122,6 +122,7 @@ public class NPCTests : IDisposable
 		Assert.True(Until(() => chunk.Blocks[x, y, z].BlockKey == key));
 		Run("frames 2");
 		Assert.True(bot.CurrentState is NPCStatePixBotIdle && !bot.LaserLine.enabled && !World.PixBotRegenerateCubeHighlighter);
+		Assert.Single(bot.AudioSource.Played, c => c == bot.LaserSound); // fired once, not each frame
 	}
 
 	// Job 4: the sheep, from where the scene stands it, decides, turns, walks, stops at a block in its way (or its goal).
@@ -176,8 +177,15 @@ public class NPCTests : IDisposable
 		Assert.True(music.isPlaying && sound.Music.Contains(music.clip));
 		Run("press buttonJump");
 		Assert.Contains(sound.JumpSound, sound.AudioSourceSfx.Played);
+		var above = Eye.position; // under water, rain starting keeps the water loop; back above it, the rain plays
+		JalleNor.PixCraft.Controllers.CameraController.Current.SetIsFlying(true);
+		Eye.position = new Vector3(above.x, World.WaterLevelYPos - World.ChunkYPos, above.z);
+		Run("frames 1");
 		sound.CurrentBiome.SetIsRaining(true);
 		sound.UpdateBiomeLoopingSounds();
+		Assert.True(rain.isPlaying && rain.clip == sound.UnderWaterSound);
+		Eye.position = above;
+		Run("frames 1");
 		Assert.True(rain.isPlaying && rain.clip == sound.WeatherRainSound);
 		Run("press buttonMenu", "press buttonSFXOff", "press buttonBGMOff");
 		Assert.True(sound.AudioSourceSfx.mute && rain.mute && music.mute);
