@@ -51,6 +51,18 @@ public class GenerationTests
         All(Chunks, c => Equal(Biomes.GetBiomeTypeFromPoint((int)BiomesController.GetBiomeId(c.Key).x, (int)BiomesController.GetBiomeId(c.Key).y), c.BiomeType));
         World("Seeded again", 4242);
         All(Chunks.Where(c => first.ContainsKey(c.Key)), c => Equal(first[c.Key], Ground(c)));
+        // The surface pattern follows the world position: chunk zero is not all one kind.
+        foreach (var type in new[] { BiomeTypes.GrassLand, BiomeTypes.Swamp, BiomeTypes.Desert })
+        {
+            World("Ground " + type, 4242, type);
+            True(Enumerable.Range(0, 256).Select(i => Surface(At(0, 0), i)).Where(k => k >= 0).Distinct().Count() > 1, type + "");
+        }
+    }
+
+    static int Surface(Chunk c, int i)
+    {
+        int y = Enumerable.Range(0, Chunk.ChunkSizeY).Last(y => c.Blocks[i / 16, y, i % 16].BlockType == BlockTypes.Ground);
+        return y > WorldController.Current.WaterLevelYPos + 1 ? c.Blocks[i / 16, y, i % 16].BlockKey : -1;
     }
 
     // Job 2 (terrain items): trees with patterns, flowers by place, meshed.

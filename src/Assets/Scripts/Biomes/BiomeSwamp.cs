@@ -133,7 +133,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			map[0] = new float[1] { 0.0f };
 
-			GrassDistributionFBM.Generate(map, 1, 1, (chunkX * x), (chunkZ * z), 16, 0.55f, 2.2f);
+			GrassDistributionFBM.Generate(map, 1, 1, (chunkX * Chunk.ChunkSizeX) + x, (chunkZ * Chunk.ChunkSizeZ) + z, 16, 0.55f, 2.2f);
 
 			#endregion
 

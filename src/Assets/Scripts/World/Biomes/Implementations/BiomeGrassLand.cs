@@ -120,7 +120,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
             {
                 float[][] res = new float[1][];
                 res[0] = new float[1];
-                this.GrassDistributionFBM.Generate(res, 1, 1, (chunkX * x), (chunkZ * z), 16, 0.55f, 2.2f);
+                this.GrassDistributionFBM.Generate(res, 1, 1, (chunkX * Chunk.ChunkSizeX) + x, (chunkZ * Chunk.ChunkSizeZ) + z, 16, 0.55f, 2.2f);
 
                 float pn = res[0][0];
 

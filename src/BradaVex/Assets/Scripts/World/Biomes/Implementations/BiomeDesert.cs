@@ -118,7 +118,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			float[][] array = new float[1][];
 			array[0] = new float[1];
 			float[][] array2 = array;
-			this.GrassDistributionFBM.Generate(array2, 1, 1, chunkX * x, chunkZ * z, new int?(16), new float?(0.55f), new float?(2.2f));
+			this.GrassDistributionFBM.Generate(array2, 1, 1, chunkX * JalleNor.PixCraft.World.Chunk.ChunkSizeX + x, chunkZ * JalleNor.PixCraft.World.Chunk.ChunkSizeZ + z, new int?(16), new float?(0.55f), new float?(2.2f));
 			float num = array2[0][0];
 			if (num < -0.3f)
 			{
