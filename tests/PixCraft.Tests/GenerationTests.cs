@@ -138,6 +138,11 @@ public class GenerationTests
         Hour(play, 17);
         True(region == sounds.CurrentBiome && region.IsRaining && Cloud.IsRaining && sounds.AudioSourceWeatherLooping.isPlaying && Wet() > before);
         All(region.ChunkKeys, k => True(At(k.X, k.Z).Controller.ChunkWeatherController.VolcanicParticleSystem.isPlaying));
+        // A rainy hour's pick replaces the running rain: the ground drinks once an hour.
+        var wet = Enumerable.Range(0, 256).Select(i => Top(At(0, 0), i, -1).MoistureLevel).ToArray();
+        Clock.SecondsInGameHour = 1;
+        True(play.Game.FramesUntil(() => Clock.CurrentGameTime.Hour == 19, 60));
+        Equal(1, Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i, -1).MoistureLevel - wet[i]));
     }
 
     // Rules of jobs 1 and 5: biome from the distribution file; weather windows.

@@ -146,6 +146,8 @@ namespace JalleNor.PixCraft.World.Weather
 
             if (IsRaining)
             {
+                //// one rain chain at a time: a pick while raining replaces the running one
+                StopCoroutine("RainHandler");
                 StartCoroutine("RainHandler");
             }
         }
