@@ -21,7 +21,7 @@ namespace JalleNor.PixCraft.Controllers
 		{
 			Current = this;
 
-			string defaultString = new DateTime(2000, 1, 1, 12, 0, 0).ToUniversalTime().ToShortTimeString();
+			string defaultString = new DateTime(2000, 1, 1, 12, 0, 0).ToUniversalTime().ToString("o");
 			string gameTimeString = PlayerPrefs.GetString ("CurrentGameTime", defaultString);
 			CurrentGameTime = DateTime.Parse (gameTimeString).ToLocalTime();
 		}

@@ -169,7 +169,7 @@ public class GenerationTests
         int Light() => Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i).BlockLightData?.LightLevel ?? 0);
         Equal(("DayTime", 11), (sun.Period + "", Light()));
         Hour(play, 23);
-        Equal(("NightTime", 3, 3, 23), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
+        Equal(("NightTime", 3, 3, new DateTime(2000, 1, 1, 23, 0, 0)), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime));
         Equal(cloud.NightTimeColor, cloud.CloudMesh.GetComponent<MeshRenderer>().material.color);
     }
 }

@@ -56,13 +56,13 @@ namespace JalleNor.PixCraft.Player
         {
             get
             {
-                var defaultTime = new DateTime(2000, 1, 1, 12, 0, 0).ToUniversalTime().ToShortTimeString();
+                var defaultTime = new DateTime(2000, 1, 1, 12, 0, 0).ToUniversalTime().ToString("o");
                 var t = PlayerPrefs.GetString("CurrentGameTime", defaultTime);
                 return DateTime.Parse(t).ToLocalTime();
             }
             set
             {
-                var t = value.ToUniversalTime().ToShortTimeString();
+                var t = value.ToUniversalTime().ToString("o");
                 PlayerPrefs.SetString("CurrentGameTime", t);
             }
         }
