@@ -120,7 +120,8 @@ namespace JalleNor.PixCraft.World.Biomes
                 if (biome == null)
                     continue;
                 
-                Destroy(biome);
+                biome.Shutdown();
+                Destroy(biome.gameObject);
             }
             
             Biomes.Clear();
