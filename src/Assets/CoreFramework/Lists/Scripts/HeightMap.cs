@@ -111,7 +111,7 @@ namespace JalleNor.PixCraft.World.Generation
 
             List<GridPoint> retPoints = new List<GridPoint>();
 
-            if (distFromFocusPoint >= heightMap.Width || distFromFocusPoint >= heightMap.Height)
+            if (distFromFocusPoint * 2 >= heightMap.Width || distFromFocusPoint * 2 >= heightMap.Height)
             {
                 return retPoints;
             }
