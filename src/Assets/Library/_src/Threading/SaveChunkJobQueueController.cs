@@ -69,7 +69,7 @@ namespace JalleNor.PixCraft.Threading
 
             lock (FinishedChunkLocker)
             {
-                _finishedChunks.Add(chunkData.Key.Key, chunkData.Chunk);
+                _finishedChunks[chunkData.Key.Key] = chunkData.Chunk;
             }
 
             IsThreadFree = true;
