@@ -262,6 +262,7 @@ namespace JalleNor.PixCraft.World {
                         LoadVersion_2 (chunk, buffer, index);
                     } else {
                         Debug.LogErrorFormat ("Trying to load an unknown version of chunk file: {0} - {1}", chunkSaveVersion, filePath);
+                        return false;
                     }
                 }
             } catch (Exception e) {
@@ -315,7 +316,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
 
                     }
                 }
@@ -510,7 +511,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
                     }
                 }
 
@@ -661,7 +662,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
                     }
                 }
 
@@ -805,7 +806,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
                     }
                 }
 
@@ -946,7 +947,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
                     }
                 }
 
@@ -1078,7 +1079,7 @@ namespace JalleNor.PixCraft.World {
                 using (MemoryStream memStream = new MemoryStream(buffer, index, buffer.Length - index)) {
                     using (BinaryReader reader = new BinaryReader(memStream)) {
                         itemName = reader.ReadString();
-                        index += itemName.Length + 1;
+                        index += (int)memStream.Position;
                     }
                 }
 

@@ -66,6 +66,7 @@ namespace JalleNor.PixCraft.Controllers
 
 			IsRaining = isRaining;
 			BuildCloudStructure (false);
+			SetTimePeriod (SunlightController.Current.Period);
 		}
 
 		private void Start()

@@ -71,6 +71,7 @@ namespace JalleNor.PixCraft.Controllers
         public void Reset()
         {
             CurrentSunlightLevel = DayTimeSunlightLevel;
+            Period = Periods.DayTime;
             UpdateSkyBoxForPeriod();
         }
 

@@ -85,13 +85,14 @@ namespace JalleNor.PixCraft.Threading
                 if (chunk != null)
                 {
                     chunk.GenerateMeshStructure(chunkData.MaterialName, chunkData.BlockAddedX, chunkData.BlockAddedY, chunkData.BlockAddedZ, chunkData.IsAddBlock);
-                    ChunkBeingUpdatedKey = ChunkKey.Empty;
                 }
             }
             catch (Exception ex)
             {
                 Debug.LogException(ex);
             }
+
+            ChunkBeingUpdatedKey = ChunkKey.Empty;
 
             lock (FinishedChunkLocker)
             {

@@ -260,7 +260,7 @@ namespace JalleNor.PixCraft.World.Villages
             if (!BlockData.ContainsKey(dataKey) || BlockData[dataKey] == null)
             {
                 var pattern = Pattern[x][y][z];
-                BlockData.Add(dataKey, BlockTypeFactory.CreateBlockType(pattern.BlockType, pattern.TerrainItemType));
+                BlockData[dataKey] = BlockTypeFactory.CreateBlockType(pattern.BlockType, pattern.TerrainItemType);
             }
             return BlockData[dataKey];
         }
