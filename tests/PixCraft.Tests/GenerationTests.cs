@@ -51,6 +51,18 @@ public class GenerationTests
         All(Chunks, c => Equal(Biomes.GetBiomeTypeFromPoint((int)BiomesController.GetBiomeId(c.Key).x, (int)BiomesController.GetBiomeId(c.Key).y), c.BiomeType));
         World("Seeded again", 4242);
         All(Chunks.Where(c => first.ContainsKey(c.Key)), c => Equal(first[c.Key], Ground(c)));
+        // The surface pattern follows the world position: chunk zero is not all one kind.
+        foreach (var type in new[] { BiomeTypes.GrassLand, BiomeTypes.Swamp, BiomeTypes.Desert })
+        {
+            World("Ground " + type, 4242, type);
+            True(Enumerable.Range(0, 256).Select(i => Surface(At(0, 0), i)).Where(k => k >= 0).Distinct().Count() > 1, type + "");
+        }
+    }
+
+    static int Surface(Chunk c, int i)
+    {
+        int y = Enumerable.Range(0, Chunk.ChunkSizeY).Last(y => c.Blocks[i / 16, y, i % 16].BlockType == BlockTypes.Ground);
+        return y > WorldController.Current.WaterLevelYPos + 1 ? c.Blocks[i / 16, y, i % 16].BlockKey : -1;
     }
 
     // Job 2 (terrain items): trees with patterns, flowers by place, meshed.
@@ -126,6 +138,11 @@ public class GenerationTests
         Hour(play, 17);
         True(region == sounds.CurrentBiome && region.IsRaining && Cloud.IsRaining && sounds.AudioSourceWeatherLooping.isPlaying && Wet() > before);
         All(region.ChunkKeys, k => True(At(k.X, k.Z).Controller.ChunkWeatherController.VolcanicParticleSystem.isPlaying));
+        // A rainy hour's pick replaces the running rain: the ground drinks once an hour.
+        var wet = Enumerable.Range(0, 256).Select(i => Top(At(0, 0), i, -1).MoistureLevel).ToArray();
+        Clock.SecondsInGameHour = 1;
+        True(play.Game.FramesUntil(() => Clock.CurrentGameTime.Hour == 19, 60));
+        Equal(1, Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i, -1).MoistureLevel - wet[i]));
     }
 
     // Rules of jobs 1 and 5: biome from the distribution file; weather windows.
@@ -152,7 +169,7 @@ public class GenerationTests
         int Light() => Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i).BlockLightData?.LightLevel ?? 0);
         Equal(("DayTime", 11), (sun.Period + "", Light()));
         Hour(play, 23);
-        Equal(("NightTime", 3, 3, 23), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime.Hour));
+        Equal(("NightTime", 3, 3, new DateTime(2000, 1, 1, 23, 0, 0)), (sun.Period + "", (int)sun.CurrentSunlightLevel, Light(), PlayerController.Current.PersistentPlayerProperties.CurrentGameTime));
         Equal(cloud.NightTimeColor, cloud.CloudMesh.GetComponent<MeshRenderer>().material.color);
     }
 }
