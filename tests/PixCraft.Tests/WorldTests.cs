@@ -162,7 +162,7 @@ public class WorldTests : IDisposable
         Assert.Equal((1, 1, "BlocksLow"), Now());
     }
 
-    // Rule (job 4): digging at a chunk edge shows the neighbour's face.
+    // Rule (job 4): digging at a chunk edge shows the neighbour's face; dug down a stair to the right chunk, its wall stays after a reload.
     [Fact]
     public void ChunkEdge()
     {
@@ -175,5 +175,15 @@ public class WorldTests : IDisposable
         p.Run("press buttonDestroyBlock");
         p.Game.FramesUntil(() => Vertices(target + Vector3.back) != neighbour, 400);
         Assert.Equal((0, neighbour + 4), (l.z, Vertices(target + Vector3.back)));
+        Vector3 dug = default, t = Look(0, -90).Target;
+        for (int i = 0; i < 30 && t.x < Chunk.ChunkSizeX; i++, t = Look(0).Target)
+        {
+            p.Run("press buttonDestroyBlock", "frames 10");
+            dug = t;
+        }
+        p.Run("press buttonMenu", "press buttonSaveAndExit");
+        p.Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager);
+        p.Run("world Edge").Run(Welcome);
+        Assert.True(Physics.Raycast(new Ray(dug, Vector3.right), 1, 1 << MainScene.ChunkCameraLayer));
     }
 }

@@ -1336,24 +1336,24 @@ namespace JalleNor.PixCraft.World
             // l / r
             if (x == 0 && left != null)
             {
-                left.SetLowestPos(x, y, z);
+                left.SetLowestPos(ChunkSizeX - 1, y, z);
                 left.IsDirty = true;
             }
             else if (x == ChunkSizeX - 1 && right != null)
             {
-                right.SetLowestPos(x, y, z);
+                right.SetLowestPos(0, y, z);
                 right.IsDirty = true;
             }
 
             // n / f
             if (z == 0 && near != null)
             {
-                near.SetLowestPos(x, y, z);
+                near.SetLowestPos(x, y, ChunkSizeZ - 1);
                 near.IsDirty = true;
             }
             else if (z == ChunkSizeZ - 1 && far != null)
             {
-                far.SetLowestPos(x, y, z);
+                far.SetLowestPos(x, y, 0);
                 far.IsDirty = true;
             }
 
@@ -1422,26 +1422,26 @@ namespace JalleNor.PixCraft.World
         private void UpdateLowestYPosForNeighborChunks(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far)
         {
             // l / r
-            if (x == 0 && left != null && left.LowestColumnPositions[x][z] > y)
+            if (x == 0 && left != null && left.LowestColumnPositions[ChunkSizeX - 1][z] > y)
             {
-                left.SetLowestPos(x, y, z);
+                left.SetLowestPos(ChunkSizeX - 1, y, z);
                 left.IsDirty = true;
             }
-            else if (x == ChunkSizeX - 1 && right != null && right.LowestColumnPositions[x][z] > y)
+            else if (x == ChunkSizeX - 1 && right != null && right.LowestColumnPositions[0][z] > y)
             {
-                right.SetLowestPos(x, y, z);
+                right.SetLowestPos(0, y, z);
                 right.IsDirty = true;
             }
 
             // n / f
-            if (z == 0 && near != null && near.LowestColumnPositions[x][z] > y)
+            if (z == 0 && near != null && near.LowestColumnPositions[x][ChunkSizeZ - 1] > y)
             {
-                near.SetLowestPos(x, y, z);
+                near.SetLowestPos(x, y, ChunkSizeZ - 1);
                 near.IsDirty = true;
             }
-            else if (z == ChunkSizeZ - 1 && far != null && far.LowestColumnPositions[x][z] > y)
+            else if (z == ChunkSizeZ - 1 && far != null && far.LowestColumnPositions[x][0] > y)
             {
-                far.SetLowestPos(x, y, z);
+                far.SetLowestPos(x, y, 0);
                 far.IsDirty = true;
             }
         }
