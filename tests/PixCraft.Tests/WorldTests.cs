@@ -64,7 +64,7 @@ public class WorldTests : IDisposable
         Assert.Equal((PlayerStates.Building, true), (W.CurrentPlayerState, Game.FindObject("buttonPlaceBlock").activeSelf));
     }
 
-    // Job 2, build with a shape and rotation; the mesh is rebuilt.
+    // Job 2, build with a shape and rotation; the mesh is rebuilt. A tree built with a slope shape: each camera collider quad has its 4 corners.
     [Fact]
     public void Build()
     {
@@ -73,6 +73,12 @@ public class WorldTests : IDisposable
         p.Run("press buttonBlockRotation", "press buttonShapeStair2", "press buttonRotationUpLeft", "press panelBlockRotation/buttonClose", "press buttonPlaceBlock", F);
         Assert.Equal((BlockShapes.Stair2, BlockRotationStates.UpLeft), (At(front).BlockShape, At(front).RotationState));
         Assert.True(p.Game.FramesUntil(() => Vertices(front) != vertices, 99));
+        p.Run("press buttonBlockRotation", "press buttonShapeSlopeHigh", "press panelBlockRotation/buttonClose");
+        W.SetCurrentTerrainItemToBuildWith(TerrainItemTypes.Tree1);
+        var tree = Look(-30).Front;
+        p.Run("press buttonPlaceBlock", F);
+        var camera = ChunkAt(tree, out _).Controller.CameraCollider.sharedMesh;
+        Assert.Equal((BlockShapes.SlopeHigh, camera.vertexCount * 3 / 2), (At(tree + Vector3.up).BlockShape, camera.triangles.Length));
     }
 
     // Job 3, paint a decal on the targeted face.

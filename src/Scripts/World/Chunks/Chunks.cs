@@ -3377,9 +3377,9 @@ namespace JalleNor.PixCraft.World
                     CameraCollision.Verts.Add(v1);
                     CameraCollision.Verts.Add(v2);
                     CameraCollision.Verts.Add(v3);
-                }
 
-                AddIndexes(CameraCollision.Indexes, cstart);
+                    AddIndexes(CameraCollision.Indexes, cstart);
+                }
             }
             else if (side == CubeFaces.Bottom) //Bottom
             {
