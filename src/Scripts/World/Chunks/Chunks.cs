@@ -974,15 +974,19 @@ namespace JalleNor.PixCraft.World
         /// <param name="key"></param>
         public void SetAsLightSource(Vector3 key, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            lock(LightSourcesLock)
+            // the block lock first, as adding and removing blocks take it before the light sources lock
+            lock (BlockLock)
             {
-                if (!LightSources.Contains(key))
+                lock(LightSourcesLock)
                 {
-                    LightSources.Add(key);
-                }
+                    if (!LightSources.Contains(key))
+                    {
+                        LightSources.Add(key);
+                    }
 
-                // update this chunk and possibly the chunks affected by its light
-                RebuildLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+                    // update this chunk and possibly the chunks affected by its light
+                    RebuildLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+                }
             }
         }
 
@@ -1062,11 +1066,11 @@ namespace JalleNor.PixCraft.World
 
         public IBlockType GetBlockData(int key)
         {
-            if(!BlockData.ContainsKey(key) || BlockData[key] == null)
+            lock (BlockLock)
             {
                 lock (BlockDataLock)
                 {
-                    lock (BlockLock)
+                    if(!BlockData.ContainsKey(key) || BlockData[key] == null)
                     {
                         int x = 0, y = 0, z = 0;
                         ChunkKey.UnpackKey(key, ref x, ref y, ref z);
@@ -1083,9 +1087,9 @@ namespace JalleNor.PixCraft.World
                             BlockData.Add(key, data);
                         }
                     }
+                    return BlockData[key];
                 }
             }
-            return BlockData[key];
         }
 
         public void SetBlockData(Vector3 pos, IBlockType data)
@@ -1096,7 +1100,10 @@ namespace JalleNor.PixCraft.World
         public void SetBlockData(int x, int y, int z, IBlockType data)
         {
             int key = ChunkKey.GetPackedKey(x, y, z);
-            BlockData[key] = data;
+            lock (BlockDataLock)
+            {
+                BlockData[key] = data;
+            }
         }
 
         /// <summary>
