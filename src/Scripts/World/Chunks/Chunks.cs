@@ -2904,13 +2904,12 @@ namespace JalleNor.PixCraft.World
                 if(block.BlockType == BlockTypes.MinedMaterial)
                 {
                     var data = this.GetBlockData(x, y, z) as BlockTypeMiningMaterial;
-                    if(data == null)
+                    blockDetailUVs = data == null ? null : data.GetCurrentUVs();
+                    if(blockDetailUVs == null)
                     {
-                        Debug.LogFormat("Could not find BlockTypeMiningMaterial for block at {0}:{1}:{2}", x, y, z);
+                        Debug.LogFormat("Could not find BlockTypeMiningMaterial or its material for block at {0}:{1}:{2}", x, y, z);
                         return;
                     }
-
-                    blockDetailUVs = data.GetCurrentUVs();
                 }
                 else
                 {

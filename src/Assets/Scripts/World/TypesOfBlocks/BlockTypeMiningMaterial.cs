@@ -55,7 +55,7 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
         public List<BlockDetailUV> GetCurrentUVs()
         {
             bool isDamaged = Material == null ? false : HP <= Material.StartingHP * 0.3f;
-            return isDamaged ? Material.DamagedDetail.UVs : Material.UndamagedDetail.UVs;
+            return Material == null ? null : isDamaged ? Material.DamagedDetail.UVs : Material.UndamagedDetail.UVs;
         }
 
         public bool HandleAttack(int power)
