@@ -153,6 +153,18 @@ namespace JalleNor.PixCraft.World
             {
                 currentBlock.BlockDecalData = new BlockDecalData();
             }
+            else
+            {
+                // A copy for the new block, so the block in the list keeps its decals
+                var decalData = new BlockDecalData();
+
+                foreach (var faceOverrideDetail in currentBlock.BlockDecalData.FaceOverrideDetails)
+                {
+                    decalData.FaceOverrideDetails.Add(faceOverrideDetail.Key, faceOverrideDetail.Value.CreateCopy());
+                }
+
+                currentBlock.BlockDecalData = decalData;
+            }
 
             var block = BlockPackController.Current.GetBlockByKey(currentBlockToBuildWithKey);
 
@@ -164,6 +176,8 @@ namespace JalleNor.PixCraft.World
             // Update the block decal details if it's empty
             currentBlock.BlockDecalData.FaceOverrideDetails[cubeFace].TileIndexX = block.UVs[(byte)cubeFace].TileIndexX;
             currentBlock.BlockDecalData.FaceOverrideDetails[cubeFace].TileIndexY = block.UVs[(byte)cubeFace].TileIndexY;
+
+            this.Blocks.Add(currentBlock);
 
             return this.Blocks.Count - 1;
         }
@@ -211,8 +225,20 @@ namespace JalleNor.PixCraft.World
             {
                 currentBlock.BlockLightData = new BlockLightData();
             }
+            else
+            {
+                // A copy for the new block, so the block in the list keeps its light
+                currentBlock.BlockLightData = new BlockLightData()
+                {
+                    LightLevel = currentBlock.BlockLightData.LightLevel,
+                    LightLevelFromLight = currentBlock.BlockLightData.LightLevelFromLight,
+                    LightColor = currentBlock.BlockLightData.LightColor
+                };
+            }
 
             currentBlock.BlockLightData.LightLevel = newLightLevel;
+
+            this.Blocks.Add(currentBlock);
 
             return this.Blocks.Count - 1;
         }
@@ -260,8 +286,20 @@ namespace JalleNor.PixCraft.World
             {
                 currentBlock.BlockLightData = new BlockLightData();
             }
+            else
+            {
+                // A copy for the new block, so the block in the list keeps its light
+                currentBlock.BlockLightData = new BlockLightData()
+                {
+                    LightLevel = currentBlock.BlockLightData.LightLevel,
+                    LightLevelFromLight = currentBlock.BlockLightData.LightLevelFromLight,
+                    LightColor = currentBlock.BlockLightData.LightColor
+                };
+            }
 
             currentBlock.BlockLightData.LightLevelFromLight = newLightLevel;
+
+            this.Blocks.Add(currentBlock);
 
             return this.Blocks.Count - 1;
         }
