@@ -4,7 +4,7 @@ namespace JalleNor.PixCraft.ObjectPooling
 {
     public class ListPool<T> : Pool<ReusableList<T>>
     {
-        public ListPool(int poolSize = -1) : base(200)
+        public ListPool(int poolSize = -1) : base(poolSize == -1 ? 200 : poolSize)
         { }
 
         protected override void OnGetObject(ReusableList<T> o)

@@ -420,6 +420,8 @@ namespace JalleNor.PixCraft.World
 
                     lock (BlockDataLock)
                     {
+                        SetBlockData(x, y, z, null); //clear it out
+
                         BlockTypeMiningMaterial data = this.GetBlockData(x, y, z) as BlockTypeMiningMaterial;
                         if (data == null)
                         {
@@ -509,6 +511,7 @@ namespace JalleNor.PixCraft.World
                                 Blocks[newX, newY, newZ].RotationState = rotation.State;
                                 Blocks[newX, newY, newZ].TerrainItemType = type;
 
+                                SetBlockData(newX, newY, newZ, null); //clear it out
 
                                 BlockTypeTerrainItem patternData = this.GetBlockData(newX, newY, newZ) as BlockTypeTerrainItem;
                                 if (patternData == null)
@@ -3161,7 +3164,7 @@ namespace JalleNor.PixCraft.World
 
                 if (addToCameraCollisionMesh)
                 {
-                    AddCubeTopCameraCollisionVerticies(x, y + 0.5f, z, 0.5f, 1f);
+                    AddCubeRightCameraCollisionVerticies(x - 0.5f, y + 0.5f, z, 0.5f, 1f);
                 }
 
                 AddVertexColors4(mesh, lightLevel, lightLevelFromLight, lightColor);
