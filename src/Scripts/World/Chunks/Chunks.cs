@@ -420,6 +420,8 @@ namespace JalleNor.PixCraft.World
 
                     lock (BlockDataLock)
                     {
+                        SetBlockData(x, y, z, null); //clear it out
+
                         BlockTypeMiningMaterial data = this.GetBlockData(x, y, z) as BlockTypeMiningMaterial;
                         if (data == null)
                         {
@@ -509,6 +511,7 @@ namespace JalleNor.PixCraft.World
                                 Blocks[newX, newY, newZ].RotationState = rotation.State;
                                 Blocks[newX, newY, newZ].TerrainItemType = type;
 
+                                SetBlockData(newX, newY, newZ, null); //clear it out
 
                                 BlockTypeTerrainItem patternData = this.GetBlockData(newX, newY, newZ) as BlockTypeTerrainItem;
                                 if (patternData == null)
@@ -974,15 +977,19 @@ namespace JalleNor.PixCraft.World
         /// <param name="key"></param>
         public void SetAsLightSource(Vector3 key, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            lock(LightSourcesLock)
+            // the block lock first, as adding and removing blocks take it before the light sources lock
+            lock (BlockLock)
             {
-                if (!LightSources.Contains(key))
+                lock(LightSourcesLock)
                 {
-                    LightSources.Add(key);
-                }
+                    if (!LightSources.Contains(key))
+                    {
+                        LightSources.Add(key);
+                    }
 
-                // update this chunk and possibly the chunks affected by its light
-                RebuildLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+                    // update this chunk and possibly the chunks affected by its light
+                    RebuildLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+                }
             }
         }
 
@@ -1062,11 +1069,11 @@ namespace JalleNor.PixCraft.World
 
         public IBlockType GetBlockData(int key)
         {
-            if(!BlockData.ContainsKey(key) || BlockData[key] == null)
+            lock (BlockLock)
             {
                 lock (BlockDataLock)
                 {
-                    lock (BlockLock)
+                    if(!BlockData.ContainsKey(key) || BlockData[key] == null)
                     {
                         int x = 0, y = 0, z = 0;
                         ChunkKey.UnpackKey(key, ref x, ref y, ref z);
@@ -1083,9 +1090,9 @@ namespace JalleNor.PixCraft.World
                             BlockData.Add(key, data);
                         }
                     }
+                    return BlockData[key];
                 }
             }
-            return BlockData[key];
         }
 
         public void SetBlockData(Vector3 pos, IBlockType data)
@@ -1096,7 +1103,10 @@ namespace JalleNor.PixCraft.World
         public void SetBlockData(int x, int y, int z, IBlockType data)
         {
             int key = ChunkKey.GetPackedKey(x, y, z);
-            BlockData[key] = data;
+            lock (BlockDataLock)
+            {
+                BlockData[key] = data;
+            }
         }
 
         /// <summary>
@@ -1336,24 +1346,24 @@ namespace JalleNor.PixCraft.World
             // l / r
             if (x == 0 && left != null)
             {
-                left.SetLowestPos(x, y, z);
+                left.SetLowestPos(ChunkSizeX - 1, y, z);
                 left.IsDirty = true;
             }
             else if (x == ChunkSizeX - 1 && right != null)
             {
-                right.SetLowestPos(x, y, z);
+                right.SetLowestPos(0, y, z);
                 right.IsDirty = true;
             }
 
             // n / f
             if (z == 0 && near != null)
             {
-                near.SetLowestPos(x, y, z);
+                near.SetLowestPos(x, y, ChunkSizeZ - 1);
                 near.IsDirty = true;
             }
             else if (z == ChunkSizeZ - 1 && far != null)
             {
-                far.SetLowestPos(x, y, z);
+                far.SetLowestPos(x, y, 0);
                 far.IsDirty = true;
             }
 
@@ -1422,26 +1432,26 @@ namespace JalleNor.PixCraft.World
         private void UpdateLowestYPosForNeighborChunks(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far)
         {
             // l / r
-            if (x == 0 && left != null && left.LowestColumnPositions[x][z] > y)
+            if (x == 0 && left != null && left.LowestColumnPositions[ChunkSizeX - 1][z] > y)
             {
-                left.SetLowestPos(x, y, z);
+                left.SetLowestPos(ChunkSizeX - 1, y, z);
                 left.IsDirty = true;
             }
-            else if (x == ChunkSizeX - 1 && right != null && right.LowestColumnPositions[x][z] > y)
+            else if (x == ChunkSizeX - 1 && right != null && right.LowestColumnPositions[0][z] > y)
             {
-                right.SetLowestPos(x, y, z);
+                right.SetLowestPos(0, y, z);
                 right.IsDirty = true;
             }
 
             // n / f
-            if (z == 0 && near != null && near.LowestColumnPositions[x][z] > y)
+            if (z == 0 && near != null && near.LowestColumnPositions[x][ChunkSizeZ - 1] > y)
             {
-                near.SetLowestPos(x, y, z);
+                near.SetLowestPos(x, y, ChunkSizeZ - 1);
                 near.IsDirty = true;
             }
-            else if (z == ChunkSizeZ - 1 && far != null && far.LowestColumnPositions[x][z] > y)
+            else if (z == ChunkSizeZ - 1 && far != null && far.LowestColumnPositions[x][0] > y)
             {
-                far.SetLowestPos(x, y, z);
+                far.SetLowestPos(x, y, 0);
                 far.IsDirty = true;
             }
         }
@@ -2897,13 +2907,12 @@ namespace JalleNor.PixCraft.World
                 if(block.BlockType == BlockTypes.MinedMaterial)
                 {
                     var data = this.GetBlockData(x, y, z) as BlockTypeMiningMaterial;
-                    if(data == null)
+                    blockDetailUVs = data == null ? null : data.GetCurrentUVs();
+                    if(blockDetailUVs == null)
                     {
-                        Debug.LogFormat("Could not find BlockTypeMiningMaterial for block at {0}:{1}:{2}", x, y, z);
+                        Debug.LogFormat("Could not find BlockTypeMiningMaterial or its material for block at {0}:{1}:{2}", x, y, z);
                         return;
                     }
-
-                    blockDetailUVs = data.GetCurrentUVs();
                 }
                 else
                 {
@@ -3155,7 +3164,7 @@ namespace JalleNor.PixCraft.World
 
                 if (addToCameraCollisionMesh)
                 {
-                    AddCubeTopCameraCollisionVerticies(x, y + 0.5f, z, 0.5f, 1f);
+                    AddCubeRightCameraCollisionVerticies(x - 0.5f, y + 0.5f, z, 0.5f, 1f);
                 }
 
                 AddVertexColors4(mesh, lightLevel, lightLevelFromLight, lightColor);
@@ -3377,9 +3386,9 @@ namespace JalleNor.PixCraft.World
                     CameraCollision.Verts.Add(v1);
                     CameraCollision.Verts.Add(v2);
                     CameraCollision.Verts.Add(v3);
-                }
 
-                AddIndexes(CameraCollision.Indexes, cstart);
+                    AddIndexes(CameraCollision.Indexes, cstart);
+                }
             }
             else if (side == CubeFaces.Bottom) //Bottom
             {
