@@ -29,7 +29,7 @@ public class MapTests
 
     private static Play Start(string world, string data = null)
     {
-        var play = new Play(world, data).Run("world " + world, "wait");
+        var play = new Play(world, data, data == null ? 12345 : null).Run("world " + world, "wait");
         for (int i = 0; i < 30 && LevelCanvasController.Current.panelText.gameObject.activeSelf; i++)
             play.Run("press buttonNext");
         return play;
