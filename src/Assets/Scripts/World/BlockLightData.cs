@@ -30,5 +30,15 @@ namespace JalleNor.PixCraft.World
         /// </summary>
         public Color LightColor = DefaultLightColor;
         #endregion
+
+        public BlockLightData CreateCopy()
+        {
+            return new BlockLightData()
+            {
+                LightLevelFromLight = this.LightLevelFromLight,
+                LightLevel = this.LightLevel,
+                LightColor = this.LightColor
+            };
+        }
     }
 }

@@ -228,12 +228,7 @@ namespace JalleNor.PixCraft.World
             else
             {
                 // A copy for the new block, so the block in the list keeps its light
-                currentBlock.BlockLightData = new BlockLightData()
-                {
-                    LightLevel = currentBlock.BlockLightData.LightLevel,
-                    LightLevelFromLight = currentBlock.BlockLightData.LightLevelFromLight,
-                    LightColor = currentBlock.BlockLightData.LightColor
-                };
+                currentBlock.BlockLightData = currentBlock.BlockLightData.CreateCopy();
             }
 
             currentBlock.BlockLightData.LightLevel = newLightLevel;
@@ -289,12 +284,7 @@ namespace JalleNor.PixCraft.World
             else
             {
                 // A copy for the new block, so the block in the list keeps its light
-                currentBlock.BlockLightData = new BlockLightData()
-                {
-                    LightLevel = currentBlock.BlockLightData.LightLevel,
-                    LightLevelFromLight = currentBlock.BlockLightData.LightLevelFromLight,
-                    LightColor = currentBlock.BlockLightData.LightColor
-                };
+                currentBlock.BlockLightData = currentBlock.BlockLightData.CreateCopy();
             }
 
             currentBlock.BlockLightData.LightLevelFromLight = newLightLevel;
