@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace JalleNor.PixCraft.Effectss
+namespace JalleNor.PixCraft.Effects
 {
     public class ModelRotater : MonoBehaviour
     {
