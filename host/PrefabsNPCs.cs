@@ -4,7 +4,7 @@ namespace PixCraft.Host
 {
     /// <summary>
     /// The NPCs' inspector data: each avatar's model has its Animator (Wave, Idle_2, Idle_3). The PixBot's laser parts
-    /// are set with the environment (MainScene.Environment.cs).
+    /// are set with the environment (EnvironmentScene.cs).
     /// </summary>
     public static class PrefabsNPCs
     {
