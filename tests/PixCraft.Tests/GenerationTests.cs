@@ -23,7 +23,7 @@ public class GenerationTests
     static Play World(string name, int seed, BiomeTypes? only = null)
     {
         var play = new Play(name, seed: seed);
-        ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", (System.Reflection.BindingFlags)40).GetValue(null)).Clear(); // fresh biomes per world
+        ((System.Collections.IDictionary)typeof(BiomeFactory).GetField("Biomes", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear(); // fresh biomes per world
         if (only != null) BiomesController.SaveBiomeDetails(new Dictionary<BiomeTypes, int> { [only.Value] = 100 });
         return play.Run("world " + name, "wait");
     }

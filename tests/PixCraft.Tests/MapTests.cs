@@ -40,7 +40,7 @@ public class MapTests
     private static Image SegmentAt(Vector3 p) => Segments.Single(s => p - s.transform.position is var d && d.x >= 0 && d.x < 256 && d.y >= 0 && d.y < 256);
 
     private static string PlayerChunk() => WorldController.Current.Chunks.Values.Single(c => c != null
-        && Camera.main.transform.position - c.LocalPositionToWorldPosition(Vector3.zero) is var d && d.x >= 0 && d.x < 16 && d.z >= 0 && d.z < 16).Key.Key;
+        && Camera.main.transform.position - c.LocalPositionToWorldPosition(Vector3.zero) is var d && d.x >= 0 && d.x < Chunk.ChunkSizeX && d.z >= 0 && d.z < Chunk.ChunkSizeZ).Key.Key;
 
     // Places a marker as buttonPlaceBlock does after its aim; aims at it.
     private static MapMarker PlaceMarker(Play play, int x)
