@@ -41,7 +41,7 @@ public class GenerationTests
         True(play.Game.FramesUntil(() => Clock.CurrentGameTime.Hour == hour, 30));
     }
 
-    // Job 1 (biomes): the region's choice; the same seed, the same ground.
+    // Biomes: the region's choice; the same seed, the same ground.
     [Fact]
     public void BiomesFollowControllerAndSeed()
     {
@@ -65,7 +65,7 @@ public class GenerationTests
         return y > WorldController.Current.WaterLevelYPos + 1 ? c.Blocks[i / 16, y, i % 16].BlockKey : -1;
     }
 
-    // Job 2 (terrain items): trees with patterns, flowers by place, meshed.
+    // Terrain items: trees with patterns, flowers by place, meshed.
     [Fact]
     public void TerrainItemsPlacedAndMeshed()
     {
@@ -78,7 +78,7 @@ public class GenerationTests
         All(Chunks, c => NotEmpty(c.FlowersMesh.Mesh.GetComponent<MeshFilter>().mesh.vertices));
     }
 
-    // Job 3 (villages): pattern, chest and NPCs; saved and loaded back.
+    // Villages: pattern, chest and NPCs; saved and loaded back.
     [Fact]
     public void VillageBuiltSavedAndLoaded()
     {
@@ -106,7 +106,7 @@ public class GenerationTests
         return c;
     }
 
-    // Job 4 (farming): a plant drinks and grows each day; the chunk re-meshes.
+    // Farming: a plant drinks and grows each day; the chunk re-meshes.
     [Fact]
     public void PlantsDrinkAndGrowEachDay()
     {
@@ -117,7 +117,7 @@ public class GenerationTests
         True(new Game().FramesUntil(() => !c.IsDirty, 100));
     }
 
-    // Rule of job 4: a plant dies of drought; its seed germinates.
+    // Rule of farming: a plant dies of drought; its seed germinates.
     [Fact]
     public void DryPlantDiesAndReseeds()
     {
@@ -127,7 +127,7 @@ public class GenerationTests
         True(new Game().FramesUntil(() => State() == (true, false, BlockTypes.TerrainItem), 5));
     }
 
-    // Job 5 (weather): rain reaches chunks, clouds, sound and ground.
+    // Weather: rain reaches chunks, clouds, sound and ground.
     [Fact]
     public void RainReachesChunksCloudsSoundGround()
     {
@@ -145,7 +145,7 @@ public class GenerationTests
         Equal(1, Enumerable.Range(0, 256).Max(i => Top(At(0, 0), i, -1).MoistureLevel - wet[i]));
     }
 
-    // Rules of jobs 1 and 5: biome from the distribution file; weather windows.
+    // Rules of biomes and weather: biome from the distribution file; weather windows.
     [Fact]
     public void DistributionFileAndWeatherWindows()
     {
@@ -157,7 +157,7 @@ public class GenerationTests
         All(Biomes.Biomes.Values, r => False(r.IsRaining));
     }
 
-    // Jobs 6 (clouds) and 7 (day and night): drift, rain, night light, time kept.
+    // Clouds, day and night: drift, rain, night light, time kept.
     [Fact]
     public void NightFallsOverChunksAndClouds()
     {

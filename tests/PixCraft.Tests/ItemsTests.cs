@@ -50,7 +50,7 @@ namespace PixCraft.Tests
         static string Msg => Game.Find<Text>("panelText/textText").text;
         static bool NoItemsPlaced => W.Chunks.Values.All(c => c?.PlacedItems.Count is null or 0);
 
-        // Job 1: the door opens, closes and turns; the turn outlasts a reload.
+        // The door opens, closes and turns; the turn outlasts a reload.
         [Fact]
         public void DoorOpensClosesTurns()
         {
@@ -70,7 +70,7 @@ namespace PixCraft.Tests
             }
         }
 
-        // Job 1 rule: a door pressed mid-script keeps state and animation in step.
+        // Rule of doors: a door pressed mid-script keeps state and animation in step.
         [Fact]
         public void DoorPressedDuringItsScript()
         {
@@ -82,7 +82,7 @@ namespace PixCraft.Tests
             Assert.True(door.IsOpen && door.Animator.GetBool("Open"));
         }
 
-        // Job 2: the chest opens, gives an item after the message, closes, logs.
+        // The chest opens, gives an item after the message, closes, logs.
         [Fact]
         public void ChestGivesItemAfterMsg()
         {
@@ -96,7 +96,7 @@ namespace PixCraft.Tests
             Assert.Single(File.ReadAllLines(Path.Combine(NewWorldManager.WorldDataPath, "treasurechestopenlog.txt")));
         }
 
-        // Job 2 rule: a chest opened twice in 24 h gives nothing and says so.
+        // Rule of chests: a chest opened twice in 24 h gives nothing and says so.
         [Fact]
         public void ChestOpenedTwice()
         {
@@ -108,7 +108,7 @@ namespace PixCraft.Tests
             Assert.Equal(1, AllItems);
         }
 
-        // Job 3: the on/off item toggles; its button text follows.
+        // The on/off item toggles; its button text follows.
         [Fact]
         public void OnOffItemToggles()
         {
@@ -120,7 +120,7 @@ namespace PixCraft.Tests
             Assert.True(!lamp.Animator.GetBool("On") && Use == "Turn On");
         }
 
-        // Job 4 + chunk-edge rule: clears both chunks, sets off the other, is gone.
+        // Dynamite and the chunk-edge rule: clears both chunks, sets off the other, is gone.
         [Fact]
         public void DynamiteAtChunkEdge()
         {
@@ -137,7 +137,7 @@ namespace PixCraft.Tests
             Assert.True(Gone(chunk, 0) && Gone(left, 15) && !dynamite && !other && NoItemsPlaced && Engine.Errors.Count == 0);
         }
 
-        // Job 5: map paper is placed, used, recalled; the map counts it.
+        // Map paper is placed, used, recalled; the map counts it.
         [Fact]
         public void MapPaperLikeAnyItem()
         {
@@ -148,7 +148,7 @@ namespace PixCraft.Tests
             Assert.True(Amount(LevelCanvasController.Current.panelMap.MapPaperItemName) == 1 && !paper);
         }
 
-        // Job 6: a recalled item is back in the bag, gone from world and save.
+        // A recalled item is back in the bag, gone from world and save.
         [Fact]
         public void RecallLeavesWorldAndSave()
         {

@@ -63,7 +63,7 @@ public class MapTests
         return marker;
     }
 
-    // Job 1: open the map around the player, scroll, centre, ground view, close.
+    // Open the map around the player, scroll, centre, ground view, close.
     [Fact]
     public void MapShowsTheGridAroundThePlayerScrollsAndCloses()
     {
@@ -95,7 +95,7 @@ public class MapTests
         Assert.Empty(Engine.Errors);
     }
 
-    // Job 2: in write mode a press on the player's segment spends a Map Paper and maps it; kept across a restart.
+    // In write mode a press on the player's segment spends a Map Paper and maps it; kept across a restart.
     [Fact]
     public void WritingASegmentSpendsMapPaperAndIsKeptAcrossARestart()
     {
@@ -111,7 +111,7 @@ public class MapTests
         Assert.NotSame(Unknown, Segment(chunk).sprite);
     }
 
-    // Job 3: a placed marker is in the file and on the map; OK recolours it, kept on reload; recall takes it back.
+    // A placed marker is in the file and on the map; OK recolours it, kept on reload; recall takes it back.
     [Fact]
     public void MapMarkerIsShownRecolouredReloadedAndRecalled()
     {
@@ -136,7 +136,7 @@ public class MapTests
         Assert.Empty(Engine.Errors);
     }
 
-    // Job 2 rules: a mapped segment, or no Map Paper left, leave paper and map as they were.
+    // Rules of writing: a mapped segment, or no Map Paper left, leave paper and map as they were.
     [Fact]
     public void OnlyAnUnmappedLoadedSegmentWithPaperLeftIsWritten()
     {
@@ -152,7 +152,7 @@ public class MapTests
         Assert.Empty(Engine.Errors);
     }
 
-    // Job 3 rules: two markers keep their own colours; Cancel in the colour picker keeps the old colour.
+    // Rules of markers: two markers keep their own colours; Cancel in the colour picker keeps the old colour.
     [Fact]
     public void TwoMarkersKeepTheirColoursAndCancelKeepsTheOldOne()
     {

@@ -62,7 +62,7 @@ public class NPCTests : IDisposable
 		return text;
 	}
 
-	// Job 1: villagers stand idle, turn to the player when aimed at, and back.
+	// Villagers stand idle, turn to the player when aimed at, and back.
 	[Fact]
 	public void VillagerTurnsToThePlayerAndBack()
 	{
@@ -80,7 +80,7 @@ public class NPCTests : IDisposable
 		Assert.True(npc.CurrentState is NPCStateIdle && npc.transform.forward.z > 0.99f);
 	}
 
-	// Job 2: villagers talk in the player's language; talk again starts no 2nd talk.
+	// Villagers talk in the player's language; talk again starts no 2nd talk.
 	[Fact]
 	public void VillagersTalk()
 	{
@@ -96,7 +96,7 @@ public class NPCTests : IDisposable
 		Assert.StartsWith("店主: 欢迎光临", Talk(Near(C.Shopkeeper, A.Shopkeeper, 240)));
 	}
 
-	// Job 3: the PixBot hovers over its village, talks, and puts back a removed block.
+	// The PixBot hovers over its village, talks, and puts back a removed block.
 	[Fact]
 	public void PixBotPutsBackARemovedBlock()
 	{
@@ -125,7 +125,7 @@ public class NPCTests : IDisposable
 		Assert.Single(bot.AudioSource.Played, c => c == bot.LaserSound); // fired once, not each frame
 	}
 
-	// Job 4: the sheep, from where the scene stands it, decides, turns, walks, stops at a block in its way (or its goal).
+	// The sheep, from where the scene stands it, decides, turns, walks, stops at a block in its way (or its goal).
 	[Fact]
 	public void SheepWalksAndStops()
 	{
@@ -143,7 +143,7 @@ public class NPCTests : IDisposable
 		Assert.True(new Vector2(left.x, left.z).magnitude <= 0.5f || Physics.Raycast(t.position + sheep.CapsuleCollider.center, ahead, 1, sheep.ColliderLayer));
 	}
 
-	// Job 5: the welcome text, in the player's language, once; rules: actions in order, one a frame; a running script is refused.
+	// The welcome text, in the player's language, once; rules: actions in order, one a frame; a running script is refused.
 	[Fact]
 	public void WelcomeTextOnceAndScriptRules()
 	{
@@ -167,7 +167,7 @@ public class NPCTests : IDisposable
 		Assert.True(a.GetBool("Open") && door.Setup(a, true, null, null));
 	}
 
-	// Job 6: music, the jump sound, the rain loop and the mute options.
+	// Music, the jump sound, the rain loop and the mute options.
 	[Fact]
 	public void SoundsPlayAndObeyMute()
 	{

@@ -27,7 +27,7 @@ namespace PixCraft.Tests
         static Play Close(Play p) { for (int i = 0; i < 9 && On("panelText"); i++) p.Run("press buttonNext"); return p; }
         static Play Exit(Play p) { p.Run("press buttonMenu", "press buttonExitWithoutSaving").Game.FramesUntil(() => Engine.ActiveScene == Scenes.WorldManager, 400); return p; }
 
-        // Job 1: move and look.
+        // Move and look.
         [Fact]
         public void MoveAndLook()
         {
@@ -50,7 +50,7 @@ namespace PixCraft.Tests
             Assert.Equal(TouchInputController.EmptyCameraRotateTouchId, TouchInputController.Current.CameraRotateTouchId);
         }
 
-        // Job 1: the flying controls follow flight; Stop flying ends it.
+        // The flying controls follow flight; Stop flying ends it.
         [Fact]
         public void StopFlyingEndsFlight()
         {
@@ -67,7 +67,7 @@ namespace PixCraft.Tests
             Assert.True(!CameraController.Current.IsFlying && On("buttonJump") && !On("buttonStopFlying"));
         }
 
-        // Job 2: toolbar and tool bag.
+        // Toolbar and tool bag.
         [Fact]
         public void BagItemDraggedToToolbarIsBuiltWith()
         {
@@ -78,7 +78,7 @@ namespace PixCraft.Tests
             Assert.True(first == Bar[3].CurrentItem && first.Name == UI.textCurrentItemName.text);
         }
 
-        // Rule of job 2: a drop refused for its type changes no slot.
+        // Rule of the tool bag: a drop refused for its type changes no slot.
         [Fact]
         public void DropOfAnotherTypeIsRefused()
         {
@@ -88,7 +88,7 @@ namespace PixCraft.Tests
             Assert.True(a == Bar[0].CurrentItem && b == Bag[0].CurrentItem);
         }
 
-        // Job 2: a press of a bag slot chooses its item to build or use, on every page.
+        // A press of a bag slot chooses its item to build or use, on every page.
         [Fact]
         public void BagSlotPressChoosesItsItem()
         {
@@ -99,7 +99,7 @@ namespace PixCraft.Tests
             Assert.Equal("Lamp", JalleNor.PixCraft.Items.ItemsController.Current.Items[WorldController.Current.CurrentItemToBuildWithIndex].Name);
         }
 
-        // Job 3: options.
+        // Options.
         [Fact]
         public void OptionsAreApplied()
         {
@@ -108,7 +108,7 @@ namespace PixCraft.Tests
             Assert.False(WorldController.Current.LightingEnabled || On("panelToolbar"));
         }
 
-        // Job 4: menus and dialogs.
+        // Menus and dialogs.
         [Fact]
         public void MenusAndDialogs()
         {
@@ -126,7 +126,7 @@ namespace PixCraft.Tests
             Assert.Null(Object.FindObjectOfType<AnimatedSpriteBezier>());
         }
 
-        // Job 5: languages.
+        // Languages.
         [Fact]
         public void LanguageChangeRefreshesTexts()
         {
@@ -138,12 +138,12 @@ namespace PixCraft.Tests
             Assert.StartsWith("欢迎", UI.panelText.textText.text);
         }
 
-        // Rule of job 5: a missing key shows as itself.
+        // Rule of languages: a missing key shows as itself.
         [Fact]
         public void MissingKeyGivesTheKey() =>
             Assert.Equal("text.None", new GameObject("T").AddComponent<LocalizationController>().GetValue("text.None"));
 
-        // Job 6: contact us.
+        // Contact us.
         [Fact]
         public void ContactUsPostsToTheServer()
         {
@@ -162,7 +162,7 @@ namespace PixCraft.Tests
             Assert.Contains("Hi\nVersion: '1.0.0'\nBuild Target: 'Standard'", got.Single());
         }
 
-        // Job 7: screenshot, screen keys.
+        // Screenshot, screen keys.
         [Fact]
         public void ScreenshotAndScreenKeys()
         {
@@ -174,7 +174,7 @@ namespace PixCraft.Tests
             Assert.Equal(1024, Screen.width);
         }
 
-        // Job 8: main menu, second world.
+        // Main menu, second world.
         [Fact]
         public void MainMenuThenASecondWorld()
         {
@@ -186,7 +186,7 @@ namespace PixCraft.Tests
             Assert.True(p.Run("world Two", "wait").Game.IsWorldLoaded && NewWorldManager.CurrentWorldName == "Two");
         }
 
-        // Job 9: analytics and ads.
+        // Analytics and ads.
         [Fact]
         public void AnalyticsAndAds()
         {

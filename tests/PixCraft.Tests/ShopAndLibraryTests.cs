@@ -61,7 +61,7 @@ namespace PixCraft.Tests
             return npc;
         }
 
-        // Job 1: Buy
+        // Buy
         [Fact]
         public void BuyTakesCoinsAndAddsItemsThenClosingLetsThePlayerMove()
         {
@@ -83,7 +83,7 @@ namespace PixCraft.Tests
             NoErrorsInTheseJobs();
         }
 
-        // Job 2: Sell
+        // Sell
         [Fact]
         public void SellRemovesItemsAndAddsCoinsThatSurviveARestart()
         {
@@ -100,7 +100,7 @@ namespace PixCraft.Tests
             Assert.Equal(1, Owned("Door"));
         }
 
-        // Job 3: Free samples
+        // Free samples
         [Fact]
         public void ShopkeeperGivesEachCommonItemOnceAndOpensTheShop()
         {
@@ -118,7 +118,7 @@ namespace PixCraft.Tests
             NoErrorsInTheseJobs();
         }
 
-        // Job 4: Library
+        // Library
         [Fact]
         public void LibrarianOpensTheLibraryAndEachBookShowsItsTitleInThePlayersLanguageAndItsText()
         {
@@ -137,7 +137,7 @@ namespace PixCraft.Tests
             NoErrorsInTheseJobs();
         }
 
-        // Rule (job 1): the amount stops at what the coins pay for, and a purchase beyond the coins is refused
+        // Rule of buying: the amount stops at what the coins pay for, and a purchase beyond the coins is refused
         [Fact]
         public void BuyingMoreThanTheCoinsAllowIsRefused()
         {
@@ -148,7 +148,7 @@ namespace PixCraft.Tests
             Assert.Equal(0, Owned("Map Paper"));
         }
 
-        // Rule (job 2): what the player does not own is neither listed nor sold
+        // Rule of selling: what the player does not own is neither listed nor sold
         [Fact]
         public void SellingWhatThePlayerDoesNotOwnIsRefused()
         {

@@ -52,7 +52,7 @@ public class WorldTests : IDisposable
     static Block At(Vector3 w) => ChunkAt(w, out var l).GetBlockAt(l.x, l.y, l.z);
     static int Vertices(Vector3 w) => ChunkAt(w, out _).Controller.GetComponent<MeshFilter>().mesh.vertexCount;
 
-    // Job 1, aim (and rule: building at the sky does nothing).
+    // Aim (and rule: building at the sky does nothing).
     [Fact]
     public void Aim()
     {
@@ -64,7 +64,7 @@ public class WorldTests : IDisposable
         Assert.Equal((PlayerStates.Building, true), (W.CurrentPlayerState, Game.FindObject("buttonPlaceBlock").activeSelf));
     }
 
-    // Job 2, build with a shape and rotation; the mesh is rebuilt. A tree built with a slope shape: each camera collider quad has its 4 corners.
+    // Build with a shape and rotation; the mesh is rebuilt. A tree built with a slope shape: each camera collider quad has its 4 corners.
     [Fact]
     public void Build()
     {
@@ -81,7 +81,7 @@ public class WorldTests : IDisposable
         Assert.Equal((BlockShapes.SlopeHigh, camera.vertexCount * 3 / 2), (At(tree + Vector3.up).BlockShape, camera.triangles.Length));
     }
 
-    // Job 3, paint a decal on the targeted face.
+    // Paint a decal on the targeted face.
     [Fact]
     public void Paint()
     {
@@ -90,7 +90,7 @@ public class WorldTests : IDisposable
         Assert.Single(At(target).BlockDecalData.FaceOverrideDetails);
     }
 
-    // Job 4, remove a block; mine a tree (two hits) for wood.
+    // Remove a block; mine a tree (two hits) for wood.
     [Fact]
     public void RemoveAndMine()
     {
@@ -106,7 +106,7 @@ public class WorldTests : IDisposable
         Assert.Equal((BlockTypes.Empty, BlockTypes.Empty, 1, 1), (At(wood).BlockType, At(ground).BlockType, Inventory.Current.GetItemAmount(InventoryItemTypes.MiningMaterial, "Wood"), G.NumberOfBlocksDestroyed));
     }
 
-    // Job 5, save and reload: block, decal, item, player come back.
+    // Save and reload: block, decal, item, player come back.
     [Fact]
     public void SaveAndReload()
     {
@@ -127,8 +127,8 @@ public class WorldTests : IDisposable
         Assert.True((camera - Camera.main.transform.position).magnitude < 0.5f);
     }
 
-    // Job 6, streaming: away, the changed chunk is saved and unloaded; back, it shows.
-    // Rule (jobs 4, 5): a mining material block's material is read back.
+    // Streaming: away, the changed chunk is saved and unloaded; back, it shows.
+    // Rule of mining and saving: a mining material block's material is read back.
     [Fact]
     public void Streaming()
     {
@@ -144,7 +144,7 @@ public class WorldTests : IDisposable
         Assert.Equal(MiningMaterialTypes.Iron, ((IAttackableBlockType)ChunkAt(ore, out l).GetBlockData(l.x, l.y, l.z)).Material.Type);
     }
 
-    // Job 7, lighting off: a torch lights nothing; on: it lights around it.
+    // Lighting off: a torch lights nothing; on: it lights around it.
     [Fact]
     public void Lighting()
     {
@@ -156,7 +156,7 @@ public class WorldTests : IDisposable
         Assert.Equal(W.SaturatedLightLevel, At(air).BlockLightData.LightLevelFromLight);
     }
 
-    // Job 8, graphics level: PlayerPrefs, quality level, chunk material.
+    // Graphics level: PlayerPrefs, quality level, chunk material.
     [Fact]
     public void GraphicsLevel()
     {
@@ -168,7 +168,7 @@ public class WorldTests : IDisposable
         Assert.Equal((1, 1, "BlocksLow"), Now());
     }
 
-    // Rule (job 4): digging at a chunk edge shows the neighbour's face; dug down a stair to the right chunk, its wall stays after a reload.
+    // Rule of removing: digging at a chunk edge shows the neighbour's face; dug down a stair to the right chunk, its wall stays after a reload.
     [Fact]
     public void ChunkEdge()
     {
