@@ -21,10 +21,10 @@ namespace JalleNor.PixCraft.Controllers
         public float JumpSpeed = 4.0f;
         public float Height = 2.0f;   
         public float MaximumY = 85;
-        public float MimimumY = -85;
+        public float MinimumY = -85;
         public float FOVWalking = 60;
         public float FOVRunning = 90;
-        public float WalkingCollisisonDistance = 5;
+        public float WalkingCollisionDistance = 5;
         public GameObject WaterEffect;
         public GameObject WaterEffectLava;
         public GameObject WaterEffectSwamp;
@@ -92,7 +92,7 @@ namespace JalleNor.PixCraft.Controllers
 
         private void UpdateRotation()
         {
-            if (TouchInputController.Current.CameraRotateTouchId != -99)
+            if (TouchInputController.Current.CameraRotateTouchId != TouchInputController.EmptyCameraRotateTouchId)
             {
                 if (TouchInputController.Current.TouchDelta.magnitude > 0.0f)
                 {
@@ -101,7 +101,7 @@ namespace JalleNor.PixCraft.Controllers
                     float rotationY = delta.y;
                     float localRotationX = transform.localEulerAngles.y + rotationX;
                     RotationY += rotationY;
-                    RotationY = Mathf.Clamp(RotationY, MimimumY, MaximumY);
+                    RotationY = Mathf.Clamp(RotationY, MinimumY, MaximumY);
                     transform.localEulerAngles = new Vector3(-RotationY, localRotationX, 0);
                     ChunkDetector.transform.rotation = Quaternion.identity;
                     ChunkCreator.transform.rotation = Quaternion.identity;
@@ -183,7 +183,7 @@ namespace JalleNor.PixCraft.Controllers
             }
 
             Ray forceRay = new Ray(transform.position, forceVector.normalized);
-            if (!Physics.Raycast(forceRay, forceVector.magnitude * WalkingCollisisonDistance, WalkingColliderMask))
+            if (!Physics.Raycast(forceRay, forceVector.magnitude * WalkingCollisionDistance, WalkingColliderMask))
             {
                 transform.position += forceVector;
                 UpdateWaterEffect();
