@@ -197,8 +197,8 @@ namespace JalleNor.PixCraft.Controllers
 			Vector3[] verticies = new Vector3[PointCount * 4 * 6];
 			int[] indices = new int[PointCount * 6 * 6];
 
-			int indexCount = 0;
 			int vertCount = 0;
+			int indexCount = 0;
 
 			for (int x = 0 ; x < Width ; ++x)
 			{
@@ -211,24 +211,24 @@ namespace JalleNor.PixCraft.Controllers
 						    && z > 0 && Map [x][z-1] 
 						    && z < Height - 1 && Map [x][z+1]) 
 						{
-							AddCubeTopVerticies(verticies, x, 0, z, indexCount);
-							AddIndexes(indices, indexCount, vertCount);
+							AddCubeTopVerticies(verticies, x, 0, z, vertCount);
+							AddIndexes(indices, vertCount, indexCount);
 
-							indexCount += 4;
-							vertCount += 6;
+							vertCount += 4;
+							indexCount += 6;
 
-							AddCubeBottomVerticies(verticies, x, 0, z, indexCount);
-							AddIndexes(indices, indexCount, vertCount);
+							AddCubeBottomVerticies(verticies, x, 0, z, vertCount);
+							AddIndexes(indices, vertCount, indexCount);
 
-							indexCount += 4;
-							vertCount += 6;
+							vertCount += 4;
+							indexCount += 6;
 						}
 						else
 						{
-							AddCubeVerticies (verticies, indices, x, 0, z, indexCount, vertCount);
+							AddCubeVerticies (verticies, indices, x, 0, z, vertCount, indexCount);
 
-							indexCount += 6 * 4;
-							vertCount += 6 * 6;
+							vertCount += 6 * 4;
+							indexCount += 6 * 6;
 						}
 					}
 				}
