@@ -14,7 +14,7 @@ namespace JalleNor.PixCraft.Controllers
 		public DateTime CurrentGameTime { get { return _currentGameTime; } private set { _currentGameTime = value; } }
 		private DateTime _currentGameTime = new DateTime (2000, 1, 1, 12, 0, 0);
 
-		private float CurrentMilliseconds { get; set; }
+		private float ElapsedSeconds { get; set; }
 
 
 		private void Awake ()
@@ -28,11 +28,11 @@ namespace JalleNor.PixCraft.Controllers
 
 		private void Update ()
 		{
-			CurrentMilliseconds += Time.deltaTime;
+			ElapsedSeconds += Time.deltaTime;
 
-			if (CurrentMilliseconds > SecondsInGameHour) 
+			if (ElapsedSeconds > SecondsInGameHour) 
 			{
-				CurrentMilliseconds = 0;
+				ElapsedSeconds = 0;
 				CurrentGameTime = CurrentGameTime.AddHours (1);
 
 				PlayerController.Current.PersistentPlayerProperties.CurrentGameTime = CurrentGameTime;
