@@ -205,9 +205,9 @@ namespace PixCraft.Host
             var virtualButton = target.GetComponent<CrossPlatformInputButtonController>();
             if (virtualButton != null)
             {
-                virtualButton.UpdatVirtualButton(true);
+                virtualButton.UpdateVirtualButton(true);
                 Frames(1);
-                virtualButton.UpdatVirtualButton(false);
+                virtualButton.UpdateVirtualButton(false);
                 button.OnPointerClick(new PointerEventData());
             }
             else if (button != null)
@@ -242,8 +242,8 @@ namespace PixCraft.Host
                 }
                 else if (virtualButton != null)
                 {
-                    virtualButton.UpdatVirtualButton(true);
-                    releases.Add(() => { virtualButton.UpdatVirtualButton(false); virtualButton.GetComponent<Button>().OnPointerClick(new PointerEventData()); });
+                    virtualButton.UpdateVirtualButton(true);
+                    releases.Add(() => { virtualButton.UpdateVirtualButton(false); virtualButton.GetComponent<Button>().OnPointerClick(new PointerEventData()); });
                 }
                 else
                 {

@@ -26,7 +26,7 @@ namespace JalleNor.PixCraft.UI
             CrossPlatformInputManager.RegisterVirtualButton(VirtualButton);
         }
 
-        public void UpdatVirtualButton(bool down)
+        public void UpdateVirtualButton(bool down)
         {
             if (VirtualButton == null)
             {
