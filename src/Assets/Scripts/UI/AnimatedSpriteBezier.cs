@@ -11,7 +11,7 @@ namespace JalleNor.PixCraft.UI
             Destroy(gameObject);
         }
 
-        public void SetMiningMaterialtoRepresent(MiningMaterialTypes type)
+        public void SetMiningMaterialToRepresent(MiningMaterialTypes type)
         {
             var miningMaterial = MiningController.Current.GetMiningMaterialByType(type);
             if (miningMaterial == null)

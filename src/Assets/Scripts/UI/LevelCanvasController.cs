@@ -326,7 +326,7 @@ namespace JalleNor.PixCraft.UI
         {
             GameObject temp = Instantiate(CollectedMaterialPrefab);
             temp.transform.SetParent(panelMainUI.transform);
-            temp.GetComponent<AnimatedSpriteBezier>().SetMiningMaterialtoRepresent(type);
+            temp.GetComponent<AnimatedSpriteBezier>().SetMiningMaterialToRepresent(type);
         }
 
         public void UpdatePlayerCoins()
