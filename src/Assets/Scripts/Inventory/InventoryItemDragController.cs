@@ -108,11 +108,11 @@ namespace JalleNor.PixCraft.Inventory
             }            
         }
 
-        public void SetDropComplete(bool dropComplete, InventoryItem replacmentItem, ToolbarSlot droppedSlot)
+        public void SetDropComplete(bool dropComplete, InventoryItem replacementItem, ToolbarSlot droppedSlot)
         {
             if(dropComplete)
             {
-                if (CurrentlyDraggedSlot.CurrentItem == replacmentItem)
+                if (CurrentlyDraggedSlot.CurrentItem == replacementItem)
                 {
                     // Was a switch if we ain't a copy then set the new item after the switch!
                     // else do nothing.
@@ -126,9 +126,9 @@ namespace JalleNor.PixCraft.Inventory
                 {
                     // Was not a switch so we need to record this data also.
                     // This unless we are a Copy!
-                    if (!this.CreateCopyForDrag || this.CreateCopyForDrag && replacmentItem != null)
+                    if (!this.CreateCopyForDrag || this.CreateCopyForDrag && replacementItem != null)
                     {
-                        this.GetComponent<ToolbarSlot>().SetInventoryItem(replacmentItem);
+                        this.GetComponent<ToolbarSlot>().SetInventoryItem(replacementItem);
                     }                    
                 }
             }
