@@ -51,8 +51,7 @@ namespace JalleNor.PixCraft.UI
 
         public void UpdateColor()
         {
-            Color tempColor = new Color(sliderRed.value / 255f, sliderGreen.value / 255f, sliderBlue.value / 255f, 1);
-            panelFinalColor.color = tempColor;
+            panelFinalColor.color = new Color(sliderRed.value / 255f, sliderGreen.value / 255f, sliderBlue.value / 255f, 1);
         }
 
         public void OK()
