@@ -324,9 +324,9 @@ namespace JalleNor.PixCraft.UI
 
         public void ShowMaterialCollected(MiningMaterialTypes type)
         {
-            GameObject temp = Instantiate(CollectedMaterialPrefab);
-            temp.transform.SetParent(panelMainUI.transform);
-            temp.GetComponent<AnimatedSpriteBezier>().SetMiningMaterialToRepresent(type);
+            GameObject collectedMaterial = Instantiate(CollectedMaterialPrefab);
+            collectedMaterial.transform.SetParent(panelMainUI.transform);
+            collectedMaterial.GetComponent<AnimatedSpriteBezier>().SetMiningMaterialToRepresent(type);
         }
 
         public void UpdatePlayerCoins()
