@@ -145,11 +145,11 @@ namespace JalleNor.PixCraft.Advertising
             Current = this;
         }
         
-        private void SendEvent(string eventLabel, Dictionary<string, object> dict)
+        private void SendEvent(string eventName, Dictionary<string, object> dict)
         {
             dict.Add(EventLabel_GameVersion, Application.version);
             dict.Add(EventLabel_BuildTarget, GameController.Current.GameBuildTarget);
-            Analytics.CustomEvent(eventLabel, dict);
+            Analytics.CustomEvent(eventName, dict);
         }
 
     }
