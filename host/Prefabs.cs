@@ -35,7 +35,7 @@ namespace PixCraft.Host
         public BlockPack BlockPack;
         public List<TerrainItem> TerrainItems;
         public List<MiningMaterial> MiningMaterials;
-        public List<TerrainItemTypMiningMaterial> TerrainItemMiningMaterials;
+        public List<TerrainItemTypeMiningMaterial> TerrainItemMiningMaterials;
         public List<Plant> Plants;
         public List<Seed> Seeds;
         public List<DefaultPlantsForBiome> DefaultPlantsForBiomes;
@@ -74,9 +74,9 @@ namespace PixCraft.Host
                 DamagedDetail = Block(t + " Damaged", 14, i),
                 StartingHP = 3,
             }).ToList();
-            p.TerrainItemMiningMaterials = new List<TerrainItemTypMiningMaterial>
+            p.TerrainItemMiningMaterials = new List<TerrainItemTypeMiningMaterial>
             {
-                new TerrainItemTypMiningMaterial { Name = "Tree wood", MiningMaterialType = MiningMaterialTypes.Wood, TerrainItemCategory = TerrainItemCategories.Tree },
+                new TerrainItemTypeMiningMaterial { Name = "Tree wood", MiningMaterialType = MiningMaterialTypes.Wood, TerrainItemCategory = TerrainItemCategories.Tree },
             };
             p.Plants = new List<Plant>
             {

@@ -12,7 +12,7 @@ namespace JalleNor.PixCraft.World.Mining
         public static MiningController Current;
 
         public List<MiningMaterial> Materials;
-        public List<TerrainItemTypMiningMaterial> TerrainItemMiningMaterials;      
+        public List<TerrainItemTypeMiningMaterial> TerrainItemMiningMaterials;      
 
         public MiningMaterial GetMiningMaterialByType(MiningMaterialTypes type)
         {

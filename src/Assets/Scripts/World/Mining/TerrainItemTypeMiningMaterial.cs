@@ -6,7 +6,7 @@ namespace JalleNor.PixCraft.World.Mining
     /// Defines how a given terrain type maps to a material, which means that when
     /// terrain is removed the appropriate materials are spawned in its place
     /// </summary>
-    public struct TerrainItemTypMiningMaterial
+    public struct TerrainItemTypeMiningMaterial
     {
         public string Name;
         public MiningMaterialTypes MiningMaterialType;
