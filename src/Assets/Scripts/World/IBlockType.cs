@@ -9,7 +9,7 @@ namespace JalleNor.PixCraft.World
         int DataLength { get; }
 
         void Setup();
-        void WriteSaveData(int b, BinaryWriter writer);
+        void WriteSaveData(int dataIndex, BinaryWriter writer);
         void SetSaveData(string data);
     }
 }

@@ -14,7 +14,7 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
         {
         }
 
-        public void WriteSaveData(int b, System.IO.BinaryWriter writer)
+        public void WriteSaveData(int dataIndex, System.IO.BinaryWriter writer)
         {
         }
 

@@ -69,9 +69,9 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
             return HP == 0;
         }
 
-        public void WriteSaveData(int b, System.IO.BinaryWriter writer)
+        public void WriteSaveData(int dataIndex, System.IO.BinaryWriter writer)
         {
-            if(b == 0)
+            if(dataIndex == 0)
             {
                 writer.Write((int)Material.Type);
             }

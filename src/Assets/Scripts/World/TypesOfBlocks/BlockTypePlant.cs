@@ -58,21 +58,21 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
             }
         }
 
-        public override void WriteSaveData(int b, BinaryWriter writer)
+        public override void WriteSaveData(int dataIndex, BinaryWriter writer)
         {
-            if(b == 0)
+            if(dataIndex == 0)
             {
-                base.WriteSaveData(b, writer);
+                base.WriteSaveData(dataIndex, writer);
             }
-            else if(b == 1)
+            else if(dataIndex == 1)
             {
                 writer.Write(CurrentLevel);
             }
-            else if(b == 2)
+            else if(dataIndex == 2)
             {
                 writer.Write(CurrentMoistureLevel);
             }
-            else if(b == 3)
+            else if(dataIndex == 3)
             {
                 writer.Write((int)PlantType);
             }

@@ -89,9 +89,9 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
             return HP == 0;
         }
 
-        public virtual void WriteSaveData(int b, BinaryWriter writer)
+        public virtual void WriteSaveData(int dataIndex, BinaryWriter writer)
         {
-            if(b == 0)
+            if(dataIndex == 0)
             {
                 writer.Write(PatternItemIndex);
             }
