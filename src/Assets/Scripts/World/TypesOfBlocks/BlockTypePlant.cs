@@ -81,14 +81,14 @@ namespace JalleNor.PixCraft.World.TypesOfBlocks
         public override void SetSaveData(string data)
         {
             // format is "data;current_level;current_moisture_level;PlantTypes"
-            string[] temp = data.Split(new char[] { ';' });
+            string[] parts = data.Split(new char[] { ';' });
 
-            base.SetSaveData(temp[0]);
+            base.SetSaveData(parts[0]);
 
-            int.TryParse(temp[1], out _currentLevel);
-            int.TryParse(temp[2], out _currentMoistureLevel);
+            int.TryParse(parts[1], out _currentLevel);
+            int.TryParse(parts[2], out _currentMoistureLevel);
             int plantType = 0;
-            int.TryParse(temp[3], out plantType);
+            int.TryParse(parts[3], out plantType);
             PlantType = (PlantTypes)plantType;
         }
     }
