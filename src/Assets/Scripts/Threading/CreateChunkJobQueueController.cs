@@ -106,10 +106,10 @@ namespace JalleNor.PixCraft.Threading
 
             chunk.SetBiomeType(centerBiome.Type);
             
-            float[][] farLeftMap = null;
-            float[][] farRightMap = null;
-            float[][] nearLeftMap = null;
-            float[][] nearRightMap = null;
+            float[][] leftMap = null;
+            float[][] rightMap = null;
+            float[][] farMap = null;
+            float[][] nearMap = null;
 
             float[][] centerMap = GetMapFromBiomePoint(centerBiome, chunkData.CX, chunkData.CZ, width, height);
 
@@ -144,15 +144,15 @@ namespace JalleNor.PixCraft.Threading
             {
                 isEdgeChunk = true;
 
-                IBiome farLeftBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x - 1, (int)biomeGridPosition.y);
-                IBiome farRightBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x + 1, (int)biomeGridPosition.y);
-                IBiome nearLeftBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x, (int)biomeGridPosition.y + 1);
-                IBiome nearRightBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x, (int)biomeGridPosition.y - 1);
+                IBiome leftBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x - 1, (int)biomeGridPosition.y);
+                IBiome rightBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x + 1, (int)biomeGridPosition.y);
+                IBiome farBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x, (int)biomeGridPosition.y + 1);
+                IBiome nearBiome = GetBiomeFromBiomePoint((int)biomeGridPosition.x, (int)biomeGridPosition.y - 1);
 
-                farLeftMap = GetMapFromBiomePoint(farLeftBiome, chunkData.CX, chunkData.CZ, width, height);
-                farRightMap = GetMapFromBiomePoint(farRightBiome, chunkData.CX, chunkData.CZ, width, height);
-                nearLeftMap = GetMapFromBiomePoint(nearLeftBiome, chunkData.CX, chunkData.CZ, width, height);
-                nearRightMap = GetMapFromBiomePoint(nearRightBiome, chunkData.CX, chunkData.CZ, width, height);
+                leftMap = GetMapFromBiomePoint(leftBiome, chunkData.CX, chunkData.CZ, width, height);
+                rightMap = GetMapFromBiomePoint(rightBiome, chunkData.CX, chunkData.CZ, width, height);
+                farMap = GetMapFromBiomePoint(farBiome, chunkData.CX, chunkData.CZ, width, height);
+                nearMap = GetMapFromBiomePoint(nearBiome, chunkData.CX, chunkData.CZ, width, height);
             }
 
             int maxHeight = (int)(Chunk.ChunkSizeY * 0.6f) - 2;
@@ -173,42 +173,42 @@ namespace JalleNor.PixCraft.Threading
 
                     if (isOnLeft && isOnNear)
                     {
-                        pointToUse += Mathf.Lerp(farLeftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
-                        pointToUse += Mathf.Lerp(nearRightMap[x][z], centerMap[x][z], (1f * z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(leftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(nearMap[x][z], centerMap[x][z], (1f * z) / Chunk.ChunkSizeZ)/2;
                     }
                     else if (isOnLeft && isOnFar)
                     {
-                        pointToUse += Mathf.Lerp(farLeftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
-                        pointToUse += Mathf.Lerp(nearLeftMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(leftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(farMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
                     }
                     else if (isOnRight && isOnFar)
                     {
-                        pointToUse += Mathf.Lerp(farRightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
-                        pointToUse += Mathf.Lerp(nearLeftMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(rightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(farMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
                     }
                     else if (isOnRight && isOnNear)
                     {
-                        pointToUse += Mathf.Lerp(farRightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
-                        pointToUse += Mathf.Lerp(nearRightMap[x][z], centerMap[x][z], (1f * z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(rightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(nearMap[x][z], centerMap[x][z], (1f * z) / Chunk.ChunkSizeZ)/2;
                     }
                     else if (isOnLeft)
                     {
-                        pointToUse += Mathf.Lerp(farLeftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(leftMap[x][z], centerMap[x][z], (1f * x) / Chunk.ChunkSizeX)/2;
                         pointToUse += centerMap[x][z]/2;
                     }
                     else if (isOnNear)
                     {
-                        pointToUse += Mathf.Lerp(nearRightMap[x][z], centerMap[x][z], (1f*z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(nearMap[x][z], centerMap[x][z], (1f*z) / Chunk.ChunkSizeZ)/2;
                         pointToUse += centerMap[x][z]/2;
                     }
                     else if (isOnRight)
                     {
-                        pointToUse += Mathf.Lerp(farRightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
+                        pointToUse += Mathf.Lerp(rightMap[x][z], centerMap[x][z], 1f - (1f * x) / Chunk.ChunkSizeX)/2;
                         pointToUse += centerMap[x][z]/2;
                     }
                     else if (isOnFar)
                     {
-                        pointToUse += Mathf.Lerp(nearLeftMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
+                        pointToUse += Mathf.Lerp(farMap[x][z], centerMap[x][z], 1f - (1f * z) / Chunk.ChunkSizeZ)/2;
                         pointToUse += centerMap[x][z]/2;
                     }
                     else
