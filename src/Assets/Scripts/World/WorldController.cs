@@ -1171,35 +1171,35 @@ namespace JalleNor.PixCraft.World
 
         private void RebuildNeighborChunks(Vector3 id, Vector3 pointToRemoveNewBlockAt, Chunk left, Chunk right, Chunk near, Chunk far)
         {
-            Chunk nc = null;
-            Vector3 nv = new Vector3();
-            Vector3 v = pointToRemoveNewBlockAt;
+            Chunk neighborChunk = null;
+            Vector3 neighborChunkId = new Vector3();
+            Vector3 neighborBlockPos = pointToRemoveNewBlockAt;
             if ((int)pointToRemoveNewBlockAt.x == 0)
             {
-                nc = left; nv = new Vector3(id.x - 1, id.y, id.z);
-                v.x = Chunk.ChunkSizeX - 1;
+                neighborChunk = left; neighborChunkId = new Vector3(id.x - 1, id.y, id.z);
+                neighborBlockPos.x = Chunk.ChunkSizeX - 1;
             }
             else if ((int)pointToRemoveNewBlockAt.x == Chunk.ChunkSizeX - 1)
             {
-                nc = right; nv = new Vector3(id.x + 1, id.y, id.z);
-                v.x = 0;
+                neighborChunk = right; neighborChunkId = new Vector3(id.x + 1, id.y, id.z);
+                neighborBlockPos.x = 0;
             }
-            this.UpdateNeighborChunk(nc, nv, (int)v.x, (int)v.y, (int)v.z);
+            this.UpdateNeighborChunk(neighborChunk, neighborChunkId, (int)neighborBlockPos.x, (int)neighborBlockPos.y, (int)neighborBlockPos.z);
 
-            nc = null;
-            nv = new Vector3();
-            v = pointToRemoveNewBlockAt;
+            neighborChunk = null;
+            neighborChunkId = new Vector3();
+            neighborBlockPos = pointToRemoveNewBlockAt;
             if ((int)pointToRemoveNewBlockAt.z == 0)
             {
-                nc = near; nv = new Vector3(id.x, id.y, id.z - 1);
-                v.z = Chunk.ChunkSizeZ - 1;
+                neighborChunk = near; neighborChunkId = new Vector3(id.x, id.y, id.z - 1);
+                neighborBlockPos.z = Chunk.ChunkSizeZ - 1;
             }
             else if ((int)pointToRemoveNewBlockAt.z == Chunk.ChunkSizeZ - 1)
             {
-                nc = far; nv = new Vector3(id.x, id.y, id.z + 1);
-                v.z = 0;
+                neighborChunk = far; neighborChunkId = new Vector3(id.x, id.y, id.z + 1);
+                neighborBlockPos.z = 0;
             }
-            this.UpdateNeighborChunk(nc, nv, (int)v.x, (int)v.y, (int)v.z);
+            this.UpdateNeighborChunk(neighborChunk, neighborChunkId, (int)neighborBlockPos.x, (int)neighborBlockPos.y, (int)neighborBlockPos.z);
         }
 
         public void PlaceBlockAtCurrentPosition(bool placeBlock)
