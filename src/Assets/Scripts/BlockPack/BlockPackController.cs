@@ -31,8 +31,7 @@ namespace JalleNor.PixCraft.BlockPack
 
         public int CreateBlockKey(byte packIndex, byte collectionIndex, byte detailsIndex)
         {
-            int block = ((packIndex << 16) | (collectionIndex << 8) | detailsIndex);
-            return block;
+            return ((packIndex << 16) | (collectionIndex << 8) | detailsIndex);
         }
 
         public BlockDetail GetBlockByKey(int blockKey)

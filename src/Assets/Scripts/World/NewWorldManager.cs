@@ -15,8 +15,7 @@ namespace JalleNor.PixCraft.World
         {
             get
             {
-                string path = Path.Combine(Application.persistentDataPath, "Worlds");
-                return path;
+                return Path.Combine(Application.persistentDataPath, "Worlds");
             }
         }
 
@@ -24,8 +23,7 @@ namespace JalleNor.PixCraft.World
         {
             get
             {
-                string path = Path.Combine(BaseWorldDataPath, CurrentWorldIndex.ToString());
-                return path;
+                return Path.Combine(BaseWorldDataPath, CurrentWorldIndex.ToString());
             }
         }
 
@@ -41,8 +39,7 @@ namespace JalleNor.PixCraft.World
         {
             get
             {
-                string path = Path.Combine(Application.persistentDataPath, WorldListFileName);
-                return path;
+                return Path.Combine(Application.persistentDataPath, WorldListFileName);
             }
         }
 
@@ -157,8 +154,7 @@ namespace JalleNor.PixCraft.World
         private static string GetWorldNameFromLine(string line)
         {
             int equalIndex = line.IndexOf('=');
-            string name = line.Substring(equalIndex + 1);
-            return name;
+            return line.Substring(equalIndex + 1);
         }
 
         private static int GetWorldIndexFromLine(string line)

@@ -1737,13 +1737,10 @@ namespace JalleNor.PixCraft.World
 
         private Vector3 GetCenteredBlockPositionFromRayHit(ref RaycastHit hit)
         {
-            Vector3 p;
             var normal = GetNormal(hit.normal);
-            p = new Vector3(normal.x != 0 ? hit.point.x : hit.point.x < 0 ? (int)hit.point.x - 0.5f : (int)hit.point.x + 0.5f,
+            return new Vector3(normal.x != 0 ? hit.point.x : hit.point.x < 0 ? (int)hit.point.x - 0.5f : (int)hit.point.x + 0.5f,
                 normal.y != 0 ? hit.point.y : hit.point.y < 0 ? (int)hit.point.y - 0.5f : (int)hit.point.y + 0.5f,
                 normal.z != 0 ? hit.point.z : hit.point.z < 0 ? (int)hit.point.z - 0.5f : (int)hit.point.z + 0.5f);
-
-            return p;
         }
 
         private Vector3 GetNormal(Vector3 normal)

@@ -10,14 +10,12 @@ namespace JalleNor.PixCraft.World.Lighting
 
         private static LightBlockData CreateEmpty()
         {
-            LightBlockData emptyData = new LightBlockData()
+            return new LightBlockData()
             {
                 PackedLightPos = 0,
                 LightLevel = 0,
                 LightColor = Color.black
             };
-
-            return emptyData;
         }
 
         public static readonly LightBlockData Empty = CreateEmpty();

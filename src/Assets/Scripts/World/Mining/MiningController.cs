@@ -16,8 +16,7 @@ namespace JalleNor.PixCraft.World.Mining
 
         public MiningMaterial GetMiningMaterialByType(MiningMaterialTypes type)
         {
-            var result = Materials.Where(m => m.Type == type).SingleOrDefault();
-            return result;
+            return Materials.Where(m => m.Type == type).SingleOrDefault();
         }
 
         public MiningMaterial GetMiningMaterialByTerrainItemCategory(TerrainItemCategories terrainItemCategory)
