@@ -12,12 +12,11 @@ namespace JalleNor.PixCraft.World.Mining
         public static MiningController Current;
 
         public List<MiningMaterial> Materials;
-        public List<TerrainItemTypMiningMaterial> TerrainItemMiningMaterials;      
+        public List<TerrainItemTypeMiningMaterial> TerrainItemMiningMaterials;      
 
         public MiningMaterial GetMiningMaterialByType(MiningMaterialTypes type)
         {
-            var result = Materials.Where(m => m.Type == type).SingleOrDefault();
-            return result;
+            return Materials.Where(m => m.Type == type).SingleOrDefault();
         }
 
         public MiningMaterial GetMiningMaterialByTerrainItemCategory(TerrainItemCategories terrainItemCategory)
