@@ -414,7 +414,7 @@ namespace JalleNor.PixCraft.World
                 lock(BlockLock)
                 {
                     Blocks[x, y, z].BlockType = BlockTypes.MinedMaterial;
-                    Blocks[x, y, z].BlockKey = 253;
+                    Blocks[x, y, z].BlockKey = Block.MiningMaterialKey;
                     Blocks[x, y, z].BlockShape = BlockShapes.Block;
                     Blocks[x, y, z].RotationState = RotatedCubeFaceSelector.Default.State;
 
@@ -470,7 +470,7 @@ namespace JalleNor.PixCraft.World
                 {
                     SetHighestPos(x, y, z);
                     Blocks[x, y, z].BlockType = BlockTypes.TerrainItem;
-                    Blocks[x, y, z].BlockKey = 254;
+                    Blocks[x, y, z].BlockKey = Block.PatternKey;
                     Blocks[x, y, z].BlockShape = shape;
                     Blocks[x, y, z].RotationState = rotation.State;
                     Blocks[x, y, z].TerrainItemType = type;
@@ -506,7 +506,7 @@ namespace JalleNor.PixCraft.World
 
                                 SetHighestPos(newX, newY, newZ);
                                 Blocks[newX, newY, newZ].BlockType = BlockTypes.TerrainItem;
-                                Blocks[newX, newY, newZ].BlockKey = 254;
+                                Blocks[newX, newY, newZ].BlockKey = Block.PatternKey;
                                 Blocks[newX, newY, newZ].BlockShape = shape;
                                 Blocks[newX, newY, newZ].RotationState = rotation.State;
                                 Blocks[newX, newY, newZ].TerrainItemType = type;
@@ -562,7 +562,7 @@ namespace JalleNor.PixCraft.World
                 {
                     SetHighestPos(x, y, z);
                     Blocks[x, y, z].BlockType = BlockTypes.TerrainItem;
-                    Blocks[x, y, z].BlockKey = 254;
+                    Blocks[x, y, z].BlockKey = Block.PatternKey;
                     Blocks[x, y, z].BlockShape = BlockShapes.Block;
                     Blocks[x, y, z].RotationState = BlockRotationStates.UpUp;
                     Blocks[x, y, z].TerrainItemType = plant.FirstLevelTerrainItemType;
@@ -703,7 +703,7 @@ namespace JalleNor.PixCraft.World
             lock (BlockLock)
             {
                 Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                Blocks[x, y, z].BlockKey = 255;
+                Blocks[x, y, z].BlockKey = Block.EmptyKey;
             }
 
             IsDirty = true;
@@ -730,7 +730,7 @@ namespace JalleNor.PixCraft.World
                 lock (BlockLock)
                 {
                     Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                    Blocks[x, y, z].BlockKey = 255;
+                    Blocks[x, y, z].BlockKey = Block.EmptyKey;
                 }
 
                 this.MarkNeighborChunksAsDirty(x, y, z, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
@@ -773,7 +773,7 @@ namespace JalleNor.PixCraft.World
                     }
 
                     Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                    Blocks[x, y, z].BlockKey = 255;
+                    Blocks[x, y, z].BlockKey = Block.EmptyKey;
 
                     if (WorldController.Current.LightingEnabled)
                     {
@@ -2874,7 +2874,7 @@ namespace JalleNor.PixCraft.World
                     RenderWaterBlock(x, z);
                 }
 
-                 if(block.BlockKey == 255 || block.IsBlockEmpty) // quicker on blocklock for some reason
+                 if(block.BlockKey == Block.EmptyKey || block.IsBlockEmpty) // quicker on blocklock for some reason
                 {
                     return; // exit here no point in continuing as we dont need to work out faces and we have the water rendered above
                 }
@@ -2893,12 +2893,12 @@ namespace JalleNor.PixCraft.World
                     this.AddBlockAsTerrainItemToMesh(block, x, y, z, blockLeft, blockRight, blockTop, blockBottom, blockNear, blockFar);
                     return;
                 } 
-                else if (blockLeft.BlockKey != 255 && !blockLeft.IsBlockEmpty && blockLeft.BlockType == BlockTypes.Ground && //look for a block to the left
-                    blockRight.BlockKey != 255 && !blockRight.IsBlockEmpty && blockRight.BlockType == BlockTypes.Ground && //look for a block to the right
-                    blockTop.BlockKey != 255 && !blockTop.IsBlockEmpty && blockTop.BlockType == BlockTypes.Ground && //look for a block directly above us
-                    blockBottom.BlockKey != 255 && !blockBottom.IsBlockEmpty && blockBottom.BlockType == BlockTypes.Ground && //look for a block directly below us
-                    blockNear.BlockKey != 255 && !blockNear.IsBlockEmpty && blockNear.BlockType == BlockTypes.Ground && //look for a block towards us
-                    blockFar.BlockKey != 255 && !blockFar.IsBlockEmpty && blockFar.BlockType == BlockTypes.Ground) //look for a block away from us
+                else if (blockLeft.BlockKey != Block.EmptyKey && !blockLeft.IsBlockEmpty && blockLeft.BlockType == BlockTypes.Ground && //look for a block to the left
+                    blockRight.BlockKey != Block.EmptyKey && !blockRight.IsBlockEmpty && blockRight.BlockType == BlockTypes.Ground && //look for a block to the right
+                    blockTop.BlockKey != Block.EmptyKey && !blockTop.IsBlockEmpty && blockTop.BlockType == BlockTypes.Ground && //look for a block directly above us
+                    blockBottom.BlockKey != Block.EmptyKey && !blockBottom.IsBlockEmpty && blockBottom.BlockType == BlockTypes.Ground && //look for a block directly below us
+                    blockNear.BlockKey != Block.EmptyKey && !blockNear.IsBlockEmpty && blockNear.BlockType == BlockTypes.Ground && //look for a block towards us
+                    blockFar.BlockKey != Block.EmptyKey && !blockFar.IsBlockEmpty && blockFar.BlockType == BlockTypes.Ground) //look for a block away from us
                 {
                     return; // all blocks found to be solid no need to Render()
                 }
