@@ -60,7 +60,7 @@ namespace JalleNor.PixCraft.World
         private bool _isGenerated;
         private int _highestYPos;
         private Dictionary<int, IBlockType> _blockData = new Dictionary<int, IBlockType>();
-        private Dictionary<string, ChunkMeshData> _chunkMeshs = new Dictionary<string, ChunkMeshData>();
+        private Dictionary<string, ChunkMeshData> _chunkMeshes = new Dictionary<string, ChunkMeshData>();
         private ChunkMeshData _waterMesh = new ChunkMeshData();
         private ChunkMeshData _flowersMesh = new ChunkMeshData();
         private ChunkCollisionMeshData _cameraCollision = new ChunkCollisionMeshData();
@@ -116,10 +116,10 @@ namespace JalleNor.PixCraft.World
             set { _blockData = value; }
         }
 
-        public Dictionary<string, ChunkMeshData> ChunkMeshs
+        public Dictionary<string, ChunkMeshData> ChunkMeshes
         {
-            get { return _chunkMeshs; }
-            set { _chunkMeshs = value; }
+            get { return _chunkMeshes; }
+            set { _chunkMeshes = value; }
         }
 
         public ChunkMeshData WaterMesh
@@ -363,37 +363,37 @@ namespace JalleNor.PixCraft.World
         {
             if(IsGenerated)
             {
-                foreach(var key in ChunkMeshs.Keys)
+                foreach(var key in ChunkMeshes.Keys)
                 {
-                    if(ChunkMeshs[key].Verts.Count <= 0)
+                    if(ChunkMeshes[key].Verts.Count <= 0)
                     {
                         return;
                     }
 
-                    GenerateChunkMesh(cx, cy, cz, ChunkMeshs[key], "chunk");
+                    GenerateChunkMesh(cx, cy, cz, ChunkMeshes[key], "chunk");
 
                     var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ? 
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 
-                    ChunkMeshs[key].Mesh.GetComponent<MeshRenderer>().material = mat;
+                    ChunkMeshes[key].Mesh.GetComponent<MeshRenderer>().material = mat;
                 }
 
                 GenerateChunkMesh(cx, cy, cz, WaterMesh, BiomeFactory.GetBiome(BiomeType).WaterMeshObjectPoolName);
                 GenerateChunkMesh(cx, cy, cz, FlowersMesh, "chunkflower");
-                GenerateColliderMeshes(cx, cy, cz, ChunkMeshs.Keys.ToList()[0]);
+                GenerateColliderMeshes(cx, cy, cz, ChunkMeshes.Keys.ToList()[0]);
             }
         }
 
         public void UpdateGraphicsLevelMaterials()
         {
-            foreach (var key in ChunkMeshs.Keys)
+            foreach (var key in ChunkMeshes.Keys)
             {
                 var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ?
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 
-                ChunkMeshs[key].Mesh.GetComponent<MeshRenderer>().material = mat;
+                ChunkMeshes[key].Mesh.GetComponent<MeshRenderer>().material = mat;
             }
         }
 
@@ -824,9 +824,9 @@ namespace JalleNor.PixCraft.World
                 IsGenerated = false;
             }
 
-            if (!ChunkMeshs.ContainsKey(materialName))
+            if (!ChunkMeshes.ContainsKey(materialName))
             {
-                ChunkMeshs.Add(materialName, new ChunkMeshData());
+                ChunkMeshes.Add(materialName, new ChunkMeshData());
             }
 
             if(leftChunk == null)
@@ -852,13 +852,13 @@ namespace JalleNor.PixCraft.World
             RebuildLightModel(leftChunk, rightChunk, nearChunk, farChunk, null, null, null, null);
 
             // if chunk grass mesh is empty do a full rebuild 
-            if (ChunkMeshs[materialName].Verts.Count <= 0)
+            if (ChunkMeshes[materialName].Verts.Count <= 0)
             {
-                RebuildMeshStructure(ChunkMeshs[materialName], leftChunk, rightChunk, nearChunk, farChunk);
+                RebuildMeshStructure(ChunkMeshes[materialName], leftChunk, rightChunk, nearChunk, farChunk);
             }
             else
             {
-                UpdateMeshStructure(ChunkMeshs[materialName], blockAffectedX, blockAffectedY, 
+                UpdateMeshStructure(ChunkMeshes[materialName], blockAffectedX, blockAffectedY, 
                     blockAffectedZ, BlockBuildModes.Add, leftChunk, rightChunk, nearChunk, farChunk);
             }
 
@@ -873,7 +873,7 @@ namespace JalleNor.PixCraft.World
 
         public void DisableChunkMesh()
         {
-            foreach (ChunkMeshData mesh in ChunkMeshs.Values)
+            foreach (ChunkMeshData mesh in ChunkMeshes.Values)
             {
                 if (mesh.Mesh != null)
                 {
@@ -907,7 +907,7 @@ namespace JalleNor.PixCraft.World
 
         public void CleanupMeshData()
         {
-            foreach (ChunkMeshData mesh in ChunkMeshs.Values)
+            foreach (ChunkMeshData mesh in ChunkMeshes.Values)
             {
                 mesh.Cleanup();
             }
@@ -2181,12 +2181,12 @@ namespace JalleNor.PixCraft.World
 
         private void GenerateColliderMeshes(int cx, int cy, int cz, string controllerMeshName)
         {
-            if(ChunkMeshs.Count <= 0)
+            if(ChunkMeshes.Count <= 0)
             {
                 return;
             }
 
-            ChunkMeshController controller = ChunkMeshs[controllerMeshName].Mesh.GetComponent<ChunkMeshController>();
+            ChunkMeshController controller = ChunkMeshes[controllerMeshName].Mesh.GetComponent<ChunkMeshController>();
             if (controller.RayCollider != null)
             {
                 // 0 - top left quadrant

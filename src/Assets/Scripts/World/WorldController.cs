@@ -732,7 +732,7 @@ namespace JalleNor.PixCraft.World
 
             ChunkMeshController controller = null;
 
-            foreach (var chunkMesh in this.Chunks[key.Key].ChunkMeshs.Values)
+            foreach (var chunkMesh in this.Chunks[key.Key].ChunkMeshes.Values)
             {
                 if (chunkMesh == null)
                     continue;
