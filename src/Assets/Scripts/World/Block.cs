@@ -244,13 +244,13 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         private static Block CreateGround()
         {
-            var x = CreateBlock(BlockTypes.Ground, EmptyKey, RotatedCubeFaceSelector.Default, BlockShapes.Block);
+            var ground = CreateBlock(BlockTypes.Ground, EmptyKey, RotatedCubeFaceSelector.Default, BlockShapes.Block);
 
-            x.TerrainItemType = TerrainItemTypes.None;
+            ground.TerrainItemType = TerrainItemTypes.None;
 
-            x.MoistureLevel = 0;
+            ground.MoistureLevel = 0;
 
-            return x;
+            return ground;
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         public int GetIndex(BlockTypes type, int key, BlockShapes shape, BlockRotationStates rotationState, TerrainItemTypes terrainItemType)
         {            
-            int occurance = 0;
+            int occurrence = 0;
 
             // Check for a block in the cache and return it if found
             foreach (var block in Blocks)
@@ -83,10 +83,10 @@ namespace JalleNor.PixCraft.World
                 if (block.BlockType == type && block.BlockKey == key && block.BlockShape == shape &&
                     block.RotationState == rotationState && block.TerrainItemType == terrainItemType)
                 {
-                    return occurance;
+                    return occurrence;
                 }
                
-                occurance++;
+                occurrence++;
             }
 
             // Create and add the block and return it's index
@@ -112,7 +112,7 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         public int GetIndex(BlockTypes type, int key, BlockShapes shape, BlockRotationStates rotationState, byte maximumMoistureLevel, byte moistureLevel, TerrainItemTypes terrainItemType = TerrainItemTypes.None)
         {
-            int occurance = 0;
+            int occurrence = 0;
 
             // Check for a block in the cache and return it if found
             foreach (var block in Blocks)
@@ -121,10 +121,10 @@ namespace JalleNor.PixCraft.World
                     block.RotationState == rotationState && 
                     block.MaximumMoistureLevel == maximumMoistureLevel && block.MoistureLevel == moistureLevel && block.TerrainItemType == terrainItemType)
                 {
-                    return occurance;
+                    return occurrence;
                 }
 
-                occurance++;
+                occurrence++;
             }
 
             // Create and add the block and return it's index
@@ -197,7 +197,7 @@ namespace JalleNor.PixCraft.World
                 return currentIndex;
             }
 
-            int occurance = 0;
+            int occurrence = 0;
 
             // Look for a duplicate
             foreach (var block in Blocks)
@@ -214,10 +214,10 @@ namespace JalleNor.PixCraft.World
                               block.BlockLightData.LightLevelFromLight ==
                               currentBlock.BlockLightData.LightLevelFromLight)
                 {
-                    return occurance;
+                    return occurrence;
                 }
 
-                occurance++;
+                occurrence++;
             }
 
             // Initialize the light data
@@ -253,7 +253,7 @@ namespace JalleNor.PixCraft.World
                 return currentIndex;
             }
 
-            int occurance = 0;
+            int occurrence = 0;
 
             // Look for a duplicate
             foreach (var block in Blocks)
@@ -270,10 +270,10 @@ namespace JalleNor.PixCraft.World
                               block.BlockLightData.LightLevel ==
                               currentBlock.BlockLightData.LightLevel)
                 {
-                    return occurance;
+                    return occurrence;
                 }
 
-                occurance++;
+                occurrence++;
             }
 
             // Initialize the light data
