@@ -298,7 +298,7 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         public static Block CreateBlock(BlockTypes type, int blockKey, RotatedCubeFaceSelector rotation, BlockShapes shape = BlockShapes.Block)
         {
-            Block result = new Block()
+            return new Block()
             {
                 BlockType = type,
                 BlockKey = blockKey,
@@ -306,8 +306,6 @@ namespace JalleNor.PixCraft.World
                 BlockShape = shape,
                 TerrainItemType = TerrainItemTypes.None
             };
-
-            return result;
         }
 
         /// <summary>

@@ -35,12 +35,10 @@ namespace JalleNor.PixCraft.World
         /// </summary>
         public BlockDescriptorHeightMap GetHeightMapDescriptorFromYPos(int y)
         {
-            var match = BlockDescriptorHeightMap
+            return BlockDescriptorHeightMap
                 .Where(b => b.MinimumY <= y)
                 .OrderByDescending(o => o.MinimumY)
                 .First();
-
-            return match;
         }
     }
 }

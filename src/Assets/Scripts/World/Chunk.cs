@@ -964,9 +964,7 @@ namespace JalleNor.PixCraft.World
         /// <param name="z"></param>
         public void SetAsLightSource(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            Vector3 key = new Vector3(x, y, z);
-
-            SetAsLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+            SetAsLightSource(new Vector3(x, y, z), left, right, near, far, farLeft, farRight, nearLeft, nearRight);
         }
 
         /// <summary>
@@ -1030,9 +1028,7 @@ namespace JalleNor.PixCraft.World
         /// <param name="z"></param>
         public bool RemoveAsLightSource(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            Vector3 key = new Vector3(x, y, z);
-
-            return RemoveAsLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+            return RemoveAsLightSource(new Vector3(x, y, z), left, right, near, far, farLeft, farRight, nearLeft, nearRight);
         }
 
         /// <summary>
@@ -1130,13 +1126,11 @@ namespace JalleNor.PixCraft.World
 
         public Vector3 LocalPositionToWorldPosition(Vector3 localPos)
         {
-            Vector3 wPos = new Vector3(
+            return new Vector3(
                 (Position.x * ChunkSizeX) - (ChunkSizeX * WorldController.Current.VisibleRange / 2) + localPos.x,
                 (Position.y * ChunkSizeY) - (int)WorldController.Current.ChunkYPos + localPos.y,
                 (Position.z * ChunkSizeZ) - (ChunkSizeZ * WorldController.Current.VisibleRange / 2) + localPos.z
             );
-
-            return wPos;
         }
 
         public Block GetBlockAt(Vector3 point)
@@ -1162,7 +1156,7 @@ namespace JalleNor.PixCraft.World
             Vector3 worldPos = LocalPositionToWorldPosition(localPos);
 
 
-            GameObject go = (GameObject)GameObject.Instantiate(item.Prefab, worldPos, item.Prefab.transform.rotation);
+            GameObject go = GameObject.Instantiate(item.Prefab, worldPos, item.Prefab.transform.rotation);
             IActivatableItem activatable = ItemsController.Current.GetActivatableObject(go.GetComponent<ItemController>());
 
             if(activatable == null)
@@ -2571,8 +2565,7 @@ namespace JalleNor.PixCraft.World
 
             for(int index = 0; index < terrainItem.ChunkMeshData.Indexes.Count; index++)
             {
-                int indexValue = terrainItem.ChunkMeshData.Indexes[index];
-                mesh.Indexes.Add(currentIndex + indexValue);
+                mesh.Indexes.Add(currentIndex + terrainItem.ChunkMeshData.Indexes[index]);
             }
 
             AddCubeRayCollisionVerticies(x, y, z);
