@@ -244,13 +244,13 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         private static Block CreateGround()
         {
-            var x = CreateBlock(BlockTypes.Ground, EmptyKey, RotatedCubeFaceSelector.Default, BlockShapes.Block);
+            var ground = CreateBlock(BlockTypes.Ground, EmptyKey, RotatedCubeFaceSelector.Default, BlockShapes.Block);
 
-            x.TerrainItemType = TerrainItemTypes.None;
+            ground.TerrainItemType = TerrainItemTypes.None;
 
-            x.MoistureLevel = 0;
+            ground.MoistureLevel = 0;
 
-            return x;
+            return ground;
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace JalleNor.PixCraft.World
         /// <returns></returns>
         public static Block CreateBlock(BlockTypes type, int blockKey, RotatedCubeFaceSelector rotation, BlockShapes shape = BlockShapes.Block)
         {
-            Block result = new Block()
+            return new Block()
             {
                 BlockType = type,
                 BlockKey = blockKey,
@@ -306,8 +306,6 @@ namespace JalleNor.PixCraft.World
                 BlockShape = shape,
                 TerrainItemType = TerrainItemTypes.None
             };
-
-            return result;
         }
 
         /// <summary>

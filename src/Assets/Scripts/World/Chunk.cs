@@ -60,7 +60,7 @@ namespace JalleNor.PixCraft.World
         private bool _isGenerated;
         private int _highestYPos;
         private Dictionary<int, IBlockType> _blockData = new Dictionary<int, IBlockType>();
-        private Dictionary<string, ChunkMeshData> _chunkMeshs = new Dictionary<string, ChunkMeshData>();
+        private Dictionary<string, ChunkMeshData> _chunkMeshes = new Dictionary<string, ChunkMeshData>();
         private ChunkMeshData _waterMesh = new ChunkMeshData();
         private ChunkMeshData _flowersMesh = new ChunkMeshData();
         private ChunkCollisionMeshData _cameraCollision = new ChunkCollisionMeshData();
@@ -116,10 +116,10 @@ namespace JalleNor.PixCraft.World
             set { _blockData = value; }
         }
 
-        public Dictionary<string, ChunkMeshData> ChunkMeshs
+        public Dictionary<string, ChunkMeshData> ChunkMeshes
         {
-            get { return _chunkMeshs; }
-            set { _chunkMeshs = value; }
+            get { return _chunkMeshes; }
+            set { _chunkMeshes = value; }
         }
 
         public ChunkMeshData WaterMesh
@@ -363,37 +363,37 @@ namespace JalleNor.PixCraft.World
         {
             if(IsGenerated)
             {
-                foreach(var key in ChunkMeshs.Keys)
+                foreach(var key in ChunkMeshes.Keys)
                 {
-                    if(ChunkMeshs[key].Verts.Count <= 0)
+                    if(ChunkMeshes[key].Verts.Count <= 0)
                     {
                         return;
                     }
 
-                    GenerateChunkMesh(cx, cy, cz, ChunkMeshs[key], "chunk");
+                    GenerateChunkMesh(cx, cy, cz, ChunkMeshes[key], "chunk");
 
                     var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ? 
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 
-                    ChunkMeshs[key].Mesh.GetComponent<MeshRenderer>().material = mat;
+                    ChunkMeshes[key].Mesh.GetComponent<MeshRenderer>().material = mat;
                 }
 
                 GenerateChunkMesh(cx, cy, cz, WaterMesh, BiomeFactory.GetBiome(BiomeType).WaterMeshObjectPoolName);
                 GenerateChunkMesh(cx, cy, cz, FlowersMesh, "chunkflower");
-                GenerateColliderMeshes(cx, cy, cz, ChunkMeshs.Keys.ToList()[0]);
+                GenerateColliderMeshes(cx, cy, cz, ChunkMeshes.Keys.ToList()[0]);
             }
         }
 
         public void UpdateGraphicsLevelMaterials()
         {
-            foreach (var key in ChunkMeshs.Keys)
+            foreach (var key in ChunkMeshes.Keys)
             {
                 var mat = GameController.Current.GraphicsLevel == Graphics.GraphicsLevels.Medium ?
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialLowGraphicsMode :
                             BlockPack.BlockPackController.Current.Packs[WorldController.Current.BlockDescriptor.DefaultWorldBlockPackIndex].MaterialHighGraphicsMode;
 
-                ChunkMeshs[key].Mesh.GetComponent<MeshRenderer>().material = mat;
+                ChunkMeshes[key].Mesh.GetComponent<MeshRenderer>().material = mat;
             }
         }
 
@@ -414,7 +414,7 @@ namespace JalleNor.PixCraft.World
                 lock(BlockLock)
                 {
                     Blocks[x, y, z].BlockType = BlockTypes.MinedMaterial;
-                    Blocks[x, y, z].BlockKey = 253;
+                    Blocks[x, y, z].BlockKey = Block.MiningMaterialKey;
                     Blocks[x, y, z].BlockShape = BlockShapes.Block;
                     Blocks[x, y, z].RotationState = RotatedCubeFaceSelector.Default.State;
 
@@ -470,7 +470,7 @@ namespace JalleNor.PixCraft.World
                 {
                     SetHighestPos(x, y, z);
                     Blocks[x, y, z].BlockType = BlockTypes.TerrainItem;
-                    Blocks[x, y, z].BlockKey = 254;
+                    Blocks[x, y, z].BlockKey = Block.PatternKey;
                     Blocks[x, y, z].BlockShape = shape;
                     Blocks[x, y, z].RotationState = rotation.State;
                     Blocks[x, y, z].TerrainItemType = type;
@@ -506,7 +506,7 @@ namespace JalleNor.PixCraft.World
 
                                 SetHighestPos(newX, newY, newZ);
                                 Blocks[newX, newY, newZ].BlockType = BlockTypes.TerrainItem;
-                                Blocks[newX, newY, newZ].BlockKey = 254;
+                                Blocks[newX, newY, newZ].BlockKey = Block.PatternKey;
                                 Blocks[newX, newY, newZ].BlockShape = shape;
                                 Blocks[newX, newY, newZ].RotationState = rotation.State;
                                 Blocks[newX, newY, newZ].TerrainItemType = type;
@@ -562,7 +562,7 @@ namespace JalleNor.PixCraft.World
                 {
                     SetHighestPos(x, y, z);
                     Blocks[x, y, z].BlockType = BlockTypes.TerrainItem;
-                    Blocks[x, y, z].BlockKey = 254;
+                    Blocks[x, y, z].BlockKey = Block.PatternKey;
                     Blocks[x, y, z].BlockShape = BlockShapes.Block;
                     Blocks[x, y, z].RotationState = BlockRotationStates.UpUp;
                     Blocks[x, y, z].TerrainItemType = plant.FirstLevelTerrainItemType;
@@ -703,7 +703,7 @@ namespace JalleNor.PixCraft.World
             lock (BlockLock)
             {
                 Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                Blocks[x, y, z].BlockKey = 255;
+                Blocks[x, y, z].BlockKey = Block.EmptyKey;
             }
 
             IsDirty = true;
@@ -730,7 +730,7 @@ namespace JalleNor.PixCraft.World
                 lock (BlockLock)
                 {
                     Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                    Blocks[x, y, z].BlockKey = 255;
+                    Blocks[x, y, z].BlockKey = Block.EmptyKey;
                 }
 
                 this.MarkNeighborChunksAsDirty(x, y, z, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
@@ -773,7 +773,7 @@ namespace JalleNor.PixCraft.World
                     }
 
                     Blocks[x, y, z].BlockType = BlockTypes.Empty;
-                    Blocks[x, y, z].BlockKey = 255;
+                    Blocks[x, y, z].BlockKey = Block.EmptyKey;
 
                     if (WorldController.Current.LightingEnabled)
                     {
@@ -824,9 +824,9 @@ namespace JalleNor.PixCraft.World
                 IsGenerated = false;
             }
 
-            if (!ChunkMeshs.ContainsKey(materialName))
+            if (!ChunkMeshes.ContainsKey(materialName))
             {
-                ChunkMeshs.Add(materialName, new ChunkMeshData());
+                ChunkMeshes.Add(materialName, new ChunkMeshData());
             }
 
             if(leftChunk == null)
@@ -852,13 +852,13 @@ namespace JalleNor.PixCraft.World
             RebuildLightModel(leftChunk, rightChunk, nearChunk, farChunk, null, null, null, null);
 
             // if chunk grass mesh is empty do a full rebuild 
-            if (ChunkMeshs[materialName].Verts.Count <= 0)
+            if (ChunkMeshes[materialName].Verts.Count <= 0)
             {
-                RebuildMeshStructure(ChunkMeshs[materialName], leftChunk, rightChunk, nearChunk, farChunk);
+                RebuildMeshStructure(ChunkMeshes[materialName], leftChunk, rightChunk, nearChunk, farChunk);
             }
             else
             {
-                UpdateMeshStructure(ChunkMeshs[materialName], blockAffectedX, blockAffectedY, 
+                UpdateMeshStructure(ChunkMeshes[materialName], blockAffectedX, blockAffectedY, 
                     blockAffectedZ, BlockBuildModes.Add, leftChunk, rightChunk, nearChunk, farChunk);
             }
 
@@ -873,7 +873,7 @@ namespace JalleNor.PixCraft.World
 
         public void DisableChunkMesh()
         {
-            foreach (ChunkMeshData mesh in ChunkMeshs.Values)
+            foreach (ChunkMeshData mesh in ChunkMeshes.Values)
             {
                 if (mesh.Mesh != null)
                 {
@@ -907,7 +907,7 @@ namespace JalleNor.PixCraft.World
 
         public void CleanupMeshData()
         {
-            foreach (ChunkMeshData mesh in ChunkMeshs.Values)
+            foreach (ChunkMeshData mesh in ChunkMeshes.Values)
             {
                 mesh.Cleanup();
             }
@@ -964,9 +964,7 @@ namespace JalleNor.PixCraft.World
         /// <param name="z"></param>
         public void SetAsLightSource(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            Vector3 key = new Vector3(x, y, z);
-
-            SetAsLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+            SetAsLightSource(new Vector3(x, y, z), left, right, near, far, farLeft, farRight, nearLeft, nearRight);
         }
 
         /// <summary>
@@ -1030,9 +1028,7 @@ namespace JalleNor.PixCraft.World
         /// <param name="z"></param>
         public bool RemoveAsLightSource(int x, int y, int z, Chunk left, Chunk right, Chunk near, Chunk far, Chunk farLeft, Chunk farRight, Chunk nearLeft, Chunk nearRight)
         {
-            Vector3 key = new Vector3(x, y, z);
-
-            return RemoveAsLightSource(key, left, right, near, far, farLeft, farRight, nearLeft, nearRight);
+            return RemoveAsLightSource(new Vector3(x, y, z), left, right, near, far, farLeft, farRight, nearLeft, nearRight);
         }
 
         /// <summary>
@@ -1130,13 +1126,11 @@ namespace JalleNor.PixCraft.World
 
         public Vector3 LocalPositionToWorldPosition(Vector3 localPos)
         {
-            Vector3 wPos = new Vector3(
+            return new Vector3(
                 (Position.x * ChunkSizeX) - (ChunkSizeX * WorldController.Current.VisibleRange / 2) + localPos.x,
                 (Position.y * ChunkSizeY) - (int)WorldController.Current.ChunkYPos + localPos.y,
                 (Position.z * ChunkSizeZ) - (ChunkSizeZ * WorldController.Current.VisibleRange / 2) + localPos.z
             );
-
-            return wPos;
         }
 
         public Block GetBlockAt(Vector3 point)
@@ -1162,7 +1156,7 @@ namespace JalleNor.PixCraft.World
             Vector3 worldPos = LocalPositionToWorldPosition(localPos);
 
 
-            GameObject go = (GameObject)GameObject.Instantiate(item.Prefab, worldPos, item.Prefab.transform.rotation);
+            GameObject go = GameObject.Instantiate(item.Prefab, worldPos, item.Prefab.transform.rotation);
             IActivatableItem activatable = ItemsController.Current.GetActivatableObject(go.GetComponent<ItemController>());
 
             if(activatable == null)
@@ -2181,12 +2175,12 @@ namespace JalleNor.PixCraft.World
 
         private void GenerateColliderMeshes(int cx, int cy, int cz, string controllerMeshName)
         {
-            if(ChunkMeshs.Count <= 0)
+            if(ChunkMeshes.Count <= 0)
             {
                 return;
             }
 
-            ChunkMeshController controller = ChunkMeshs[controllerMeshName].Mesh.GetComponent<ChunkMeshController>();
+            ChunkMeshController controller = ChunkMeshes[controllerMeshName].Mesh.GetComponent<ChunkMeshController>();
             if (controller.RayCollider != null)
             {
                 // 0 - top left quadrant
@@ -2571,8 +2565,7 @@ namespace JalleNor.PixCraft.World
 
             for(int index = 0; index < terrainItem.ChunkMeshData.Indexes.Count; index++)
             {
-                int indexValue = terrainItem.ChunkMeshData.Indexes[index];
-                mesh.Indexes.Add(currentIndex + indexValue);
+                mesh.Indexes.Add(currentIndex + terrainItem.ChunkMeshData.Indexes[index]);
             }
 
             AddCubeRayCollisionVerticies(x, y, z);
@@ -2874,7 +2867,7 @@ namespace JalleNor.PixCraft.World
                     RenderWaterBlock(x, z);
                 }
 
-                 if(block.BlockKey == 255 || block.IsBlockEmpty) // quicker on blocklock for some reason
+                 if(block.BlockKey == Block.EmptyKey || block.IsBlockEmpty) // quicker on blocklock for some reason
                 {
                     return; // exit here no point in continuing as we dont need to work out faces and we have the water rendered above
                 }
@@ -2893,12 +2886,12 @@ namespace JalleNor.PixCraft.World
                     this.AddBlockAsTerrainItemToMesh(block, x, y, z, blockLeft, blockRight, blockTop, blockBottom, blockNear, blockFar);
                     return;
                 } 
-                else if (blockLeft.BlockKey != 255 && !blockLeft.IsBlockEmpty && blockLeft.BlockType == BlockTypes.Ground && //look for a block to the left
-                    blockRight.BlockKey != 255 && !blockRight.IsBlockEmpty && blockRight.BlockType == BlockTypes.Ground && //look for a block to the right
-                    blockTop.BlockKey != 255 && !blockTop.IsBlockEmpty && blockTop.BlockType == BlockTypes.Ground && //look for a block directly above us
-                    blockBottom.BlockKey != 255 && !blockBottom.IsBlockEmpty && blockBottom.BlockType == BlockTypes.Ground && //look for a block directly below us
-                    blockNear.BlockKey != 255 && !blockNear.IsBlockEmpty && blockNear.BlockType == BlockTypes.Ground && //look for a block towards us
-                    blockFar.BlockKey != 255 && !blockFar.IsBlockEmpty && blockFar.BlockType == BlockTypes.Ground) //look for a block away from us
+                else if (blockLeft.BlockKey != Block.EmptyKey && !blockLeft.IsBlockEmpty && blockLeft.BlockType == BlockTypes.Ground && //look for a block to the left
+                    blockRight.BlockKey != Block.EmptyKey && !blockRight.IsBlockEmpty && blockRight.BlockType == BlockTypes.Ground && //look for a block to the right
+                    blockTop.BlockKey != Block.EmptyKey && !blockTop.IsBlockEmpty && blockTop.BlockType == BlockTypes.Ground && //look for a block directly above us
+                    blockBottom.BlockKey != Block.EmptyKey && !blockBottom.IsBlockEmpty && blockBottom.BlockType == BlockTypes.Ground && //look for a block directly below us
+                    blockNear.BlockKey != Block.EmptyKey && !blockNear.IsBlockEmpty && blockNear.BlockType == BlockTypes.Ground && //look for a block towards us
+                    blockFar.BlockKey != Block.EmptyKey && !blockFar.IsBlockEmpty && blockFar.BlockType == BlockTypes.Ground) //look for a block away from us
                 {
                     return; // all blocks found to be solid no need to Render()
                 }
