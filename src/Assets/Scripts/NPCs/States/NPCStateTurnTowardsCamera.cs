@@ -47,10 +47,10 @@ namespace JalleNor.PixCraft.NPCs.States
             CurrentTurnTime += Time.deltaTime;
 
             Vector3 directionTowardsCamera = (Camera.main.transform.position - npc.gameObject.transform.position).normalized;
-            Quaternion booger = Quaternion.LookRotation(directionTowardsCamera, Vector3.up);
+            Quaternion desiredRotation = Quaternion.LookRotation(directionTowardsCamera, Vector3.up);
 
 
-            Quaternion newRotation = Quaternion.Slerp(NPCOriginalRotation, booger, CurrentTurnTime / TimeToTurn);
+            Quaternion newRotation = Quaternion.Slerp(NPCOriginalRotation, desiredRotation, CurrentTurnTime / TimeToTurn);
             if (npc.Avatar.LockRotationXAxis)
             {
                 newRotation.eulerAngles = new Vector3(0, newRotation.eulerAngles.y, newRotation.eulerAngles.z);
