@@ -94,7 +94,7 @@ namespace JalleNor.PixCraft.NPCs
         {
         }
 
-        public void OnTargetAquired()
+        public void OnTargetAcquired()
         {
             IsTargeted = true;
             if (!IsActivated && !(CurrentState is NPCStateTurnBackFromCamera))

@@ -491,7 +491,7 @@ namespace JalleNor.PixCraft.World
                 if (CurrentlyTargetedNPC != null)
                     CurrentlyTargetedNPC.OnTargetLost();
                 CurrentlyTargetedNPC = npc;
-                CurrentlyTargetedNPC.OnTargetAquired();
+                CurrentlyTargetedNPC.OnTargetAcquired();
             }
 
             npc.OnTargetFrame();
