@@ -24,22 +24,20 @@ namespace JalleNor.PixCraft.NPCs
 
         public Avatar CreateAvatarFromType(AvatarTypes type)
         {
-            var filteredAvatars = Avatars.Where(avatar => avatar.AvatarType == type);
-            return filteredAvatars.SingleOrDefault();
+            return Avatars.Where(avatar => avatar.AvatarType == type).SingleOrDefault();
         }
 
         public NPCClass CreateNPCClassFromType(NPCClassTypes type)
         {
-            var filteredNPCClasses = NPCClasses.Where(npcType => npcType.NPCClassType == type);
-            return filteredNPCClasses.SingleOrDefault();
+            return NPCClasses.Where(npcClass => npcClass.NPCClassType == type).SingleOrDefault();
         }
 
         public NPC CreateNPC(AvatarTypes type, NPCClassTypes classType)
         {
-            var avatarType = CreateAvatarFromType(type);
-            var npcType = CreateNPCClassFromType(classType);
+            var avatar = CreateAvatarFromType(type);
+            var npcClass = CreateNPCClassFromType(classType);
 
-            var prefabToUse = npcType.Prefab == null ? NPCPrefab : npcType.Prefab;
+            var prefabToUse = npcClass.Prefab == null ? NPCPrefab : npcClass.Prefab;
 
             var instantiatedNPC = Instantiate(prefabToUse, new Vector3(), Quaternion.identity);
             if (instantiatedNPC == null)
@@ -49,8 +47,8 @@ namespace JalleNor.PixCraft.NPCs
             }
 
             this.NPCs.Add(instantiatedNPC);
-            instantiatedNPC.SetAvatar(avatarType);
-            instantiatedNPC.SetNPCClass(npcType);
+            instantiatedNPC.SetAvatar(avatar);
+            instantiatedNPC.SetNPCClass(npcClass);
             instantiatedNPC.Data = GetNPCDataFromNPCClassType(classType);
             instantiatedNPC.Setup();
 
