@@ -18,12 +18,12 @@ namespace PixCraft.Host
             Bind(shop.buttonBuy, () => shop.SetPage(ShopController.Pages.Buy));
             Bind(shop.buttonSell, () => shop.SetPage(ShopController.Pages.Sell));
             var buy = shop.panelBuyItem;
-            Button(buy.transform, "buttonMinus", buy.DescreaseAmount);
+            Button(buy.transform, "buttonMinus", buy.DecreaseAmount);
             Button(buy.transform, "buttonPlus", buy.IncreaseAmount);
             Bind(buy.buttonBuy, buy.PerformSale);
             Button(buy.transform, "buttonClose", () => shop.HideBuyItemPanel(false));
             var sell = shop.panelSellItem;
-            Button(sell.transform, "buttonMinus", sell.DescreaseAmount);
+            Button(sell.transform, "buttonMinus", sell.DecreaseAmount);
             Button(sell.transform, "buttonPlus", sell.IncreaseAmount);
             Button(sell.transform, "buttonSell", sell.PerformSale);
             Button(sell.transform, "buttonClose", () => shop.HideSellItemPanel(false));

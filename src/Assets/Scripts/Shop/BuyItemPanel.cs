@@ -53,7 +53,7 @@ namespace JalleNor.PixCraft.Shop
         }
 
 
-        public void DescreaseAmount()
+        public void DecreaseAmount()
         {
             CurrentNumberOfItems--;
             if (CurrentNumberOfItems < 1)

@@ -52,7 +52,7 @@ namespace JalleNor.PixCraft.Shop
 			this.UpdateDisplay();
 		}
 
-		public void DescreaseAmount()
+		public void DecreaseAmount()
 		{
 			this.CurrentNumberOfItems--;
 
