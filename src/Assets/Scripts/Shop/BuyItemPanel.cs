@@ -32,7 +32,7 @@ namespace JalleNor.PixCraft.Shop
         }
 
 
-        public void SetPurchasableItemItem(PurchasableItem item)
+        public void SetPurchasableItem(PurchasableItem item)
         {
             CurrentNumberOfItems = 1;
             imageThumbnail.sprite = item.Thumbnail;

@@ -121,7 +121,7 @@ namespace JalleNor.PixCraft.Shop
 		{
 			this.panelBuyItem.gameObject.SetActive(true);
 
-			this.panelBuyItem.GetComponent<BuyItemPanel>().SetPurchasableItemItem(item);
+			this.panelBuyItem.GetComponent<BuyItemPanel>().SetPurchasableItem(item);
 		}
 
 		public void HideBuyItemPanel(bool refreshSlots = true)
