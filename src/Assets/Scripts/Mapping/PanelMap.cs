@@ -665,10 +665,10 @@ namespace JalleNor.PixCraft.Mapping
             Rect screensize = panelScrollable.GetComponent<RectTransform>().rect;
 
             float screenWidth = screensize.width;
-            float sreenHeight = screensize.height;
+            float screenHeight = screensize.height;
 
             Vector3 scrollablePos = new Vector3(-(CameraController.Current.transform.position.x + Chunk.ChunkSizeX * WorldController.Current.VisibleRange / 2) * scale.x + screenWidth / 2,
-                                                -(CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y + sreenHeight / 2,
+                                                -(CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y + screenHeight / 2,
                                                 1f);
             panelScrollable.transform.position = scrollablePos;
         }
@@ -712,10 +712,10 @@ namespace JalleNor.PixCraft.Mapping
 
 
             float screenWidth = screen.width;
-            float sreenHeight = screen.height;
+            float screenHeight = screen.height;
 
             float halfScreenWidth = screenWidth / 2;
-            float halfScreenHeight = sreenHeight / 2;
+            float halfScreenHeight = screenHeight / 2;
 
             Vector3 positionOffset = panelScrollable.transform.position;
 
