@@ -553,19 +553,19 @@ namespace JalleNor.PixCraft.Mapping
             float maxDepth = 0f;
             if (v.x < r.x)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(r.x - v.x)));
+                maxDepth = Math.Max(maxDepth, Math.Abs(r.x - v.x));
             }
             if (v.x > r.x + r.width)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(v.x - (r.x + r.width))));
+                maxDepth = Math.Max(maxDepth, Math.Abs(v.x - (r.x + r.width)));
             }
             if (v.y < r.y)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(r.y - v.y)));
+                maxDepth = Math.Max(maxDepth, Math.Abs(r.y - v.y));
             }
             if (v.y > r.y + r.height)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(v.y - (r.y + r.height))));
+                maxDepth = Math.Max(maxDepth, Math.Abs(v.y - (r.y + r.height)));
             }
 
             if (maxDepth > 0)
