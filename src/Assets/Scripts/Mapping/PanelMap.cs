@@ -507,24 +507,22 @@ namespace JalleNor.PixCraft.Mapping
                                         bool scaleMarker = false, 
                                         float scaleDistance = 0f)
         {
-            Rect r1 = panelContent.GetComponent<RectTransform>().rect;
-            r1.x = 0f;
-            r1.y = 0f;
+            Rect contentRect = panelContent.GetComponent<RectTransform>().rect;
+            contentRect.x = 0f;
+            contentRect.y = 0f;
 
-            Vector3 playerPos = objectPos;
-            Rect playerRect = objectRect;
-            playerRect.position = playerPos;
+            objectRect.position = objectPos;
 
-            bool markerPosShouldBeActive = !r1.Overlaps(playerRect);
+            bool markerPosShouldBeActive = !contentRect.Overlaps(objectRect);
             marker.SetActive(markerPosShouldBeActive);
             if (markerPosShouldBeActive)
             {
-                Vector3 halfScreenSize = new Vector3(r1.width / 2f, 0f, r1.height / 2f);
+                Vector3 halfScreenSize = new Vector3(contentRect.width / 2f, 0f, contentRect.height / 2f);
 
-                Rect r2 = ScaleRect(r1, playerPos);
-                Vector2 v3 = Rect.PointToNormalized(r2, playerPos);
+                Rect scaledRect = ScaleRect(contentRect, objectPos);
+                Vector2 normalizedPos = Rect.PointToNormalized(scaledRect, objectPos);
 
-                marker.transform.localPosition = Rect.NormalizedToPoint(r1, v3) - new Vector2(halfScreenSize.x, halfScreenSize.z);
+                marker.transform.localPosition = Rect.NormalizedToPoint(contentRect, normalizedPos) - new Vector2(halfScreenSize.x, halfScreenSize.z);
 
                 if (scaleMarker)
                 {
