@@ -69,14 +69,14 @@ namespace JalleNor.PixCraft.NPCs.Animals.Implementations
             if (!MoveToPosition)
                 return;
 
-            Vector3 directionCannonical = MoveToPositionLocation - MoveFromPositionLocation;
+            Vector3 directionCanonical = MoveToPositionLocation - MoveFromPositionLocation;
             Vector3 directionInstant = (MoveToPositionLocation - gameObject.transform.position).normalized;
             float dist = Speed * Time.deltaTime;
             if (directionInstant.magnitude < 0f)
                 dist *= -1;
             Vector3 newPosition = gameObject.transform.position;
-            newPosition.x += dist * directionCannonical.normalized.x;
-            newPosition.z += dist * directionCannonical.normalized.z;
+            newPosition.x += dist * directionCanonical.normalized.x;
+            newPosition.z += dist * directionCanonical.normalized.z;
 
             Vector3 oldPosWithCapsuleAdjust = gameObject.transform.position + CapsuleCollider.center;
             Vector3 newPosWithCapsuleAdjust = newPosition + CapsuleCollider.center;
