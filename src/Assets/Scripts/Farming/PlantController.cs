@@ -17,8 +17,7 @@ namespace JalleNor.PixCraft.Farming
 
         public Plant GetPlant(PlantTypes type)
         {
-            var plant = Plants.Where(p => p.Type == type).FirstOrDefault();
-            return plant;
+            return Plants.Where(p => p.Type == type).FirstOrDefault();
         }
 
         public Seed GetRandomSeedForPlant(Plant plant)

@@ -107,9 +107,8 @@ namespace JalleNor.PixCraft.Items.Doors
 			Quaternion rot90 = Quaternion.AngleAxis(90,Vector3.up);
 			transform.localRotation = transform.localRotation * rot90;
 			
-			Quaternion q = transform.localRotation;
 			Vector3 axis;
-			q.ToAngleAxis(out _currentAngle, out axis);
+			transform.localRotation.ToAngleAxis(out _currentAngle, out axis);
 		}
 
         #region Storage
