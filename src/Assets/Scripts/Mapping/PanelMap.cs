@@ -507,24 +507,22 @@ namespace JalleNor.PixCraft.Mapping
                                         bool scaleMarker = false, 
                                         float scaleDistance = 0f)
         {
-            Rect r1 = panelContent.GetComponent<RectTransform>().rect;
-            r1.x = 0f;
-            r1.y = 0f;
+            Rect contentRect = panelContent.GetComponent<RectTransform>().rect;
+            contentRect.x = 0f;
+            contentRect.y = 0f;
 
-            Vector3 playerPos = objectPos;
-            Rect playerRect = objectRect;
-            playerRect.position = playerPos;
+            objectRect.position = objectPos;
 
-            bool markerPosShouldBeActive = !r1.Overlaps(playerRect);
+            bool markerPosShouldBeActive = !contentRect.Overlaps(objectRect);
             marker.SetActive(markerPosShouldBeActive);
             if (markerPosShouldBeActive)
             {
-                Vector3 halfScreenSize = new Vector3(r1.width / 2f, 0f, r1.height / 2f);
+                Vector3 halfScreenSize = new Vector3(contentRect.width / 2f, 0f, contentRect.height / 2f);
 
-                Rect r2 = ScaleRect(r1, playerPos);
-                Vector2 v3 = Rect.PointToNormalized(r2, playerPos);
+                Rect scaledRect = ScaleRect(contentRect, objectPos);
+                Vector2 normalizedPos = Rect.PointToNormalized(scaledRect, objectPos);
 
-                marker.transform.localPosition = Rect.NormalizedToPoint(r1, v3) - new Vector2(halfScreenSize.x, halfScreenSize.z);
+                marker.transform.localPosition = Rect.NormalizedToPoint(contentRect, normalizedPos) - new Vector2(halfScreenSize.x, halfScreenSize.z);
 
                 if (scaleMarker)
                 {
@@ -553,19 +551,19 @@ namespace JalleNor.PixCraft.Mapping
             float maxDepth = 0f;
             if (v.x < r.x)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(r.x - v.x)));
+                maxDepth = Math.Max(maxDepth, Math.Abs(r.x - v.x));
             }
             if (v.x > r.x + r.width)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(v.x - (r.x + r.width))));
+                maxDepth = Math.Max(maxDepth, Math.Abs(v.x - (r.x + r.width)));
             }
             if (v.y < r.y)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(r.y - v.y)));
+                maxDepth = Math.Max(maxDepth, Math.Abs(r.y - v.y));
             }
             if (v.y > r.y + r.height)
             {
-                maxDepth = Math.Max(maxDepth, Math.Abs((float)(v.y - (r.y + r.height))));
+                maxDepth = Math.Max(maxDepth, Math.Abs(v.y - (r.y + r.height)));
             }
 
             if (maxDepth > 0)
@@ -665,10 +663,10 @@ namespace JalleNor.PixCraft.Mapping
             Rect screensize = panelScrollable.GetComponent<RectTransform>().rect;
 
             float screenWidth = screensize.width;
-            float sreenHeight = screensize.height;
+            float screenHeight = screensize.height;
 
             Vector3 scrollablePos = new Vector3(-(CameraController.Current.transform.position.x + Chunk.ChunkSizeX * WorldController.Current.VisibleRange / 2) * scale.x + screenWidth / 2,
-                                                -(CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y + sreenHeight / 2,
+                                                -(CameraController.Current.transform.position.z + Chunk.ChunkSizeZ * WorldController.Current.VisibleRange / 2) * scale.y + screenHeight / 2,
                                                 1f);
             panelScrollable.transform.position = scrollablePos;
         }
@@ -712,10 +710,10 @@ namespace JalleNor.PixCraft.Mapping
 
 
             float screenWidth = screen.width;
-            float sreenHeight = screen.height;
+            float screenHeight = screen.height;
 
             float halfScreenWidth = screenWidth / 2;
-            float halfScreenHeight = sreenHeight / 2;
+            float halfScreenHeight = screenHeight / 2;
 
             Vector3 positionOffset = panelScrollable.transform.position;
 

@@ -32,7 +32,7 @@ namespace JalleNor.PixCraft.Shop
         }
 
 
-        public void SetPurchasableItemItem(PurchasableItem item)
+        public void SetPurchasableItem(PurchasableItem item)
         {
             CurrentNumberOfItems = 1;
             imageThumbnail.sprite = item.Thumbnail;
@@ -53,7 +53,7 @@ namespace JalleNor.PixCraft.Shop
         }
 
 
-        public void DescreaseAmount()
+        public void DecreaseAmount()
         {
             CurrentNumberOfItems--;
             if (CurrentNumberOfItems < 1)
