@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.World.TerrainItems;
 using JalleNor.PixCraft.BlockPack;
 using JalleNor.PixCraft.Controllers;
 using JalleNor.PixCraft.Farming;

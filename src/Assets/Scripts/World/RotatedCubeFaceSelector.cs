@@ -1,4 +1,3 @@
-using Assets.Scripts.World;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.World.TerrainItems;
 using System.Collections.Generic;
 using UnityEngine;
 

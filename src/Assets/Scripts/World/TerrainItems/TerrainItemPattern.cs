@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.World.TerrainItems;
 using JalleNor.PixCraft.BlockPack;
 
 namespace JalleNor.PixCraft.World.TerrainItems

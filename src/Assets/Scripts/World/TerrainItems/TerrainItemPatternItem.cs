@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Assets.Scripts.World.TerrainItems
+namespace JalleNor.PixCraft.World.TerrainItems
 {
     [Serializable]
     public class TerrainItemPatternItem
