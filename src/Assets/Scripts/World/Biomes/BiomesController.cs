@@ -58,7 +58,7 @@ namespace JalleNor.PixCraft.World.Biomes
                     
             if (!Biomes.ContainsKey(biomeId))
             {
-                BiomeController controller = (BiomeController)Instantiate(BiomeControllerPrefab, v3Offset, Quaternion.identity);
+                BiomeController controller = Instantiate(BiomeControllerPrefab, v3Offset, Quaternion.identity);
                 if (controller == null)
                 {
                     Debug.LogErrorFormat("Failed to create BiomeController with id: '{0}'.", biomeId);
@@ -89,7 +89,7 @@ namespace JalleNor.PixCraft.World.Biomes
             {
                 Biomes.Remove(controller.BiomeId);
 
-                Weather.WeatherController weather =  (Weather.WeatherController)controller.gameObject.GetComponentInChildren<Weather.WeatherController>();
+                Weather.WeatherController weather =  controller.gameObject.GetComponentInChildren<Weather.WeatherController>();
                 if (weather != null)
                 {
                     weather.PrepareForDestroy();
