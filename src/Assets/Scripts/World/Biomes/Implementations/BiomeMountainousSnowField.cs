@@ -125,7 +125,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public int GetBlockKey(int x, int y, int z, int surfaceYPos, int chunkX, int chunkZ)
 		{
-			int bottomWidth = WorldController.RandomNext(1000);
+			int rand = WorldController.RandomNext(1000);
 
 			if (y == (WorldController.Current.WaterLevelYPos + 1))
 			{
@@ -139,7 +139,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			if (y <= (WorldController.Current.WaterLevelYPos + 4))
 			{
-				if (bottomWidth <= 300)
+				if (rand <= 300)
 				{
 					return Snow6;
 				}
@@ -149,11 +149,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			if (y <= (WorldController.Current.WaterLevelYPos + 6))
 			{
-				if (bottomWidth <= 300)
+				if (rand <= 300)
 				{
 					return Snow6;
 				}
-				else if (bottomWidth <= 450)
+				else if (rand <= 450)
 				{
 					return Snow1;
 				}
@@ -168,7 +168,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			if (y <= (WorldController.Current.WaterLevelYPos + WorldController.RandomNext(34, 38)))
 			{
-				if (bottomWidth <= 300)
+				if (rand <= 300)
 				{
 					return Rock6;
 				}

@@ -126,7 +126,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public int GetBlockKey(int x, int y, int z, int surfaceYPos, int chunkX, int chunkZ)
 		{
-			int bottomWidth = WorldController.RandomNext(1000);
+			int rand = WorldController.RandomNext(1000);
 
 			if (y == (WorldController.Current.WaterLevelYPos + 1))
 			{
@@ -140,7 +140,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			if (y <= (WorldController.Current.WaterLevelYPos + 6))
 			{
-				if (bottomWidth <= 300)
+				if (rand <= 300)
 				{
 					return Snow6;
 				}
@@ -150,11 +150,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 			if (y <= (WorldController.Current.WaterLevelYPos + WorldController.RandomNext(40, 42)))
 			{
-				if (bottomWidth <= 100)
+				if (rand <= 100)
 				{
 					return Snow7;
 				}
-				else if (bottomWidth <= 200)
+				else if (rand <= 200)
 				{
 					return Snow6;
 				}
