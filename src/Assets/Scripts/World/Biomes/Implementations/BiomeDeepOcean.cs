@@ -90,8 +90,8 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			{
 				for (int j = 0; j < height; j++)
 				{
-					int num = JalleNor.PixCraft.World.WorldController.RandomNext(90, 100);
-					map[i][j] = -1f + 1f / (float)num;
+					int yOffset = JalleNor.PixCraft.World.WorldController.RandomNext(90, 100);
+					map[i][j] = -1f + 1f / yOffset;
 				}
 			}
 		}
@@ -103,11 +103,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public bool GetTerrainType(int x, int y, int z, int chunkX, int chunkZ, ref JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes type)
 		{
-			int num = JalleNor.PixCraft.World.WorldController.RandomNext(1000);
-			if (num <= 200)
+			int rand = JalleNor.PixCraft.World.WorldController.RandomNext(1000);
+			if (rand <= 200)
 			{
-				int num2 = JalleNor.PixCraft.World.WorldController.RandomNext(10);
-				type = ((num2 <= 5) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass1 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass4);
+				int rand2 = JalleNor.PixCraft.World.WorldController.RandomNext(10);
+				type = ((rand2 <= 5) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass1 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass4);
 				return true;
 			}
 			return false;

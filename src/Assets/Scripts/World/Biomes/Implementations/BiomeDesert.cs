@@ -98,7 +98,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public void GenerateMap(float[][] map, int width, int height, int chunkX, int chunkZ)
 		{
-			JalleNor.PixCraft.World.WorldController.Current.PerlinNoiseBiome.Generate(map, width, height, chunkX, chunkZ, new int?(8), new float?(0.65f), new float?(1.75f));
+			JalleNor.PixCraft.World.WorldController.Current.PerlinNoiseBiome.Generate(map, width, height, chunkX, chunkZ, 8, 0.65f, 1.75f);
 		}
 
 		public int GetBlockKey(int x, int y, int z, int surfaceYPos, int chunkX, int chunkZ)
@@ -115,16 +115,15 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			{
 				return JalleNor.PixCraft.World.WorldController.RandomNext(10) < 3 ? this.Sand1 : this.Sand2;
 			}
-			float[][] array = new float[1][];
-			array[0] = new float[1];
-			float[][] array2 = array;
-			this.GrassDistributionFBM.Generate(array2, 1, 1, chunkX * JalleNor.PixCraft.World.Chunk.ChunkSizeX + x, chunkZ * JalleNor.PixCraft.World.Chunk.ChunkSizeZ + z, new int?(16), new float?(0.55f), new float?(2.2f));
-			float num = array2[0][0];
-			if (num < -0.3f)
+			float[][] map = new float[1][];
+			map[0] = new float[1];
+			this.GrassDistributionFBM.Generate(map, 1, 1, chunkX * JalleNor.PixCraft.World.Chunk.ChunkSizeX + x, chunkZ * JalleNor.PixCraft.World.Chunk.ChunkSizeZ + z, 16, 0.55f, 2.2f);
+			float value = map[0][0];
+			if (value < -0.3f)
 			{
 				return this.Sand1;
 			}
-			if (num < 0.5f)
+			if (value < 0.5f)
 			{
 				return this.Sand3;
 			}
@@ -133,25 +132,25 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public bool GetTerrainType(int x, int y, int z, int chunkX, int chunkZ, ref JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes type)
 		{
-			int num = JalleNor.PixCraft.World.WorldController.RandomNext(3000);
+			int rand = JalleNor.PixCraft.World.WorldController.RandomNext(3000);
 			if (y > JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos)
 			{
-				if (num <= 1)
+				if (rand <= 1)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Cactus1;
 					return true;
 				}
-				if (num <= 2)
+				if (rand <= 2)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Cactus2;
 					return true;
 				}
-				if (num <= 30)
+				if (rand <= 30)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Cactus3;
 					return true;
 				}
-				if (num <= 100)
+				if (rand <= 100)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass6;
 					return true;
@@ -159,7 +158,7 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			}
 			else
 			{
-				if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos && num <= 200)
+				if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos && rand <= 200)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass6;
 					return true;

@@ -107,12 +107,12 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public void GenerateMap(float[][] map, int width, int height, int chunkX, int chunkZ)
 		{
-			JalleNor.PixCraft.World.WorldController.Current.PerlinNoiseTerrain.Generate(map, width, height, chunkX, chunkZ, new int?(16), new float?(0.25f), new float?(2.2f));
+			JalleNor.PixCraft.World.WorldController.Current.PerlinNoiseTerrain.Generate(map, width, height, chunkX, chunkZ, 16, 0.25f, 2.2f);
 		}
 
 		public int GetBlockKey(int x, int y, int z, int surfaceYPos, int chunkX, int chunkZ)
 		{
-			int num = JalleNor.PixCraft.World.WorldController.RandomNext(1500);
+			int rand = JalleNor.PixCraft.World.WorldController.RandomNext(1500);
 			if (y == JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos + 1)
 			{
 				return this.Grass7;
@@ -123,11 +123,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			}
 			if (y < surfaceYPos)
 			{
-				return ((num < 300) ? this.Grass14 : this.Grass15);
+				return ((rand < 300) ? this.Grass14 : this.Grass15);
 			}
 			if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos + 6)
 			{
-				if (num <= 300)
+				if (rand <= 300)
 				{
 					return this.Grass11;
 				}
@@ -137,11 +137,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 			{
 				if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos + JalleNor.PixCraft.World.WorldController.RandomNext(40, 42))
 				{
-					if (num <= 100)
+					if (rand <= 100)
 					{
 						return this.Grass11;
 					}
-					if (num <= 800)
+					if (rand <= 800)
 					{
 						return this.Grass13;
 					}
@@ -153,42 +153,42 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public bool GetTerrainType(int x, int y, int z, int chunkX, int chunkZ, ref JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes type)
 		{
-			int num = JalleNor.PixCraft.World.WorldController.RandomNext(1000);
+			int rand = JalleNor.PixCraft.World.WorldController.RandomNext(1000);
 			if (y > JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos)
 			{
-				if (num <= 20)
+				if (rand <= 20)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Tree7;
 					return true;
 				}
-				if (num <= 30)
+				if (rand <= 30)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Tree2;
 					return true;
 				}
-				if (num <= 40)
+				if (rand <= 40)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Tree8;
 					return true;
 				}
-				if (num <= 50)
+				if (rand <= 50)
 				{
 					type = JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Tree1;
 					return true;
 				}
-				if (num <= 300)
+				if (rand <= 300)
 				{
-					int num2 = JalleNor.PixCraft.World.WorldController.RandomNext(200);
-					type = ((num2 <= 10) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush1 : ((num2 <= 20) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush2 : ((num2 <= 30) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush4 : ((num2 <= 60) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass2 : ((num2 <= 90) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass3 : ((num2 <= 120) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass5 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Fern1))))));
+					int rand2 = JalleNor.PixCraft.World.WorldController.RandomNext(200);
+					type = ((rand2 <= 10) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush1 : ((rand2 <= 20) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush2 : ((rand2 <= 30) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Bush4 : ((rand2 <= 60) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass2 : ((rand2 <= 90) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass3 : ((rand2 <= 120) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass5 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Fern1))))));
 					return true;
 				}
 			}
 			else
 			{
-				if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos && num <= 200)
+				if (y <= JalleNor.PixCraft.World.WorldController.Current.WaterLevelYPos && rand <= 200)
 				{
-					int num3 = JalleNor.PixCraft.World.WorldController.RandomNext(10);
-					type = ((num3 <= 5) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass1 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass4);
+					int rand2 = JalleNor.PixCraft.World.WorldController.RandomNext(10);
+					type = ((rand2 <= 5) ? JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass1 : JalleNor.PixCraft.World.TerrainItems.TerrainItemTypes.Grass4);
 					return true;
 				}
 			}
