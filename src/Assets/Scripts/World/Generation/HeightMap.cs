@@ -93,16 +93,16 @@ namespace JalleNor.PixCraft.World.Generation
             }
         }
         
-        public static HeightMap GenerateHeightMap(int width, int height, int maxY, int minY, int numberOFocusPoints, int maxSteepness, int minSteepness)
+        public static HeightMap GenerateHeightMap(int width, int height, int maxY, int minY, int numberOfFocusPoints, int maxSteepness, int minSteepness)
         {
             HeightMap newHeightMap = new HeightMap(width, height);
             System.Random r = new System.Random();
-            List<GridPoint> focusPoints = GenerateFocusPoints(newHeightMap, numberOFocusPoints, maxY, minY, maxSteepness, r);
+            List<GridPoint> focusPoints = GenerateFocusPoints(newHeightMap, numberOfFocusPoints, maxY, minY, maxSteepness, r);
             FillOutFocusPoints(newHeightMap, focusPoints, maxSteepness, minSteepness, r);
             return newHeightMap;
         }
 
-        private static List<GridPoint> GenerateFocusPoints(HeightMap heightMap, int numberOFocusPoints, int maxY, int minY, int maxSteepness, System.Random rand)
+        private static List<GridPoint> GenerateFocusPoints(HeightMap heightMap, int numberOfFocusPoints, int maxY, int minY, int maxSteepness, System.Random rand)
         {
             int steepness = maxSteepness;
             var slopeTangent = steepness * Math.PI / 180;
@@ -116,7 +116,7 @@ namespace JalleNor.PixCraft.World.Generation
                 return retPoints;
             }
 
-            for (int i = 0; i < numberOFocusPoints; ++i)
+            for (int i = 0; i < numberOfFocusPoints; ++i)
             {
                 //pick x, z
                 int x = rand.Next(distFromFocusPoint, heightMap.Width-(distFromFocusPoint + 1));
@@ -344,7 +344,7 @@ namespace JalleNor.PixCraft.World.Generation
             return true;
         }
 
-        private static int ClampToHeightMapBoundryV(int p, HeightMap heightMap)
+        private static int ClampToHeightMapBoundaryV(int p, HeightMap heightMap)
         {
             if (p < 0)
             {
@@ -358,7 +358,7 @@ namespace JalleNor.PixCraft.World.Generation
             return p;
         }
 
-        private static int ClampToHeightMapBoundryH(int p, HeightMap heightMap)
+        private static int ClampToHeightMapBoundaryH(int p, HeightMap heightMap)
         {
             if (p < 0)
             {
@@ -374,8 +374,7 @@ namespace JalleNor.PixCraft.World.Generation
 
         private GridPoint GetGridPointForCoord(int x, int y)
         {
-            var gp = new GridPoint(x, 0, y);
-            return gp;
+            return new GridPoint(x, 0, y);
         }
 
 
