@@ -72,11 +72,11 @@ namespace JalleNor.PixCraft.World.Weather
             var percentage = UnityEngine.Random.value;
 
             ////
-            //// loop through each weather pattern to get occurance percentage chance
+            //// loop through each weather pattern to get occurrence percentage chance
             ////
             foreach (var pattern in weatherPatterns)
             {
-                if (percentage <= pattern.PercentageOfOccurance)
+                if (percentage <= pattern.PercentageOfOccurrence)
                 {
                     ////
                     //// apply weather

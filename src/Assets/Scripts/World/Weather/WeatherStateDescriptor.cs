@@ -1,21 +1,21 @@
 namespace JalleNor.PixCraft.World.Weather
 {
     /// <summary>
-    /// state contains the state, the starting hour and finishing hour and the percentage of occurance in the given hours.
+    /// state contains the state, the starting hour and finishing hour and the percentage of occurrence in the given hours.
     /// </summary>
     public struct WeatherStateDescriptor
     {
         public readonly WeatherStates WeatherState;
         public readonly int StartingHour;
         public readonly int FinishingHour;
-        public readonly float PercentageOfOccurance;
+        public readonly float PercentageOfOccurrence;
 
-        public WeatherStateDescriptor(WeatherStates weatherState, int startingHour, int finishingHour, float percentageOfOccurance)
+        public WeatherStateDescriptor(WeatherStates weatherState, int startingHour, int finishingHour, float percentageOfOccurrence)
         {
             WeatherState = weatherState;
             StartingHour = startingHour;
             FinishingHour = finishingHour;
-            PercentageOfOccurance = percentageOfOccurance;
+            PercentageOfOccurrence = percentageOfOccurrence;
         }
     }
 }
