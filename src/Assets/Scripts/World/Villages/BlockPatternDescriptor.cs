@@ -110,7 +110,7 @@ namespace JalleNor.PixCraft.World.Villages
                 return;
 
             Pattern[x][y][z].BlockType = BlockTypes.TerrainItem;
-            Pattern[x][y][z].BlockKey = 254;
+            Pattern[x][y][z].BlockKey = Block.PatternKey;
             Pattern[x][y][z].BlockShape = BlockShapes.Block;
             Pattern[x][y][z].RotationState = rotation.State;
             Pattern[x][y][z].TerrainItemType = type;
@@ -193,12 +193,11 @@ namespace JalleNor.PixCraft.World.Villages
                     if (checkPattern && _pattern[x][patternRow][z]._isBlockEmpty)
                         continue;
 
-                    Block exisitingBlock = chunk.Blocks[x, chunkRow, z];
-                    if ((_pattern[x][patternRow][z]._type == BlockTypes.TerrainItem && _pattern[x][patternRow][z].TerrainItemType != exisitingBlock.TerrainItemType)
-                        || _pattern[x][patternRow][z].BlockKey != exisitingBlock.BlockKey)
+                    Block existingBlock = chunk.Blocks[x, chunkRow, z];
+                    if ((_pattern[x][patternRow][z]._type == BlockTypes.TerrainItem && _pattern[x][patternRow][z].TerrainItemType != existingBlock.TerrainItemType)
+                        || _pattern[x][patternRow][z].BlockKey != existingBlock.BlockKey)
                     {
-                        var result = new Vector3(x, patternRow, z);
-                        return result;
+                        return new Vector3(x, patternRow, z);
                     }
                 }
             }
