@@ -279,37 +279,37 @@ namespace JalleNor.PixCraft.World.Villages
 
             bp.SetMergeOptions(0, BlockPatternDescriptor.MergeOptions.IgnoreIfEmpty);
 
-            var index = BlockPackController.Current.GetBlockKeyByName("Bricks 7");
+            var bricks7Key = BlockPackController.Current.GetBlockKeyByName("Bricks 7");
 
-            if (index == -1)
+            if (bricks7Key == -1)
             {
                 Debug.LogError("Failed to find 'Bricks 7'");
                 return null;
             }
 
-            bp.AddBlock(index, 7, 0, 1);
-            bp.AddBlock(index, 8, 0, 1);
+            bp.AddBlock(bricks7Key, 7, 0, 1);
+            bp.AddBlock(bricks7Key, 8, 0, 1);
 
-            bp.AddBlock(index, 7, 0, 2);
-            bp.AddBlock(index, 8, 0, 2);
+            bp.AddBlock(bricks7Key, 7, 0, 2);
+            bp.AddBlock(bricks7Key, 8, 0, 2);
 
-            bp.AddBlock(index, 7, 0, 3);
-            bp.AddBlock(index, 8, 0, 3);
+            bp.AddBlock(bricks7Key, 7, 0, 3);
+            bp.AddBlock(bricks7Key, 8, 0, 3);
 
-            bp.AddBlock(index, 7, 0, 4);
-            bp.AddBlock(index, 8, 0, 4);
+            bp.AddBlock(bricks7Key, 7, 0, 4);
+            bp.AddBlock(bricks7Key, 8, 0, 4);
 
-            bp.AddBlock(index, 7, 0, 11);
-            bp.AddBlock(index, 8, 0, 11);
+            bp.AddBlock(bricks7Key, 7, 0, 11);
+            bp.AddBlock(bricks7Key, 8, 0, 11);
 
-            bp.AddBlock(index, 7, 0, 12);
-            bp.AddBlock(index, 8, 0, 12);
+            bp.AddBlock(bricks7Key, 7, 0, 12);
+            bp.AddBlock(bricks7Key, 8, 0, 12);
 
-            bp.AddBlock(index, 7, 0, 13);
-            bp.AddBlock(index, 8, 0, 13);
+            bp.AddBlock(bricks7Key, 7, 0, 13);
+            bp.AddBlock(bricks7Key, 8, 0, 13);
 
-            bp.AddBlock(index, 7, 0, 14);
-            bp.AddBlock(index, 8, 0, 14);
+            bp.AddBlock(bricks7Key, 7, 0, 14);
+            bp.AddBlock(bricks7Key, 8, 0, 14);
 
             //// build paths from and into village
 
@@ -317,63 +317,63 @@ namespace JalleNor.PixCraft.World.Villages
             ////  "Down" Path up to village
             ////
 
-            bp.AddBlock(index, 1, 0, 7);
-            bp.AddBlock(index, 1, 0, 8);
+            bp.AddBlock(bricks7Key, 1, 0, 7);
+            bp.AddBlock(bricks7Key, 1, 0, 8);
 
-            bp.AddBlock(index, 2, 0, 7);
-            bp.AddBlock(index, 2, 0, 8);
+            bp.AddBlock(bricks7Key, 2, 0, 7);
+            bp.AddBlock(bricks7Key, 2, 0, 8);
 
-            bp.AddBlock(index, 3, 0, 7);
-            bp.AddBlock(index, 3, 0, 8);
+            bp.AddBlock(bricks7Key, 3, 0, 7);
+            bp.AddBlock(bricks7Key, 3, 0, 8);
 
-            bp.AddBlock(index, 4, 0, 7);
-            bp.AddBlock(index, 4, 0, 8);
+            bp.AddBlock(bricks7Key, 4, 0, 7);
+            bp.AddBlock(bricks7Key, 4, 0, 8);
 
             ////
             ////  "Up" Path down from village
             ////
 
-            bp.AddBlock(index, 11, 0, 7);
-            bp.AddBlock(index, 11, 0, 8);
+            bp.AddBlock(bricks7Key, 11, 0, 7);
+            bp.AddBlock(bricks7Key, 11, 0, 8);
 
-            bp.AddBlock(index, 12, 0, 7);
-            bp.AddBlock(index, 12, 0, 8);
+            bp.AddBlock(bricks7Key, 12, 0, 7);
+            bp.AddBlock(bricks7Key, 12, 0, 8);
 
-            bp.AddBlock(index, 13, 0, 7);
-            bp.AddBlock(index, 13, 0, 8);
+            bp.AddBlock(bricks7Key, 13, 0, 7);
+            bp.AddBlock(bricks7Key, 13, 0, 8);
 
-            bp.AddBlock(index, 14, 0, 7);
-            bp.AddBlock(index, 14, 0, 8);
+            bp.AddBlock(bricks7Key, 14, 0, 7);
+            bp.AddBlock(bricks7Key, 14, 0, 8);
 
             //// ramp one
 
-            bp.AddBlock(index, 5, 0, 5);
-            bp.AddBlock(index, 6, 0, 5);
-            bp.AddBlock(index, 7, 0, 5);
-            bp.AddBlock(index, 8, 0, 5);
-            bp.AddBlock(index, 9, 0, 5);
-            bp.AddBlock(index, 10, 0, 5);
+            bp.AddBlock(bricks7Key, 5, 0, 5);
+            bp.AddBlock(bricks7Key, 6, 0, 5);
+            bp.AddBlock(bricks7Key, 7, 0, 5);
+            bp.AddBlock(bricks7Key, 8, 0, 5);
+            bp.AddBlock(bricks7Key, 9, 0, 5);
+            bp.AddBlock(bricks7Key, 10, 0, 5);
 
             //// ramp two
 
-            bp.AddBlock(index, 5, 0, 10);
-            bp.AddBlock(index, 6, 0, 10);
-            bp.AddBlock(index, 7, 0, 10);
-            bp.AddBlock(index, 8, 0, 10);
-            bp.AddBlock(index, 9, 0, 10);
-            bp.AddBlock(index, 10, 0, 10);
+            bp.AddBlock(bricks7Key, 5, 0, 10);
+            bp.AddBlock(bricks7Key, 6, 0, 10);
+            bp.AddBlock(bricks7Key, 7, 0, 10);
+            bp.AddBlock(bricks7Key, 8, 0, 10);
+            bp.AddBlock(bricks7Key, 9, 0, 10);
+            bp.AddBlock(bricks7Key, 10, 0, 10);
 
             //// building left and right ramps and terrain items
 
-            bp.AddBlock(index, 5, 0, 6);
-            bp.AddBlock(index, 5, 0, 7);
-            bp.AddBlock(index, 5, 0, 8);
-            bp.AddBlock(index, 5, 0, 9);
+            bp.AddBlock(bricks7Key, 5, 0, 6);
+            bp.AddBlock(bricks7Key, 5, 0, 7);
+            bp.AddBlock(bricks7Key, 5, 0, 8);
+            bp.AddBlock(bricks7Key, 5, 0, 9);
 
-            bp.AddBlock(index, 10, 0, 6);
-            bp.AddBlock(index, 10, 0, 7);
-            bp.AddBlock(index, 10, 0, 8);
-            bp.AddBlock(index, 10, 0, 9);
+            bp.AddBlock(bricks7Key, 10, 0, 6);
+            bp.AddBlock(bricks7Key, 10, 0, 7);
+            bp.AddBlock(bricks7Key, 10, 0, 8);
+            bp.AddBlock(bricks7Key, 10, 0, 9);
 
             ////
             ////  Terrain Items End Towers and 4 Poles
@@ -443,43 +443,43 @@ namespace JalleNor.PixCraft.World.Villages
             //// Building first tower and stair steps
             ////
 
-            var index2 = BlockPackController.Current.GetBlockKeyByName("Wall 15");
+            var wall15Key = BlockPackController.Current.GetBlockKeyByName("Wall 15");
 
-            if (index2 == -1)
+            if (wall15Key == -1)
             {
                 Debug.LogError("Failed to find 'Wall 15'");
                 return null;
             }
 
-            bp.AddBlock(index2, 7, 1, 15);
-            bp.AddBlock(index2, 8, 1, 15);
+            bp.AddBlock(wall15Key, 7, 1, 15);
+            bp.AddBlock(wall15Key, 8, 1, 15);
 
-            bp.AddBlock(index2, 7, 2, 15);
-            bp.AddBlock(index2, 8, 2, 15);
+            bp.AddBlock(wall15Key, 7, 2, 15);
+            bp.AddBlock(wall15Key, 8, 2, 15);
 
             ////
             //// Building left ramp "Down" to second floor
             ////
-            bp.AddBlock(index2, 0, 1, 7);
-            bp.AddBlock(index2, 0, 1, 8);
+            bp.AddBlock(wall15Key, 0, 1, 7);
+            bp.AddBlock(wall15Key, 0, 1, 8);
 
-            bp.AddBlock(index2, 0, 2, 7);
-            bp.AddBlock(index2, 0, 2, 8);
+            bp.AddBlock(wall15Key, 0, 2, 7);
+            bp.AddBlock(wall15Key, 0, 2, 8);
 
             ////
             //// Outer Wall North, South, East, West
             ////
-            var index3 = BlockPackController.Current.GetBlockKeyByName("Bricks 6");
+            var bricks6Key = BlockPackController.Current.GetBlockKeyByName("Bricks 6");
 
-            if (index3 == -1)
+            if (bricks6Key == -1)
             {
                 Debug.LogError("Failed to find 'Bricks 6'");
                 return null;
             }
 
-            var index4 = BlockPackController.Current.GetBlockKeyByName("Wood 2");
+            var wood2Key = BlockPackController.Current.GetBlockKeyByName("Wood 2");
 
-            if (index4 == -1)
+            if (wood2Key == -1)
             {
                 Debug.LogError("Failed to find 'Wood 2'");
                 return null;
@@ -488,26 +488,26 @@ namespace JalleNor.PixCraft.World.Villages
             for (var i = 0; i < 3; i++)
             {
                 //// north wall
-                bp.AddBlock(index3, 5, 1 + i, 0);
-                bp.AddBlock(index3, 6, 1 + i, 0);
-                bp.AddBlock(index3, 7, 1 + i, 0);
-                bp.AddBlock(index3, 8, 1 + i, 0);
-                bp.AddBlock(index3, 9, 1 + i, 0);
-                bp.AddBlock(index3, 10, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 5, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 6, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 7, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 8, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 9, 1 + i, 0);
+                bp.AddBlock(bricks6Key, 10, 1 + i, 0);
 
                 //// east wall
-                bp.AddBlock(index3, 5, 1 + i, 1);
-                bp.AddBlock(index3, 5, 1 + i, 2);
+                bp.AddBlock(bricks6Key, 5, 1 + i, 1);
+                bp.AddBlock(bricks6Key, 5, 1 + i, 2);
 
                 ////// west wall
-                bp.AddBlock(index3, 10, 1 + i, 1);
-                bp.AddBlock(index3, 10, 1 + i, 2);
+                bp.AddBlock(bricks6Key, 10, 1 + i, 1);
+                bp.AddBlock(bricks6Key, 10, 1 + i, 2);
             }
 
-            bp.AddBlock(index4, 6, 1, 2);
-            bp.AddBlock(index4, 7, 1, 2);
-            bp.AddBlock(index4, 8, 1, 2);
-            bp.AddBlock(index4, 9, 1, 2);
+            bp.AddBlock(wood2Key, 6, 1, 2);
+            bp.AddBlock(wood2Key, 7, 1, 2);
+            bp.AddBlock(wood2Key, 8, 1, 2);
+            bp.AddBlock(wood2Key, 9, 1, 2);
 
             ////
             //// Outer Walls Top
@@ -515,12 +515,12 @@ namespace JalleNor.PixCraft.World.Villages
             for (var i = 0; i < 4; i++)
             {
                 //// north wall top
-                bp.AddBlock(index2, 5, 4, i);
-                bp.AddBlock(index2, 6, 4, i);
-                bp.AddBlock(index2, 7, 4, i);
-                bp.AddBlock(index2, 8, 4, i);
-                bp.AddBlock(index2, 9, 4, i);
-                bp.AddBlock(index2, 10, 4, i);
+                bp.AddBlock(wall15Key, 5, 4, i);
+                bp.AddBlock(wall15Key, 6, 4, i);
+                bp.AddBlock(wall15Key, 7, 4, i);
+                bp.AddBlock(wall15Key, 8, 4, i);
+                bp.AddBlock(wall15Key, 9, 4, i);
+                bp.AddBlock(wall15Key, 10, 4, i);
             }
 
             rotatedFace = RotatedCubeFaceSelector.UpRight;
@@ -532,41 +532,41 @@ namespace JalleNor.PixCraft.World.Villages
             //// Building second floor
             ////
 
-            var index5 = BlockPackController.Current.GetBlockKeyByName("Marble 1");
+            var marble1Key = BlockPackController.Current.GetBlockKeyByName("Marble 1");
 
-            if (index5 == -1)
+            if (marble1Key == -1)
             {
                 Debug.LogError("Failed to find 'Marble 1'");
                 return null;
             }
 
-            var index6 = BlockPackController.Current.GetBlockKeyByName("Wood 4");
+            var wood4Key = BlockPackController.Current.GetBlockKeyByName("Wood 4");
 
-            if (index6 == -1)
+            if (wood4Key == -1)
             {
                 Debug.LogError("Failed to find 'Wood 4'");
                 return null;
             }
 
-            var index7 = BlockPackController.Current.GetBlockKeyByName("Wall 5");
+            var wall5Key = BlockPackController.Current.GetBlockKeyByName("Wall 5");
 
-            if (index7 == -1)
+            if (wall5Key == -1)
             {
                 Debug.LogError("Failed to find 'Wall 5'");
                 return null;
             }
 
-            var index8 = BlockPackController.Current.GetBlockKeyByName("Wood 8");
+            var wood8Key = BlockPackController.Current.GetBlockKeyByName("Wood 8");
 
-            if (index8 == -1)
+            if (wood8Key == -1)
             {
                 Debug.LogError("Failed to find 'Wood 8'");
                 return null;
             }
 
-            var index9 = BlockPackController.Current.GetBlockKeyByName("Wall 14");
+            var wall14Key = BlockPackController.Current.GetBlockKeyByName("Wall 14");
 
-            if (index9 == -1)
+            if (wall14Key == -1)
             {
                 Debug.LogError("Failed to find 'Wall 14'");
                 return null;
@@ -577,7 +577,7 @@ namespace JalleNor.PixCraft.World.Villages
             {
                 for (var z = 5; z <= 10; z++)
                 {
-                    bp.AddBlock(index6, x, 0, z);
+                    bp.AddBlock(wood4Key, x, 0, z);
                 }
             }
 
@@ -585,102 +585,102 @@ namespace JalleNor.PixCraft.World.Villages
             //// center cube pillar
             for (var i = 0; i < 4; i++)
             {
-                bp.AddBlock(index, 15, 1 + i, 5);
-                bp.AddBlock(index, 15, 1 + i, 6);
-                bp.AddBlock(index, 15, 1 + i, 7);
-                bp.AddBlock(index, 15, 1 + i, 8);
-                bp.AddBlock(index, 15, 1 + i, 9);
-                bp.AddBlock(index, 15, 1 + i, 10);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 5);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 6);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 7);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 8);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 9);
+                bp.AddBlock(bricks7Key, 15, 1 + i, 10);
             }
 
             //// left and right cube pillar
             for (var i = 0; i < 4; i++)
             {
-                bp.AddBlock(index, 14, 1 + i, 5);
-                bp.AddBlock(index, 13, 1 + i, 5);
+                bp.AddBlock(bricks7Key, 14, 1 + i, 5);
+                bp.AddBlock(bricks7Key, 13, 1 + i, 5);
 
-                bp.AddBlock(index, 14, 1 + i, 10);
-                bp.AddBlock(index, 13, 1 + i, 10);
+                bp.AddBlock(bricks7Key, 14, 1 + i, 10);
+                bp.AddBlock(bricks7Key, 13, 1 + i, 10);
             }
 
             //// end statues
 
             rotatedFace = RotatedCubeFaceSelector.Default;
 
-            bp.AddBlock(index5, 12, 1, 5);
+            bp.AddBlock(marble1Key, 12, 1, 5);
             bp.AddTerrainItem(TerrainItems.TerrainItemTypes.StatueTorchHoldingSmallOnePieceRight, 12, 2, 5);//// face backwards
             bp.AddTerrainItem(TerrainItems.TerrainItemTypes.StatueTorchHoldingSmallOnePieceRight, 12, 3, 5);//// face backwards
-            bp.AddBlock(index, 12, 4, 5);
+            bp.AddBlock(bricks7Key, 12, 4, 5);
 
 
-            bp.AddBlock(index5, 11, 1, 5);
+            bp.AddBlock(marble1Key, 11, 1, 5);
 
-            bp.AddBlock(index5, 11, 2, 5);
+            bp.AddBlock(marble1Key, 11, 2, 5);
 
-            bp.AddBlock(index5, 11, 3, 5);
+            bp.AddBlock(marble1Key, 11, 3, 5);
 
-            bp.AddBlock(index, 11, 4, 5);
+            bp.AddBlock(bricks7Key, 11, 4, 5);
 
 
-            bp.AddBlock(index5, 12, 1, 10);
+            bp.AddBlock(marble1Key, 12, 1, 10);
 
             ////
             ////  Statue's back to door - reuse "default" rotated face selector
             ////
             bp.AddTerrainItem(TerrainItems.TerrainItemTypes.StatueTorchHoldingSmallOnePieceRight, 12, 2, 10); //// face backwards
             bp.AddTerrainItem(TerrainItems.TerrainItemTypes.StatueTorchHoldingSmallOnePieceRight, 12, 3, 10); //// face backwards
-            bp.AddBlock(index, 12, 4, 10);
+            bp.AddBlock(bricks7Key, 12, 4, 10);
 
 
-            bp.AddBlock(index5, 11, 1, 10);
+            bp.AddBlock(marble1Key, 11, 1, 10);
 
-            bp.AddBlock(index5, 11, 2, 10);
+            bp.AddBlock(marble1Key, 11, 2, 10);
 
-            bp.AddBlock(index5, 11, 3, 10);
+            bp.AddBlock(marble1Key, 11, 3, 10);
 
-            bp.AddBlock(index, 11, 4, 10);
+            bp.AddBlock(bricks7Key, 11, 4, 10);
 
             for (var i = 0; i <= 2; i++)
             {
                 for (var x = 11; x <= 15; x++)
                 {
-                    bp.AddBlock(index9, x, 5 + i, 5 + i);
-                    bp.AddBlock(index9, x, 5 + i, 10 - i);
+                    bp.AddBlock(wall14Key, x, 5 + i, 5 + i);
+                    bp.AddBlock(wall14Key, x, 5 + i, 10 - i);
                 }
             }
 
-            bp.AddBlock(index9, 10, 7, 8);
-            bp.AddBlock(index9, 10, 7, 7);
+            bp.AddBlock(wall14Key, 10, 7, 8);
+            bp.AddBlock(wall14Key, 10, 7, 7);
 
             ////
             ////  Center high level shelf
             ////
-            bp.AddBlock(index9, 15, 5, 6);
-            bp.AddBlock(index9, 15, 5, 7);
-            bp.AddBlock(index9, 15, 5, 8);
-            bp.AddBlock(index9, 15, 5, 9);
+            bp.AddBlock(wall14Key, 15, 5, 6);
+            bp.AddBlock(wall14Key, 15, 5, 7);
+            bp.AddBlock(wall14Key, 15, 5, 8);
+            bp.AddBlock(wall14Key, 15, 5, 9);
 
-            bp.AddBlock(index9, 15, 6, 6);
-            bp.AddBlock(index9, 15, 6, 7);
-            bp.AddBlock(index9, 15, 6, 8);
-            bp.AddBlock(index9, 15, 6, 9);
+            bp.AddBlock(wall14Key, 15, 6, 6);
+            bp.AddBlock(wall14Key, 15, 6, 7);
+            bp.AddBlock(wall14Key, 15, 6, 8);
+            bp.AddBlock(wall14Key, 15, 6, 9);
 
-            bp.AddBlock(index9, 15, 7, 7);
-            bp.AddBlock(index9, 15, 7, 8);
+            bp.AddBlock(wall14Key, 15, 7, 7);
+            bp.AddBlock(wall14Key, 15, 7, 8);
 
             //// back deck 
             for (var x = 11; x < 15; x++)
             {
-                bp.AddBlock(index7, x, 5, 6);
-                bp.AddBlock(index7, x, 5, 7);
-                bp.AddBlock(index7, x, 5, 8);
-                bp.AddBlock(index7, x, 5, 9);
+                bp.AddBlock(wall5Key, x, 5, 6);
+                bp.AddBlock(wall5Key, x, 5, 7);
+                bp.AddBlock(wall5Key, x, 5, 8);
+                bp.AddBlock(wall5Key, x, 5, 9);
             }
 
             for (var x = 11; x < 15; x++)
             {
-                bp.AddBlock(index7, x, 6, 7);
-                bp.AddBlock(index7, x, 6, 8);
+                bp.AddBlock(wall5Key, x, 6, 7);
+                bp.AddBlock(wall5Key, x, 6, 8);
             }
 
             ////
@@ -688,10 +688,10 @@ namespace JalleNor.PixCraft.World.Villages
             ////
 
             //// back bar
-            bp.AddBlock(index8, 14, 3, 6);  //// Big Bottle
-            bp.AddBlock(index8, 14, 3, 7);  //// Medium Bottle
-            bp.AddBlock(index8, 14, 3, 8);  //// Wine Bottle
-            bp.AddBlock(index8, 14, 3, 9);  //// Medium Bottle
+            bp.AddBlock(wood8Key, 14, 3, 6);  //// Big Bottle
+            bp.AddBlock(wood8Key, 14, 3, 7);  //// Medium Bottle
+            bp.AddBlock(wood8Key, 14, 3, 8);  //// Wine Bottle
+            bp.AddBlock(wood8Key, 14, 3, 9);  //// Medium Bottle
 
             //// back bar terrain items
             rotatedFace = RotatedCubeFaceSelector.UpRight;
