@@ -36,8 +36,7 @@ namespace JalleNor.PixCraft.World.Biomes
                 (int)Math.Floor(key.Z/(double)WorldController.Current.BiomeHeight) :
                 (int)(key.Z/WorldController.Current.BiomeHeight);
             
-            Vector2 biomeId = new Vector2(biomeX, biomeZ);
-            return biomeId;
+            return new Vector2(biomeX, biomeZ);
         }
 
         public BiomeController GetBiomeFromChunk(ChunkKey key)
