@@ -36,8 +36,7 @@ namespace JalleNor.PixCraft.World.Biomes
                 (int)Math.Floor(key.Z/(double)WorldController.Current.BiomeHeight) :
                 (int)(key.Z/WorldController.Current.BiomeHeight);
             
-            Vector2 biomeId = new Vector2(biomeX, biomeZ);
-            return biomeId;
+            return new Vector2(biomeX, biomeZ);
         }
 
         public BiomeController GetBiomeFromChunk(ChunkKey key)
@@ -58,7 +57,7 @@ namespace JalleNor.PixCraft.World.Biomes
                     
             if (!Biomes.ContainsKey(biomeId))
             {
-                BiomeController controller = (BiomeController)Instantiate(BiomeControllerPrefab, v3Offset, Quaternion.identity);
+                BiomeController controller = Instantiate(BiomeControllerPrefab, v3Offset, Quaternion.identity);
                 if (controller == null)
                 {
                     Debug.LogErrorFormat("Failed to create BiomeController with id: '{0}'.", biomeId);
@@ -89,7 +88,7 @@ namespace JalleNor.PixCraft.World.Biomes
             {
                 Biomes.Remove(controller.BiomeId);
 
-                Weather.WeatherController weather =  (Weather.WeatherController)controller.gameObject.GetComponentInChildren<Weather.WeatherController>();
+                Weather.WeatherController weather =  controller.gameObject.GetComponentInChildren<Weather.WeatherController>();
                 if (weather != null)
                 {
                     weather.PrepareForDestroy();
