@@ -68,12 +68,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public BiomeDeepOcean()
 		{
-			System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor> list = new System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor>();
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 0, 12, 0.9f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 0, 12, 0.1f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 12, 0, 0.9f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 12, 0, 0.1f));
-			this._weatherPatterns = list;
+			this._weatherPatterns = new System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor>();
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 0, 12, 0.9f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 0, 12, 0.1f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 12, 0, 0.9f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 12, 0, 0.1f));
 			this.Sand1 = -1;
 		}
 

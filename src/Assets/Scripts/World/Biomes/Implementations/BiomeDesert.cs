@@ -76,12 +76,11 @@ namespace JalleNor.PixCraft.World.Biomes.Implementations
 
 		public BiomeDesert()
 		{
-			System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor> list = new System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor>();
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 0, 12, 0.05f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 0, 12, 0.95f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 12, 0, 0.05f));
-			list.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 12, 0, 0.95f));
-			this._weatherPatterns = list;
+			this._weatherPatterns = new System.Collections.Generic.List<JalleNor.PixCraft.World.Weather.WeatherStateDescriptor>();
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 0, 12, 0.05f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 0, 12, 0.95f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Raining, 12, 0, 0.05f));
+			this._weatherPatterns.Add(new JalleNor.PixCraft.World.Weather.WeatherStateDescriptor(JalleNor.PixCraft.World.Weather.WeatherStates.Sunny, 12, 0, 0.95f));
 			this.Sand1 = -1;
 			this.Sand2 = -1;
 			this.Sand3 = -1;
