@@ -42,7 +42,6 @@ namespace JalleNor.PixCraft.World
 
         private struct CheckForAllSavedChunksData
         {
-            public int SavedChunkCount;
             public List<string> SavedChunkKeys;
             public bool ReturnToMainMenu;
         }
@@ -915,7 +914,6 @@ namespace JalleNor.PixCraft.World
 
             LevelCanvasController.Current.SetPreparingToSave(false);
 
-            var savedChunkCount = 0;
             var savedChunkKeys = new List<string>();
             foreach (var key in this.Chunks.Keys)
             {
@@ -928,10 +926,9 @@ namespace JalleNor.PixCraft.World
                 var threadInData = new SaveChunkJobQueueController.SaveChunkInData(NewWorldManager.WorldDataPath, new ChunkKey(key), this.Chunks[key], village);
                 SaveChunkJobQueueController.Current.QueueData(threadInData);
                 savedChunkKeys.Add(key);
-                savedChunkCount++;
             }
 
-            var data = new CheckForAllSavedChunksData { SavedChunkCount = savedChunkCount, SavedChunkKeys = savedChunkKeys, ReturnToMainMenu = returnToMainMenu };
+            var data = new CheckForAllSavedChunksData { SavedChunkKeys = savedChunkKeys, ReturnToMainMenu = returnToMainMenu };
 
             StartCoroutine("CheckForAllSavedChunks", data);
         }
@@ -944,8 +941,8 @@ namespace JalleNor.PixCraft.World
                 {
                     // Only this save's chunks: chunks disabled by movement wait for their own entries (CheckForSavedChunk)
                     var finishedChunkCount = data.SavedChunkKeys.Count(SaveChunkJobQueueController.Current.FinishedChunks.ContainsKey);
-                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkCount, finishedChunkCount);
-                    if (finishedChunkCount >= data.SavedChunkCount)
+                    LevelCanvasController.Current.SetShowSavingGame(true, data.SavedChunkKeys.Count, finishedChunkCount);
+                    if (finishedChunkCount >= data.SavedChunkKeys.Count)
                     {
                         LevelCanvasController.Current.SetShowSavingGame(false);
                         data.SavedChunkKeys.ForEach(key => SaveChunkJobQueueController.Current.FinishedChunks.Remove(key));
